@@ -1,0 +1,773 @@
+using Acr.UserDialogs;
+using TelmeVia.CustomControl;
+using TelmeVia.Helpers;
+using TelmeVia.Manager;
+using TelmeVia.Model;
+using TelmeVia.Services;
+using TelmeVia.Utilities;
+using TelmeVia.ViewModel;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Plugin.Settings;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TelmeVia.Customer
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MineCustomer : CustomContentPage
+    {
+        bool isFirstTime = true;
+
+
+        Entry searchEntry;
+        RefreshView refreshView;
+
+        CollectionView collectionView;
+        CustomerListViewModel customerListViewModel;
+
+        private long belongToUserId=0;
+
+        private bool isAdding;
+
+
+        /// <summary>
+        /// Fetches the first page only on the first appearance. Coming back from a pushed page
+        /// keeps the loaded list and the scroll position.
+        /// </summary>
+        protected override async void OnAppearing()
+        {
+            // Every exit path sets isFirstTime to false, so a failed first load is not retried on
+            // later appearances. The user must search or pull to refresh instead.
+            if (isFirstTime)
+            {
+                UserDialogs.Instance.ShowLoading("", MaskType.Black);
+                BaseListResponseModel<CustomerData> response = null;
+
+                try
+                {
+                    if (CommonHelper.CheckHasNetwork())
+                    {
+                        // Load with an empty search text, so the first page is the user's
+                        // unfiltered customer list.
+                        response = await ApiService.GetCustomers(belongToUserId, "", Token, PageSize, pageIndex);
+
+                    }
+                    else
+                    {
+                        UserDialogs.Instance.HideLoading();
+                        isFirstTime = false;
+                        CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    isFirstTime = false;
+                    await CommonHelper.HandleException(ex);
+                    return;
+                }
+
+
+
+
+                // response is non-null here, because every path that leaves it null has already
+                // returned.
+                if (!response.IsSuccess)
+                {
+                    if (response.ErrorCode == "2000")
+                    {
+                        CommonHelper.ShortToast(response.Message);
+
+                        UserDialogs.Instance.HideLoading();
+                        isFirstTime = false;
+                        return;
+                    }
+                    // Error code "99999" means the session is invalid. Session data is cleared
+                    // after the toast.
+                    if (response.ErrorCode == "99999")
+                    {
+                        CommonHelper.ShortToast("登录状态失效，请重新登录");
+                        UserDialogs.Instance.HideLoading();
+                        CommonHelper.ClearSessionInfo();
+                        isFirstTime = false;
+                        
+                        return;
+                    }
+                    if(response.Message.Contains("出现错误"))
+                    {
+
+                        CommonHelper.ShortToast("系统正忙，请稍后再试");
+
+                        UserDialogs.Instance.HideLoading();
+                        isFirstTime = false;
+                        return;
+                    }
+                   
+                    CommonHelper.ShortToast(response.Message);
+                    UserDialogs.Instance.HideLoading();
+                    isFirstTime = false;
+                    return;
+                }
+
+                // A missing Total is treated as 0, and LoadMoreCustomers then never fetches more.
+                Total = response.Total??0;
+
+                customerListViewModel.Entries = new System.Collections.ObjectModel.ObservableCollection<CustomerData>(response.Data);
+                collectionView.ItemsSource = customerListViewModel.Entries;
+                // pageIndex now points at the next page to request.
+                pageIndex++;
+                UserDialogs.Instance.HideLoading();
+                isFirstTime = false;
+
+
+            }
+
+
+
+            base.OnAppearing();
+        }
+
+        /// <summary>
+        /// Drops the CustomerAdd subscription when the page is left with the hardware back button,
+        /// so a later save does not reload a page that is gone.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            MessagingCenter.Unsubscribe<Customer.CustomerEdit>(this, "CustomerAdd");
+            return base.OnBackButtonPressed();
+
+        }
+        async void contactAdd(System.Object sender, System.EventArgs async)
+        {
+            // Guards against pushing a second edit page when the button is tapped twice quickly.
+            if (this.Navigation.NavigationStack.Count == 0 || this.Navigation.NavigationStack.Last().GetType() != typeof(CustomerEdit))
+            {
+                await this.Navigation.PushAsync(new CustomerEdit(new CustomerData()));
+
+
+            }
+            
+        }
+
+        async void contactBack(System.Object sender, System.EventArgs async)
+        {
+            // Pops only while this page is on top, so a repeated tap cannot pop a page beneath it.
+            if (this.Navigation.NavigationStack.Count != 0 && this.Navigation.NavigationStack.Last().GetType() == typeof(MineCustomer))
+            {
+                MessagingCenter.Unsubscribe<Customer.CustomerEdit>(this, "CustomerAdd");
+                await this.Navigation.PopAsync();
+            }
+        }
+
+        /// <summary>
+        /// A new search restarts paging at page 1 and replaces the whole list.
+        /// </summary>
+        async void SearchButton_Clicked(object sender, EventArgs args)
+        {
+            UserDialogs.Instance.ShowLoading("", MaskType.Black);
+            pageIndex = 1;
+            Total = 0;
+            BaseListResponseModel<CustomerData> response = null;
+
+            try
+            {
+                if (CommonHelper.CheckHasNetwork())
+                {
+                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                }
+                else
+                {
+                    UserDialogs.Instance.HideLoading();
+                    CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.HideLoading();
+                await CommonHelper.HandleException(ex);
+                return;
+            }
+
+            if (!response.IsSuccess)
+            {
+                if (response.ErrorCode == "2000")
+                {
+                    CommonHelper.ShortToast(response.Message);
+                    UserDialogs.Instance.HideLoading();
+                    return;
+                }
+                if (response.ErrorCode == "99999")
+                {
+                    CommonHelper.ShortToast("登录状态失效，请重新登录");
+                    UserDialogs.Instance.HideLoading();
+                    CommonHelper.ClearSessionInfo();
+                    return;
+                }
+                if (response.Message.Contains("出现错误"))
+                {
+                    CommonHelper.ShortToast("系统正忙，请稍后再试");
+                    UserDialogs.Instance.HideLoading();
+                    return;
+                }
+
+                CommonHelper.ShortToast(response.Message);
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
+
+            Total = response.Total ?? 0;
+            // The empty-view text is set only here, after a search. The other loaders leave the
+            // last value in place.
+            if (Total == 0)
+            {
+                collectionView.EmptyView = "无数据";
+            }
+            else
+            {
+                collectionView.EmptyView = null;
+            }
+
+            customerListViewModel.Entries = new System.Collections.ObjectModel.ObservableCollection<CustomerData>(response.Data);
+            collectionView.ItemsSource = customerListViewModel.Entries;
+            pageIndex++;
+            UserDialogs.Instance.HideLoading();
+        }
+
+        async void OnCustomerAdded(CustomerEdit sender)
+        {
+            // The reload is marshalled back onto the main thread, because ReloadCustomers touches
+            // the collection view and the dialogs.
+            await Task.Run(() =>
+            {
+                Device.BeginInvokeOnMainThread(ReloadCustomers);
+            });
+        }
+
+        /// <summary>
+        /// Full reload after a customer is added. It keeps the current search text, so the list
+        /// stays filtered.
+        /// </summary>
+        async void ReloadCustomers()
+        {
+            UserDialogs.Instance.ShowLoading("", MaskType.Black);
+            pageIndex = 1;
+            Total = 0;
+            BaseListResponseModel<CustomerData> response = null;
+
+            try
+            {
+                if (CommonHelper.CheckHasNetwork())
+                {
+                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                }
+                else
+                {
+                    UserDialogs.Instance.HideLoading();
+                    CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.HideLoading();
+                await CommonHelper.HandleException(ex);
+                return;
+            }
+
+            if (!response.IsSuccess)
+            {
+                if (response.ErrorCode == "2000")
+                {
+                    CommonHelper.ShortToast(response.Message);
+                    UserDialogs.Instance.HideLoading();
+                    return;
+                }
+                if (response.ErrorCode == "99999")
+                {
+                    CommonHelper.ShortToast("登录状态失效，请重新登录");
+                    UserDialogs.Instance.HideLoading();
+                    CommonHelper.ClearSessionInfo();
+                    return;
+                }
+                if (response.Message.Contains("出现错误"))
+                {
+                    CommonHelper.ShortToast("系统正忙，请稍后再试");
+                    UserDialogs.Instance.HideLoading();
+                    return;
+                }
+
+                CommonHelper.ShortToast(response.Message);
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
+
+            Total = response.Total ?? 0;
+
+            customerListViewModel.Entries = new System.Collections.ObjectModel.ObservableCollection<CustomerData>(response.Data);
+            collectionView.ItemsSource = customerListViewModel.Entries;
+            pageIndex++;
+            UserDialogs.Instance.HideLoading();
+        }
+
+        async void LoadMoreCustomers(object sender, EventArgs e)
+        {
+            // isAdding guards against re-entry. Every exit path below must reset it, or paging
+            // stays blocked for the life of the page.
+            if (isAdding)
+            {
+                return;
+            }
+
+            isAdding = true;
+            // The cast only works while ItemsSource is the ObservableCollection set by a full
+            // load. With any other source it yields null, and paging stops.
+            IList<CustomerData> items = collectionView.ItemsSource as IList<CustomerData>;
+            if (items == null || items.Count == 0)
+            {
+                isAdding = false;
+                return;
+            }
+            // Paging ends once the loaded count reaches the server Total. For example, with Total
+            // 45 and 45 items on screen, nothing more is fetched.
+            if (items.Count >= Total)
+            {
+                isAdding = false;
+                return;
+            }
+
+            UserDialogs.Instance.ShowLoading("", MaskType.Black);
+            BaseListResponseModel<CustomerData> response = null;
+
+            try
+            {
+                if (CommonHelper.CheckHasNetwork())
+                {
+                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                }
+                else
+                {
+                    UserDialogs.Instance.HideLoading();
+                    isAdding = false;
+                    CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.HideLoading();
+                isAdding = false;
+                await CommonHelper.HandleException(ex);
+                return;
+            }
+
+            if (!response.IsSuccess)
+            {
+                if (response.ErrorCode == "2000")
+                {
+                    CommonHelper.ShortToast(response.Message);
+                    isAdding = false;
+                    UserDialogs.Instance.HideLoading();
+                    return;
+                }
+                if (response.ErrorCode == "99999")
+                {
+                    CommonHelper.ShortToast("登录状态失效，请重新登录");
+                    isAdding = false;
+                    UserDialogs.Instance.HideLoading();
+                    CommonHelper.ClearSessionInfo();
+                    return;
+                }
+                if (response.Message.Contains("出现错误"))
+                {
+                    CommonHelper.ShortToast("系统正忙，请稍后再试");
+                    isAdding = false;
+                    UserDialogs.Instance.HideLoading();
+                    return;
+                }
+
+                CommonHelper.ShortToast(response.Message);
+                isAdding = false;
+                UserDialogs.Instance.HideLoading();
+                return;
+            }
+
+            Total = response.Total ?? 0;
+            // Rows are appended to the shown collection rather than replacing it. The list grows
+            // in place and the scroll position is kept.
+            foreach (CustomerData customer in response.Data)
+            {
+                items.Add(customer);
+            }
+            isAdding = false;
+            // pageIndex advances only after a successful page, so a failed fetch is retried with
+            // the same page number next time.
+            pageIndex++;
+            UserDialogs.Instance.HideLoading();
+        }
+
+        /// <summary>
+        /// Pull-to-refresh handler. It reports progress through refreshView.IsRefreshing instead of
+        /// the loading dialog, so every exit must clear IsRefreshing or the spinner stays visible.
+        /// </summary>
+        async void RefreshCustomers()
+        {
+            // Reset paging first, so the request below fetches page 1 and the list is replaced
+            // rather than appended.
+            pageIndex = 1;
+            Total = 0;
+            BaseListResponseModel<CustomerData> response = null;
+
+            try
+            {
+                if (CommonHelper.CheckHasNetwork())
+                {
+                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                }
+                else
+                {
+                    refreshView.IsRefreshing = false;
+                    CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                refreshView.IsRefreshing = false;
+                await CommonHelper.HandleException(ex);
+                return;
+            }
+
+            if (!response.IsSuccess)
+            {
+                if (response.ErrorCode == "2000")
+                {
+                    CommonHelper.ShortToast(response.Message);
+                    refreshView.IsRefreshing = false;
+                    return;
+                }
+                if (response.ErrorCode == "99999")
+                {
+                    CommonHelper.ShortToast("登录状态失效，请重新登录");
+                    refreshView.IsRefreshing = false;
+                    CommonHelper.ClearSessionInfo();
+                    return;
+                }
+                if (response.Message.Contains("出现错误"))
+                {
+                    CommonHelper.ShortToast("系统正忙，请稍后再试");
+                    refreshView.IsRefreshing = false;
+                    return;
+                }
+
+                CommonHelper.ShortToast(response.Message);
+                refreshView.IsRefreshing = false;
+                return;
+            }
+
+            Total = response.Total ?? 0;
+
+            customerListViewModel.Entries = new System.Collections.ObjectModel.ObservableCollection<CustomerData>(response.Data);
+            collectionView.ItemsSource = customerListViewModel.Entries;
+            pageIndex++;
+            refreshView.IsRefreshing = false;
+        }
+
+        /// <summary>
+        /// Builds the row template for one customer. The labels bind to CustomerData properties
+        /// through the row's BindingContext.
+        /// </summary>
+        private View UIBarcodeView()
+        {
+            var gd = new Grid();
+            gd.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            gd.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            gd.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            gd.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(8, GridUnitType.Star) });
+            gd.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+            gd.RowSpacing = 5;
+
+
+
+            Label lblCustomerCompanyName = new Label
+            {
+                FontSize = 14,
+                TextColor = Color.FromHex("#5C5C5C"),
+                VerticalOptions = LayoutOptions.Center,
+            };
+            lblCustomerCompanyName.SetBinding(
+                    Label.TextProperty,
+                    "CustomerCompanyName");
+
+            Label lblIndustryName = new Label
+            {
+                FontSize = 14,
+                TextColor = Color.FromHex("#7F7F7F"),
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            lblIndustryName.SetBinding(
+                      Label.TextProperty,
+                      "IndustryName");
+
+            
+            Label lblCustomerPhone = new Label
+            {
+                FontSize = 14,
+                TextColor = Color.FromHex("#999999"),
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+            };
+            // The third row shows CustomerName, not the phone number.
+            lblCustomerPhone.SetBinding(
+                      Label.TextProperty,
+                      "CustomerName");
+           
+
+
+
+
+            // The glyph comes from the bundled icon font. Android needs the "file#family" form of
+            // the font name, and other platforms use the family name alone.
+            var lblphoneImg = new Label()
+            {
+
+                FontSize = 40,
+                FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
+                Text = "\uE610",
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.Center,
+                TextColor = Color.FromHex("#5BB3F2"),
+
+            };
+            var tapPhone = new TapGestureRecognizer();
+            tapPhone.Tapped += async (object sender, EventArgs args) =>
+            {
+                //拨打电话，跳转到某个页面，然后在页面上直接呼出电话,传递item数据
+                CustomerData currentItem = (CustomerData)((Label)sender).BindingContext;
+
+                
+
+                string phone = string.Empty;
+                string pseudoPhone = string.Empty;
+
+                // The mobile number takes precedence over the landline. The masked number comes
+                // from the same source as the chosen number.
+                if (!string.IsNullOrEmpty(currentItem.CustomerPhone))
+                {
+                    phone = currentItem.CustomerPhone;
+                    pseudoPhone = currentItem.PseudoCustomerPhone;
+                }
+                else if (!string.IsNullOrEmpty(currentItem.CustomerTel))
+                {
+                    phone = currentItem.CustomerTel;
+                    pseudoPhone = currentItem.PseudoCustomerTel;
+                }
+
+                if (string.IsNullOrEmpty(phone))
+                {
+                    CommonHelper.ShortToast("未配置号码，无法拨打");
+                    return;
+                }
+
+                //拔打方式
+                var s = SettingsHelper.CallSetting;
+                
+
+                // CallSetting "1" routes the call through the call centre, and "2" dials directly.
+                // Any other value does nothing.
+                if (s == "1")
+                {
+                    // Contacts permission is needed because the masked number is saved as a
+                    // contact before the call is placed.
+                    var status = CrossPermissions.Current.RequestPermissionsAsync(Permission.Contacts);
+                    var res = ((await status)[Permission.Contacts]);
+                    if (res != PermissionStatus.Granted)
+                    {
+                        CommonHelper.ShortToast("请先授予通讯录的权限");
+
+                        return;
+
+                    }
+
+                    #region 铃铛拨打方式
+
+                    BaseResponseModel<string> responseData=null;
+
+                    try
+                    {
+                        if (CommonHelper.CheckHasNetwork())
+                        {
+                            //客服中心中的电话为小铃铛 bellType=2
+
+
+                            responseData = await ApiService.InvokeCallCenter(currentItem.Id, phone, "2", Token);
+
+                        }
+                        else
+                        {
+                            CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        await CommonHelper.HandleException(ex);
+                        return;
+                    }
+
+                    if (!responseData.IsSuccess)
+                    {
+                        if (responseData.ErrorCode == "2000")
+                        {
+                            CommonHelper.ShortToast(responseData.Message);
+                            return;
+                        }
+                        if (responseData.ErrorCode == "99999")
+                        {
+                            CommonHelper.ShortToast("登录状态失效，请重新登录");
+
+                            CommonHelper.ClearSessionInfo();
+
+                            return;
+                        }
+                        if (responseData.Message.Contains("出现错误"))
+                        {
+
+                            CommonHelper.ShortToast("系统正忙，请稍后再试");
+
+                            return;
+                        }
+
+                        CommonHelper.ShortToast(responseData.Message);
+                        return;
+                    }
+                    //添加号码
+                    
+                    await DependencyService.Get<IUserContactsService>().AddContact(PersonalData.CompanyName, responseData.Data);
+
+
+                    // Stops a second CallingPage from stacking up if the button is tapped again.
+                    if (this.Navigation.ModalStack.Count == 0 || this.Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
+                    {
+                        await this.Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.Id, "2"), false);
+
+                    }
+                    #endregion
+
+                }
+                else if (s == "2")
+                {
+                    #region 直接手机呼出方式
+
+                    if (Device.RuntimePlatform == "Android")
+                    {
+                        var by = new Acr.UserDialogs.ConfirmConfig
+                        {
+                            Message = $"确定要拨打:{phone}吗?",
+                            OkText = "确定",
+                            CancelText = "取消"
+
+
+                        };
+
+
+                        var resu = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(by);
+
+                        if (resu)
+                        {
+                            // Permission is requested only when it is not already granted. Unknown
+                            // status gives no toast and no call.
+                            var statu = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Phone);
+                            if (statu != PermissionStatus.Granted)
+                            {
+                                statu = (await CrossPermissions.Current.RequestPermissionsAsync(Permission.Phone))[Permission.Phone];
+                            }
+
+                            if (statu == PermissionStatus.Granted)
+                            {
+
+                                DependencyService.Get<IPhoneCallService>().MakeQuickCall(phone);
+                            }
+                            else if (statu != PermissionStatus.Unknown)
+                            {
+                                CommonHelper.ShortToast("请先授予拨打电话的权限");
+                                return;
+                            }
+
+
+                        }
+                    }
+
+                    #region 原生呼叫方式iOS
+                    else
+                    {
+                        // On non-Android platforms the call starts with no confirmation dialog and
+                        // no permission check.
+                        DependencyService.Get<IPhoneCallService>().MakeQuickCall(phone);
+                    }
+                    #endregion
+
+
+
+                    #endregion
+                }
+
+
+
+            };
+            lblphoneImg.GestureRecognizers.Add(tapPhone);
+
+
+            gd.Children.Add(lblCustomerCompanyName, 0, 0); // row =1 col=0， 且 占1行1列
+
+
+
+
+            gd.Children.Add(lblIndustryName, 0, 1); // row =2 col=0， 且 占1行1列
+            
+            gd.Children.Add(lblCustomerPhone, 0, 2); // row =3 col=0， 且 占1行1列
+
+            // The phone icon sits in column 1 and spans all three rows.
+            gd.Children.Add(lblphoneImg, 1, 2, 0, 3);
+
+
+
+            var tapGestureRecognizerDetail = new TapGestureRecognizer();
+            tapGestureRecognizerDetail.Tapped += async (object sender, EventArgs args) =>
+            {
+
+
+                // The whole row grid opens the details page. The tap gesture on the icon sits on
+                // the label and is handled there.
+                CustomerData item = (CustomerData)((Grid)sender).BindingContext;
+                // Stops a double tap from pushing two detail pages.
+                if (this.Navigation.NavigationStack.Count == 0 || this.Navigation.NavigationStack.Last().GetType() != typeof(CustomerDetail))
+                {
+                    await this.Navigation.PushAsync(new CustomerDetail(item));
+
+
+                }
+            };
+            gd.GestureRecognizers.Add(tapGestureRecognizerDetail);
+
+            gd.Margin = new Thickness(10, 0, 10, 0);
+            gd.Padding = new Thickness(0, 10, 0, 10);
+
+            
+            StackLayout sks = new StackLayout();
+            sks.Children.Add(gd);
+            // A one-pixel divider under each row. Spacing 0 keeps it flush against the grid.
+            sks.Children.Add(new BoxView() { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") });
+            sks.Spacing = 0;
+            return sks;
+
+        }
+
+
+    }
+}

@@ -1,0 +1,580 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Acr.UserDialogs;
+using AiForms.Effects;
+using TelmeVia.Effects;
+using TelmeVia.Helpers;
+using TelmeVia.Model;
+using TelmeVia.Services;
+using TelmeVia.ViewModel;
+using TelmeVia.CustomControl;
+
+namespace TelmeVia.SpeedDial
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class CRMPhoneBook : CustomContentPage
+	{
+		/// <summary>
+		/// The initial load runs only on the first OnAppearing. Every return path clears the flag,
+		/// so a failed first load is not retried when the page reappears.
+		/// </summary>
+		bool isFirstTime;
+		CollectionView collectionView;
+		LinkManListViewModel linkManListViewModel;
+		/// <summary>
+		/// Guards the threshold handler against overlapping page loads, because the event can fire
+		/// again while a request is still awaited. Every exit path resets it, including error
+		/// returns, or paging would stop for good.
+		/// </summary>
+		bool isAdding;
+
+        public CRMPhoneBook() : base("CRM通讯录", null)
+        {
+			isFirstTime = true;
+			collectionView = new CollectionView();
+			linkManListViewModel = new LinkManListViewModel(null);
+			var backGestureRecognizer = new TapGestureRecognizer();
+			backGestureRecognizer.Tapped += async (sender, async) =>
+			{
+				// Pops only while this page is on top, so a late tap cannot pop a different page.
+				if (Navigation.NavigationStack.Count != 0 && Navigation.NavigationStack.Last().GetType() == typeof(CRMPhoneBook))
+				{
+					await Navigation.PopAsync();
+				}
+			};
+			backView.GestureRecognizers.Add(backGestureRecognizer);
+			// The user id is read once, when the page is built. Search, refresh and paging all
+			// reuse it, while the first load in OnAppearing reads PersonalData.UserId again.
+			var userId = PersonalData.UserId;
+			BoxView boxView1 = new BoxView()
+			{
+				HeightRequest = 13,
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				Color = Color.FromHex("#D8D8DA")
+			};
+			Grid grid = new Grid()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition
+					{
+						Height = GridLength.Auto
+					},
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition
+					{
+						Width = new GridLength(1,GridUnitType.Auto)
+					},
+					new ColumnDefinition
+					{
+						Width = new GridLength(1,GridUnitType.Star)
+					},
+				}
+			};
+			var searchLabel = new Label
+			{
+				FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
+				Text = "\ue60c",
+				VerticalOptions = LayoutOptions.CenterAndExpand,
+				Margin = new Thickness(10, 0, 0, 0),
+				FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))
+			};
+			var searchEntry = new Entry
+			{
+				Placeholder = "请输入关键字进行搜索",
+				ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
+				HorizontalTextAlignment = TextAlignment.Start,
+				FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Entry)),
+				HeightRequest = 40
+			};
+			searchEntry.Completed += async (sender, args) =>
+			{
+				UserDialogs.Instance.ShowLoading("", MaskType.Black);
+				// A new search restarts paging from the first page and clears the old total before
+				// the request, so stale counts cannot end paging early.
+				pageIndex = 1;
+				Total = 0;
+				var baseListResponseModel = await ApiService.GetLinkMen(userId, searchEntry.Text, Token, PageSize, pageIndex);
+				if (!baseListResponseModel.IsSuccess)
+				{
+					// Error handling order: code "2000" shows the server message, and "99999"
+					// means the login expired, so the session is cleared. A message containing
+					// "出现错误" is replaced by a generic busy notice, and anything else is shown as
+					// sent. Each branch hides the loading mask before returning.
+					if (baseListResponseModel.ErrorCode == "2000")
+					{
+						CommonHelper.ShortToast(baseListResponseModel.Message);
+						UserDialogs.Instance.HideLoading();
+						return;
+					}
+					if (baseListResponseModel.ErrorCode == "99999")
+					{
+
+						CommonHelper.ShortToast("登录状态失效，请重新登录");
+						UserDialogs.Instance.HideLoading();
+						CommonHelper.ClearSessionInfo();
+						return;
+					}
+					if (baseListResponseModel.Message.Contains("出现错误"))
+					{
+						CommonHelper.ShortToast("系统正忙，请稍后再试");
+						UserDialogs.Instance.HideLoading();
+						return;
+					}
+					CommonHelper.ShortToast(baseListResponseModel.Message);
+					UserDialogs.Instance.HideLoading();
+					return;
+				}
+				// A missing total counts as zero, which shows the "无数据" empty view.
+				Total = baseListResponseModel.Total.GetValueOrDefault();
+				if (Total == 0)
+				{
+					collectionView.EmptyView = "无数据";
+				}
+				else
+				{
+					collectionView.EmptyView = null;
+				}
+				// A fresh collection replaces the old one instead of clearing it. Later appends in
+				// the scroll handler then go into this new list.
+				linkManListViewModel.Entries = new ObservableCollection<LinkMan>(baseListResponseModel.Data);
+				collectionView.ItemsSource = linkManListViewModel.Entries;
+				// pageIndex always points at the next page to fetch. After page 1 loads it becomes
+				// 2, and the scroll handler requests page 2.
+				pageIndex++;
+				UserDialogs.Instance.HideLoading();
+			};
+			searchEntry.Effects.Add(new NoUnderlineEffect());
+			AiForms.Effects.Border.SetOn(searchEntry, true);
+			AiForms.Effects.Border.SetWidth(searchEntry, 0);
+			grid.Children.Add(searchLabel, 0, 0);
+			grid.Children.Add(searchEntry, 1, 0);
+			RefreshView refreshView = new RefreshView();
+			collectionView.SelectionMode = SelectionMode.None;
+			// Loading more starts when two unseen items remain, before the user reaches the end of
+			// the list.
+			collectionView.RemainingItemsThreshold = 2;
+			collectionView.RemainingItemsThresholdReached += async (sender, e) =>
+			{
+				if (!isAdding)
+				{
+					isAdding = true;
+					// Appends go into whatever collection ItemsSource currently holds. When
+					// nothing has loaded yet, there is nothing to extend, so no request is made.
+					var models = collectionView.ItemsSource as IList<LinkMan>;
+					if (models == null || models.Count == 0)
+					{
+						isAdding = false;
+						return;
+					}
+					// Stops paging once the loaded rows reach the server's total. For example,
+					// with Total 45 and 45 rows loaded, no further request is sent.
+					if (models.Count >= Total)
+					{
+						isAdding = false;
+						return;
+					}
+					UserDialogs.Instance.ShowLoading("", MaskType.Black);
+					var baseListResponseModel = await ApiService.GetLinkMen(userId, searchEntry.Text, Token, PageSize, pageIndex);
+					if (!baseListResponseModel.IsSuccess)
+					{
+						if (baseListResponseModel.ErrorCode == "2000")
+						{
+							CommonHelper.ShortToast(baseListResponseModel.Message);
+							UserDialogs.Instance.HideLoading();
+							isAdding = false;
+							return;
+						}
+						if (baseListResponseModel.ErrorCode == "99999")
+						{
+
+							CommonHelper.ShortToast("登录状态失效，请重新登录");
+							UserDialogs.Instance.HideLoading();
+							isAdding = false;
+							CommonHelper.ClearSessionInfo();
+							return;
+						}
+						if (baseListResponseModel.Message.Contains("出现错误"))
+						{
+							CommonHelper.ShortToast("系统正忙，请稍后再试");
+							UserDialogs.Instance.HideLoading();
+							isAdding = false;
+							return;
+						}
+						CommonHelper.ShortToast(baseListResponseModel.Message);
+						UserDialogs.Instance.HideLoading();
+						isAdding = false;
+						return;
+					}
+					Total = baseListResponseModel.Total.GetValueOrDefault();
+					if (Total == 0)
+					{
+						collectionView.EmptyView = "无数据";
+					}
+					else
+					{
+						collectionView.EmptyView = null;
+					}
+					foreach (LinkMan item in baseListResponseModel.Data)
+					{
+						models.Add(item);
+					}
+					pageIndex++;
+					isAdding = false;
+					UserDialogs.Instance.HideLoading();
+				}
+			};
+			collectionView.ItemTemplate = new DataTemplate(() =>
+			{
+				var num = Convert.ToDouble(SettingsHelper.ScreenSize) / PageSize;
+				Label lbName = new Label
+				{
+					FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+					FontAttributes = FontAttributes.Bold,
+					VerticalOptions = LayoutOptions.Center,
+				};
+				lbName.SetBinding(Label.TextProperty, "Name");
+				Label lbSex = new Label
+				{
+					FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+					VerticalOptions = LayoutOptions.CenterAndExpand,
+				};
+				lbSex.SetBinding(Label.TextProperty, "SexName");
+				Label lbCompany = new Label
+				{
+					FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+					VerticalOptions = LayoutOptions.CenterAndExpand
+				};
+				lbCompany.SetBinding(Label.TextProperty, "CustomerCompanyName");
+				Label lbCall = new Label
+				{
+					FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) * 2,
+					FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
+					Text = "\ue6a0",
+					VerticalOptions = LayoutOptions.CenterAndExpand,
+					HorizontalOptions = LayoutOptions.EndAndExpand,
+				};
+				TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
+				tapGestureRecognizer.Tapped += async (sender, args) =>
+				{
+					// The tap comes from the call label, whose BindingContext is the row's
+					// LinkMan.
+					var visit = (LinkMan)((Label)sender).BindingContext;
+					var ownerTelephoneNumber = string.Empty;
+					var pseudoOwnerTelephoneNumber = string.Empty;
+					// The mobile number takes priority over the phone number. Only the masked
+					// counterpart is passed on, and when both are empty CallingPage receives an
+					// empty string.
+					if (!string.IsNullOrEmpty(visit.Mobile))
+					{
+						ownerTelephoneNumber = visit.Mobile;
+						pseudoOwnerTelephoneNumber = visit.PseudoMobile;
+					}
+					else if (!string.IsNullOrEmpty(visit.PhoneNumber))
+					{
+						ownerTelephoneNumber = visit.PhoneNumber;
+						pseudoOwnerTelephoneNumber = visit.PseudoPhoneNumber;
+					}
+					// Does not open a second calling page when one is already last on the
+					// navigation stack.
+					if (!(Navigation.NavigationStack.Count == 0 || Navigation.NavigationStack.Last().GetType() != typeof(CallingPage)))
+					{
+						return;
+					}
+					await Navigation.PushModalAsync(new CallingPage(pseudoOwnerTelephoneNumber, visit.CustomerId, "2"), false);
+				};
+				lbCall.GestureRecognizers.Add(tapGestureRecognizer);
+				Grid grid1 = new Grid()
+				{
+					RowDefinitions =
+					{
+						new RowDefinition
+						{
+							Height = new GridLength(1,GridUnitType.Star)
+						},
+						new RowDefinition
+						{
+							Height = new GridLength(1,GridUnitType.Star)
+						},
+						new RowDefinition
+						{
+							Height = new GridLength(1,GridUnitType.Star)
+						},
+					},
+					ColumnDefinitions =
+					{
+						new ColumnDefinition
+						{
+							Width = GridLength.Auto
+						},
+						new ColumnDefinition
+						{
+							Width = new GridLength(1,GridUnitType.Star)
+						},
+					},
+					RowSpacing = 0
+				};
+				grid1.Margin = new Thickness(10, 0, 10, 0);
+				grid1.Children.Add(lbName, 0, 0);
+				grid1.Children.Add(lbSex, 0, 1);
+				grid1.Children.Add(lbCompany, 0, 2);
+				// The call icon spans all three text rows in the right column.
+				grid1.Children.Add(lbCall, 1, 2, 0, 3);
+				grid1.Padding = new Thickness(0, 5, 0, 5);
+				StackLayout stackLayout = new StackLayout()
+				{
+					Children =
+					{
+						grid1,
+						new BoxView()
+						{
+							HeightRequest = 1,
+							HorizontalOptions = LayoutOptions.FillAndExpand,
+							Color = Color.FromHex("#d8d8d8")
+						}
+					}
+				};
+				stackLayout.Spacing = 0;
+				return stackLayout;
+			});
+			refreshView.Content = collectionView;
+			refreshView.Command = new Command(async () =>
+			{
+				pageIndex = 1;
+				Total = 0;
+				var baseListResponseModel = await ApiService.GetLinkMen(userId, searchEntry.Text, Token, PageSize, pageIndex);
+				if (!baseListResponseModel.IsSuccess)
+				{
+					if (baseListResponseModel.ErrorCode == "2000")
+					{
+						CommonHelper.ShortToast(baseListResponseModel.Message);
+						// Each exit must end the refresh, or the pull-to-refresh spinner keeps
+						// spinning.
+						refreshView.IsRefreshing = false;
+						return;
+					}
+					if (baseListResponseModel.ErrorCode == "99999")
+					{
+						CommonHelper.ShortToast("登录状态失效，请重新登录");
+						refreshView.IsRefreshing = false;
+						CommonHelper.ClearSessionInfo();
+						return;
+					}
+					if (baseListResponseModel.Message.Contains("出现错误"))
+					{
+						CommonHelper.ShortToast("系统正忙，请稍后再试");
+						refreshView.IsRefreshing = false;
+						return;
+					}
+					CommonHelper.ShortToast(baseListResponseModel.Message);
+					refreshView.IsRefreshing = false;
+					return;
+				}
+				Total = baseListResponseModel.Total.GetValueOrDefault();
+				if (Total == 0)
+				{
+					collectionView.EmptyView = "无数据";
+				}
+				else
+				{
+					collectionView.EmptyView = null;
+				}
+				linkManListViewModel.Entries = new ObservableCollection<LinkMan>(baseListResponseModel.Data);
+				collectionView.ItemsSource = linkManListViewModel.Entries;
+				pageIndex++;
+				refreshView.IsRefreshing = false;
+			});
+			Content = new StackLayout
+			{
+				Children =
+				{
+					grid,
+					boxView1,
+					refreshView
+				},
+				Spacing = 0
+			};
+			// The XAML declares no child content, so calling this last leaves the Content built
+			// above in place.
+			InitializeComponent();
+		}
+
+		protected override async void OnAppearing()
+		{
+			if (isFirstTime)
+			{
+				UserDialogs.Instance.ShowLoading("", MaskType.Black);
+				// The first load always uses an empty keyword, whatever is in the search box.
+				var baseListResponseModel = await ApiService.GetLinkMen(PersonalData.UserId, string.Empty, Token, PageSize, pageIndex);
+				if (!baseListResponseModel.IsSuccess)
+				{
+					if (baseListResponseModel.ErrorCode == "2000")
+					{
+						CommonHelper.ShortToast(baseListResponseModel.Message);
+						UserDialogs.Instance.HideLoading();
+						isFirstTime = false;
+						return;
+					}
+					if (baseListResponseModel.ErrorCode == "99999")
+					{
+						CommonHelper.ShortToast("登录状态失效，请重新登录");
+						UserDialogs.Instance.HideLoading();
+						CommonHelper.ClearSessionInfo();
+						isFirstTime = false;
+						return;
+					}
+					if (baseListResponseModel.Message.Contains("出现错误"))
+					{
+						CommonHelper.ShortToast("系统正忙，请稍后再试");
+						UserDialogs.Instance.HideLoading();
+						isFirstTime = false;
+						return;
+					}
+					CommonHelper.ShortToast(baseListResponseModel.Message);
+					UserDialogs.Instance.HideLoading();
+					isFirstTime = false;
+					return;
+				}
+				Total = baseListResponseModel.Total.GetValueOrDefault();
+				if (Total == 0)
+				{
+					collectionView.EmptyView = "无数据";
+				}
+				else
+				{
+					collectionView.EmptyView = null;
+				}
+				linkManListViewModel.Entries = new ObservableCollection<LinkMan>(baseListResponseModel.Data);
+				collectionView.ItemsSource = linkManListViewModel.Entries;
+				pageIndex++;
+				UserDialogs.Instance.HideLoading();
+				isFirstTime = false;
+			}
+			base.OnAppearing();
+		}
+
+		private async void OnTapGestureRecognizerTapped(object sender, EventArgs async)
+		{
+			if (Navigation.NavigationStack.Count != 0 && Navigation.NavigationStack.Last().GetType() == typeof(CRMPhoneBook))
+			{
+				await Navigation.PopAsync();
+			}
+		}
+
+		/// <summary>
+		/// Builds the same row layout and call-tap behaviour as the ItemTemplate set in the
+		/// constructor.
+		/// </summary>
+		private object SetItemTemplate()
+		{
+			var num = Convert.ToDouble(SettingsHelper.ScreenSize) / PageSize;
+			Label lbName = new Label
+			{
+				FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+			};
+			lbName.SetBinding(Label.TextProperty, "Name");
+			Label lbSex = new Label
+			{
+				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+				VerticalOptions = LayoutOptions.CenterAndExpand,
+			};
+			lbSex.SetBinding(Label.TextProperty, "SexName");
+			Label lbCompany = new Label
+			{
+				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+				VerticalOptions = LayoutOptions.CenterAndExpand
+			};
+			lbCompany.SetBinding(Label.TextProperty, "CustomerCompanyName");
+			Label lbCall = new Label
+			{
+				FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) * 2,
+				FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
+				Text = "\ue6a0",
+				VerticalOptions = LayoutOptions.CenterAndExpand,
+				HorizontalOptions = LayoutOptions.EndAndExpand,
+			};
+			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
+			tapGestureRecognizer.Tapped += async (sender, args) =>
+			{
+				var visit = (LinkMan)((Label)sender).BindingContext;
+				var ownerTelephoneNumber = string.Empty;
+				var pseudoOwnerTelephoneNumber = string.Empty;
+				if (!string.IsNullOrEmpty(visit.Mobile))
+				{
+					ownerTelephoneNumber = visit.Mobile;
+					pseudoOwnerTelephoneNumber = visit.PseudoMobile;
+				}
+				else if (!string.IsNullOrEmpty(visit.PhoneNumber))
+				{
+					ownerTelephoneNumber = visit.PhoneNumber;
+					pseudoOwnerTelephoneNumber = visit.PseudoPhoneNumber;
+				}
+				if (!(Navigation.NavigationStack.Count == 0 || Navigation.NavigationStack.Last().GetType() != typeof(CallingPage)))
+				{
+					return;
+				}
+				await Navigation.PushModalAsync(new CallingPage(pseudoOwnerTelephoneNumber, visit.CustomerId, "2"), false);
+			};
+			lbCall.GestureRecognizers.Add(tapGestureRecognizer);
+			Grid grid1 = new Grid()
+			{
+				RowDefinitions =
+					{
+						new RowDefinition
+						{
+							Height = new GridLength(1,GridUnitType.Star)
+						},
+						new RowDefinition
+						{
+							Height = new GridLength(1,GridUnitType.Star)
+						},
+						new RowDefinition
+						{
+							Height = new GridLength(1,GridUnitType.Star)
+						},
+					},
+				ColumnDefinitions =
+					{
+						new ColumnDefinition
+						{
+							Width = GridLength.Auto
+						},
+						new ColumnDefinition
+						{
+							Width = new GridLength(1,GridUnitType.Star)
+						},
+					},
+				RowSpacing = 0
+			};
+			grid1.Margin = new Thickness(10, 0, 10, 0);
+			grid1.Children.Add(lbName, 0, 0);
+			grid1.Children.Add(lbSex, 0, 1);
+			grid1.Children.Add(lbCompany, 0, 2);
+			grid1.Children.Add(lbCall, 1, 2, 0, 3);
+			grid1.Padding = new Thickness(0, 5, 0, 5);
+			StackLayout stackLayout = new StackLayout()
+			{
+				Children =
+					{
+						grid1,
+						new BoxView()
+						{
+							HeightRequest = 1,
+							HorizontalOptions = LayoutOptions.FillAndExpand,
+							Color = Color.FromHex("#d8d8d8")
+						}
+					}
+			};
+			stackLayout.Spacing = 0;
+			return stackLayout;
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System.Linq;
+using TelmeVia.Effects;
+using TelmeVia.Droid.Effects;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportEffect(typeof(DroidTextAlignEffect), "TextAlignEffect")]
+namespace TelmeVia.Droid.Effects
+{
+    public class DroidTextAlignEffect : PlatformEffect
+    {
+        protected override void OnAttached()
+        {
+            if (Control != null)
+            {
+                // Reads the matching Forms effect for its AlignType; assumes it is attached,
+                // otherwise pp is null.
+                var pp = (TextAlignEffect)Element.Effects.FirstOrDefault(e => e is TextAlignEffect);
+                if (Control is Android.Widget.EditText)
+                {
+                    var ediv = Control as Android.Widget.EditText;
+
+                    // Only "end" and "center" are handled, compared case-sensitively; any other
+                    // value keeps the default alignment.
+                    if (pp.AlignType == "end")
+                    {
+                        ediv.TextAlignment = (Android.Views.TextAlignment)(Android.Views.TextAlignment.TextEnd);
+                    }
+                    else if (pp.AlignType == "center")
+                    {
+                        ediv.TextAlignment = (Android.Views.TextAlignment)(Android.Views.TextAlignment.Center);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Alignment is not reset on detach.
+        /// </summary>
+        protected override void OnDetached()
+        {
+
+        }
+    }
+}

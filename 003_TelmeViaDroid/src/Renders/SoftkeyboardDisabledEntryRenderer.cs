@@ -1,0 +1,33 @@
+using Android.Content;
+using Android.Views.InputMethods;
+using TelmeVia.Droid.Renders;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportRenderer(typeof(Entry), typeof(SoftkeyboardDisabledEntryRenderer))]
+namespace TelmeVia.Droid.Renders
+{
+    public class SoftkeyboardDisabledEntryRenderer : EntryRenderer
+    {
+        public SoftkeyboardDisabledEntryRenderer (Context context): base(context)
+        {
+
+        }
+      
+        /// <summary>
+        /// Hides the soft keyboard whenever the focus state is about to change, using the control's
+        /// window token.
+        /// </summary>
+        private void OnPropertyChanging(object sender, PropertyChangingEventArgs propertyChangingEventArgs)
+        {
+            if (propertyChangingEventArgs.PropertyName == VisualElement.IsFocusedProperty.PropertyName)
+            {
+               
+                var inputMethodManager =
+                (InputMethodManager)Context.GetSystemService(Context.InputMethodService);
+
+                inputMethodManager.HideSoftInputFromWindow(Control.WindowToken, 0);
+            }
+        }
+    }
+}
