@@ -10,7 +10,7 @@ using TelmeVia.Statistics;
 namespace TelmeVia
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MainPage : TabbedPage
+    public partial class MainPage : Xamarin.Forms.TabbedPage
     {
         public MainPage()
         {
@@ -79,7 +79,7 @@ namespace TelmeVia
             SetBarTitle(this, CurrentPage.Title);            
         }
         //根据当前page设置标题
-        private void SetBarTitle(TabbedPage page, string title)
+        private void SetBarTitle(Xamarin.Forms.TabbedPage page, string title)
         {
             Label label_left = new Label
             {

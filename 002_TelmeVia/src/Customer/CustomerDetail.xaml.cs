@@ -4,6 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Plugin.Permissions;
 using Xamarin.Essentials;
 using Xam.Plugin.TabView;
@@ -15,7 +16,6 @@ using TelmeVia.Services;
 using TelmeVia.Helpers;
 using TelmeVia.ViewModel;
 using TelmeVia.Converter;
-using TelmeVia.Resx;
 
 using Acr.UserDialogs;
 
@@ -37,6 +37,71 @@ namespace TelmeVia.Customer
         Boolean isFirstTime;
 
         CollectionView linkCollectionView, trackCollectionView, followupCollectionView;
+        RefreshView refreshView, followupRefreshView, trackRefreshView;
+        Label companyLable;
+
+        /// <summary>
+        /// One customer: its name with an edit glyph above three tabs, contacts (0), follow-ups (1)
+        /// and tracks (2); the add glyph adds to the tab shown.
+        /// </summary>
+        public CustomerDetail(CustomerData customerData)
+            : base("客户详情", new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = Utilities.Enum.IconfontEnum.Add })
+        {
+            CustomerData = customerData;
+            isFirstTime = true;
+            CustomerDetailViewModel = new CustomerDetailViewModel(null);
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += BackButton_Clicked;
+            backView.GestureRecognizers.Add(backTap);
+            var addTap = new TapGestureRecognizer();
+            addTap.Tapped += ToolbarEdit_Clicked;
+            extraView.GestureRecognizers.Add(addTap);
+
+            companyLable = new Label { Text = CustomerData.CustomerCompanyName, FontSize = 18, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.StartAndExpand };
+            var editLabel = new Label
+            {
+                FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
+                Text = Utilities.Enum.IconfontEnum.Edit,
+                FontSize = 25,
+                VerticalOptions = LayoutOptions.Center,
+                TextColor = Color.FromHex("#5BB3F2")
+            };
+            var editTap = new TapGestureRecognizer();
+            editTap.Tapped += ToolbarRight_Clicked;
+            editLabel.GestureRecognizers.Add(editTap);
+
+            linkCollectionView = new CollectionView { SelectionMode = SelectionMode.None, ItemTemplate = new DataTemplate(CreateLinkManTemplate) };
+            followupCollectionView = new CollectionView { SelectionMode = SelectionMode.None, ItemTemplate = new DataTemplate(CreateFollowupTemplate) };
+            trackCollectionView = new CollectionView { SelectionMode = SelectionMode.None, ItemTemplate = new DataTemplate(CreateTrackTemplate) };
+            refreshView = new RefreshView { Content = linkCollectionView, Command = new Command(RefreshContacts) };
+            followupRefreshView = new RefreshView { Content = followupCollectionView, Command = new Command(RefreshFollowups) };
+            trackRefreshView = new RefreshView { Content = trackCollectionView, Command = new Command(RefreshTracks) };
+            tabViewControl = new TabViewControl
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                ItemSource =
+                {
+                    new TabItem("联系人", refreshView),
+                    new TabItem("跟进记录", followupRefreshView),
+                    new TabItem("跟踪", trackRefreshView)
+                }
+            };
+            tabViewControl.PositionChanged += TabViewControl_PositionChanged;
+            Content = new StackLayout
+            {
+                Spacing = 0,
+                Children =
+                {
+                    new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(10), Children = { companyLable, editLabel } },
+                    new BoxView { HeightRequest = 1, Color = Color.FromHex("#d8d8d8") },
+                    tabViewControl
+                }
+            };
+            MessagingCenter.Subscribe<LinkManEdit>(this, "LinkMan", LinkManUpdateHandler);
+            MessagingCenter.Subscribe<CustomerEdit, string>(this, "CustomerEdit", CustomerEditUpdateHandler);
+            MessagingCenter.Subscribe<FollowupEdit>(this, "FollowupEdit", FollowupUpdateHandler);
+            InitializeComponent();
+        }
 
         /// <summary>
         /// Loads the customer detail only on the first appearance. Every exit path clears
@@ -569,7 +634,7 @@ namespace TelmeVia.Customer
         /// The extra view is shown only on tabs 0 and 1, the tabs that have an add action. Tab 2
         /// hides and disables it. Tab 3 leaves it in whatever state the previous tab set.
         /// </summary>
-        private void TabViewControl_PositionChanged(object sender, PositionChangedEventArgs e)
+        private void TabViewControl_PositionChanged(object sender, Xam.Plugin.TabView.PositionChangedEventArgs e)
         {
             switch (e.NewPosition)
             {

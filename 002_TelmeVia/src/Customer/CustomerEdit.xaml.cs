@@ -28,6 +28,37 @@ namespace TelmeVia.Customer
         
         private Picker IndustryPicker;
         private Picker tagsPicker;
+
+        /// <summary>
+        /// Adds a customer when given a new CustomerData (no Id), else edits the one given.
+        /// </summary>
+        public CustomerEdit(CustomerData customerData) : base(customerData.Id.HasValue ? "编辑客户" : "新增客户", new Label { Text = "保存" })
+        {
+            CustomerData = customerData;
+            customerViewModel = new CustomerViewModel(customerData);
+            BindingContext = customerViewModel.Entry;
+            isFirstTime = true;
+            picker = new Picker { Title = "请选择客户来源", HorizontalOptions = LayoutOptions.FillAndExpand };
+            IndustryPicker = new Picker { Title = "请选择行业", HorizontalOptions = LayoutOptions.FillAndExpand };
+            tagsPicker = new Picker { Title = "请选择客户状态", HorizontalOptions = LayoutOptions.FillAndExpand };
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += BackClicked;
+            backView.GestureRecognizers.Add(backTap);
+            var saveTap = new TapGestureRecognizer();
+            saveTap.Tapped += Save_OnClicked;
+            extraView.GestureRecognizers.Add(saveTap);
+            Content = CombineControlService.GenerateForm(
+                CombineControlService.GenerateEntryCell("客户名称", "CustomerCompanyName", "请输入客户名称"),
+                CombineControlService.GenerateEntryCell("联系人", "LinkManName", "请输入联系人"),
+                CombineControlService.GenerateEntryCell("手机", "ConMobile", "请输入手机号"),
+                CombineControlService.GenerateEntryCell("电话", "ConPhoneNumber", "请输入电话"),
+                CombineControlService.GenerateEntryCell("微信", "ConWxNumber", "请输入微信号"),
+                CombineControlService.GenerateEntryCell("地址", "Address", "请输入地址"),
+                GeneratePicerCell("客户来源", picker),
+                GeneratePicerCell("行业", IndustryPicker),
+                GeneratePicerCell("客户状态", tagsPicker));
+            InitializeComponent();
+        }
         
         
     

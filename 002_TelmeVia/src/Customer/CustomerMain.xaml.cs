@@ -109,7 +109,7 @@ namespace TelmeVia.Customer
                     VerticalTextAlignment = TextAlignment.Center
                 };
 
-                Count.SetBinding(Label.TextProperty, new Binding("Count",converter:new CustomerCountConverter(), source:"CustomerMain"));
+                Count.SetBinding(Label.TextProperty, new Binding("Count",converter:new CustomerCountConverter()));
 
 
                 messageView.Children.Add(Title);

@@ -31,6 +31,41 @@ namespace TelmeVia.Customer
         Picker provincePicker;
         Picker cityPicker;
 
+        /// <summary>
+        /// Edits one resource of a task; isDialed tells which of the task's lists it came from.
+        /// </summary>
+        public CustomerResourceEdit(CustomerResourceData item, bool isDialed) : base("编辑资源", new Label { Text = "保存" })
+        {
+            customerResourceData = item;
+            this.isDialed = isDialed;
+            customerResViewModel = new CustomerResViewModel(item);
+            BindingContext = customerResViewModel.Entry;
+            isFirstTime = true;
+            customerCatPicker = new Picker { Title = "请选择客户类别", HorizontalOptions = LayoutOptions.FillAndExpand };
+            industryCatPicker = new Picker { Title = "请选择行业类别", HorizontalOptions = LayoutOptions.FillAndExpand };
+            provincePicker = new Picker { Title = "请选择省份", HorizontalOptions = LayoutOptions.FillAndExpand };
+            cityPicker = new Picker { Title = "请选择城市", HorizontalOptions = LayoutOptions.FillAndExpand };
+            provincePicker.SelectedIndexChanged += ProvincePicker_SelectedIndexChanged;
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += Return;
+            backView.GestureRecognizers.Add(backTap);
+            var saveTap = new TapGestureRecognizer();
+            saveTap.Tapped += Save_Button_Clicked;
+            extraView.GestureRecognizers.Add(saveTap);
+            Content = CombineControlService.GenerateForm(
+                CombineControlService.GenerateEntryCell("公司名称", "CompanyName", "请输入公司名称"),
+                CombineControlService.GenerateEntryCell("联系人", "ContractName", "请输入联系人"),
+                CombineControlService.GenerateEntryCell("电话A", "ContractPhoneA", "请输入电话号码A", item.HasEditPhoneRight),
+                CombineControlService.GenerateEntryCell("电话B", "ContractPhoneB", "请输入电话号码B", item.HasEditPhoneRight),
+                GeneratePicerCell("客户类别", customerCatPicker),
+                GeneratePicerCell("行业类别", industryCatPicker),
+                GeneratePicerCell("省份", provincePicker),
+                GeneratePicerCell("城市", cityPicker),
+                CombineControlService.GenerateEntryCell("地址", "CustomerAddress", "请输入地址"),
+                CombineControlService.GenerateEntryCell("备注", "Remark", "请输入备注"));
+            InitializeComponent();
+        }
+
         protected override async void OnAppearing()
         {
             // Initial data is loaded once. Every exit path clears isFirstTime, including the

@@ -23,6 +23,30 @@ namespace TelmeVia.Customer
         /// Holds the time the last save attempt finished. Taps within one second of it are ignored.
         /// </summary>
         private DateTime? lastClickTime;
+        private FollowupViewModel followupViewModel;
+        private Picker picker;
+
+        /// <summary>
+        /// Adds a sale chance (a follow-up with its stage) to the customer the follow-up names.
+        /// </summary>
+        public FollowupEdit(CustomerFollowup customerFollowup) : base("新增销售机会", new Label { Text = "保存" })
+        {
+            followupViewModel = new FollowupViewModel(customerFollowup);
+            BindingContext = followupViewModel.Entry;
+            isFirstTime = true;
+            picker = new Picker { Title = "请选择阶段类型", HorizontalOptions = LayoutOptions.FillAndExpand };
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += OnBackClicked;
+            backView.GestureRecognizers.Add(backTap);
+            var saveTap = new TapGestureRecognizer();
+            saveTap.Tapped += OnNextButtonClicked;
+            extraView.GestureRecognizers.Add(saveTap);
+            Content = CombineControlService.GenerateForm(
+                CombineControlService.GenerateEntryCell("机会主题", "Title", "请输入机会主题"),
+                CombineControlService.GeneratePicerCell("阶段", picker),
+                CombineControlService.GenerateEntryCell("内容", "FollowupContent", "请输入内容"));
+            InitializeComponent();
+        }
         protected override async void OnAppearing()
         {
             if (isFirstTime)

@@ -5,6 +5,7 @@ using TelmeVia.CustomControl;
 using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -17,6 +18,36 @@ namespace TelmeVia.Customer
         /// Holds the time the last save attempt finished. Taps within one second of it are ignored.
         /// </summary>
         private DateTime? lastClickTime;
+        private LinkMan linkMan;
+        private LinkManViewModel linkManViewModel;
+
+        /// <summary>
+        /// Adds a contact when given one with no Id, else edits the one given.
+        /// </summary>
+        public LinkManEdit(LinkMan linkMan) : base(linkMan.Id.HasValue ? "编辑联系人" : "新增联系人", new Label { Text = "保存" })
+        {
+            this.linkMan = linkMan;
+            linkManViewModel = new LinkManViewModel(linkMan);
+            BindingContext = linkManViewModel.Entry;
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += OnBackClicked;
+            backView.GestureRecognizers.Add(backTap);
+            var saveTap = new TapGestureRecognizer();
+            saveTap.Tapped += OnNextButtonClicked;
+            extraView.GestureRecognizers.Add(saveTap);
+            var sexPicker = new Picker { ItemsSource = new[] { "女士", "先生" }, SelectedIndex = linkMan.Sex ? 1 : 0, HorizontalOptions = LayoutOptions.FillAndExpand };
+            sexPicker.SelectedIndexChanged += (sender, args) => linkMan.Sex = sexPicker.SelectedIndex == 1;
+            Content = CombineControlService.GenerateForm(
+                CombineControlService.GenerateEntryCell("姓名", "Name", "请输入姓名"),
+                CombineControlService.GeneratePicerCell("性别", sexPicker),
+                CombineControlService.GenerateEntryCell("手机", "Mobile", "请输入手机号"),
+                CombineControlService.GenerateEntryCell("电话", "PhoneNumber", "请输入电话"),
+                CombineControlService.GenerateEntryCell("微信", "WxNumber", "请输入微信号"),
+                CombineControlService.GenerateEntryCell("邮箱", "Email", "请输入邮箱"),
+                CombineControlService.GenerateEntryCell("QQ", "QQ", "请输入QQ号"));
+            InitializeComponent();
+        }
+
         private async void OnBackClicked(object sender, EventArgs e)
         {
             // Pops only while this page is still on top, so repeated taps don't pop the page

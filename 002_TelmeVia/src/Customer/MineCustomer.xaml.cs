@@ -1,10 +1,11 @@
 using Acr.UserDialogs;
 using TelmeVia.CustomControl;
 using TelmeVia.Helpers;
-using TelmeVia.Manager;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Effects;
 using TelmeVia.Utilities;
+using TelmeVia.Utilities.Enum;
 using TelmeVia.ViewModel;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -33,6 +34,61 @@ namespace TelmeVia.Customer
         private long belongToUserId=0;
 
         private bool isAdding;
+
+        /// <summary>
+        /// The customers of the signed-in user (no id, or 0), or of the subordinate whose id is given.
+        /// </summary>
+        public MineCustomer(long? userId = null)
+            : base(userId.GetValueOrDefault() == 0 ? ListItemTitleEnum.MineCustomer : ListItemTitleEnum.SubordinateCustomer,
+                   new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = IconfontEnum.Add })
+        {
+            belongToUserId = userId.GetValueOrDefault();
+            customerListViewModel = new CustomerListViewModel(null);
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += contactBack;
+            backView.GestureRecognizers.Add(backTap);
+            var addTap = new TapGestureRecognizer();
+            addTap.Tapped += contactAdd;
+            extraView.GestureRecognizers.Add(addTap);
+
+            searchEntry = new Entry
+            {
+                Placeholder = "请输入关键字进行搜索",
+                ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Entry)),
+                HeightRequest = 40,
+                Effects = { new NoUnderlineEffect() }
+            };
+            searchEntry.Completed += SearchButton_Clicked;
+            collectionView = new CollectionView
+            {
+                SelectionMode = SelectionMode.None,
+                RemainingItemsThreshold = 2,
+                ItemTemplate = new DataTemplate(UIBarcodeView)
+            };
+            collectionView.RemainingItemsThresholdReached += LoadMoreCustomers;
+            refreshView = new RefreshView { Content = collectionView, Command = new Command(RefreshCustomers) };
+            Content = new StackLayout
+            {
+                Spacing = 0,
+                Children =
+                {
+                    new StackLayout
+                    {
+                        Orientation = StackOrientation.Horizontal,
+                        Children =
+                        {
+                            new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = IconfontEnum.Search, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(10, 0, 0, 0) },
+                            searchEntry
+                        }
+                    },
+                    new BoxView { HeightRequest = 13, Color = Color.FromHex("#D8D8DA") },
+                    refreshView
+                }
+            };
+            MessagingCenter.Subscribe<CustomerEdit>(this, "CustomerAdd", OnCustomerAdded);
+            InitializeComponent();
+        }
 
 
         /// <summary>

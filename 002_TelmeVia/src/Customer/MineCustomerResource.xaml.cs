@@ -39,12 +39,20 @@ namespace TelmeVia.Customer
 
         CustomerResListViewModel dialedCustomerResListViewModel;
         CustomerResListViewModel customerResListViewModel;
-        SearchModel searchModel;
-        SearchModel dialedSearchModel;
+        SearchModel searchModel = new SearchModel();
+        SearchModel dialedSearchModel = new SearchModel();
 
-        public MineCustomerResource()
+        public MineCustomerResource(long? taskId)
+            : base("客户资源", new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = Utilities.Enum.IconfontEnum.Search })
         {
+            TaskId = taskId;
             InitializeComponent();
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += OnTitleBarTapped;
+            backView.GestureRecognizers.Add(backTap);
+            var searchTap = new TapGestureRecognizer();
+            searchTap.Tapped += OnSearchTapped;
+            extraView.GestureRecognizers.Add(searchTap);
             this.tabViewControl.PositionChanged += TabViewControl_PositionChanged;
 
             var tabHostView = new TabHostView();
@@ -58,6 +66,7 @@ namespace TelmeVia.Customer
                 IsGrouped = false,
                 ItemTemplate = new DataTemplate(CreateTemplate),
                 SelectionMode = SelectionMode.None,
+                RemainingItemsThreshold = 2,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Margin = new Thickness(0, 0, 0, 0),
@@ -260,6 +269,7 @@ namespace TelmeVia.Customer
                 IsGrouped = false,
                 ItemTemplate = new DataTemplate(CreateDialedTemplate),
                 SelectionMode = SelectionMode.None,
+                RemainingItemsThreshold = 2,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Margin = new Thickness(0, 0, 0, 0),
@@ -271,6 +281,8 @@ namespace TelmeVia.Customer
                 RefreshColor = Color.White,
                 Content = dialedCollectionView
             };
+            tabViewControl.ItemSource[0].Content = refreshView;
+            tabViewControl.ItemSource[1].Content = refreshView1;
             //下拉刷新
             refreshView1.Refreshing += async (s, a) =>
             {
@@ -430,8 +442,8 @@ namespace TelmeVia.Customer
                 }
             };
 
-            dialedCustomerResListViewModel = new CustomerResListViewModel();
-            customerResListViewModel = new CustomerResListViewModel();
+            dialedCustomerResListViewModel = new CustomerResListViewModel(null);
+            customerResListViewModel = new CustomerResListViewModel(null);
 
             // Search results for the not-yet-called tab come in through this message; the
             // subscription is released when leaving the page.
@@ -1006,16 +1018,16 @@ namespace TelmeVia.Customer
             if (isDialed)
             {
                 subTitle.Text = "上次拨打";
-                subValue.SetBinding(Label.TextProperty, "LastDialedTime",
+                subValue.SetBinding(Label.TextProperty, new Binding("LastDialedTime",
                                     converter: new TimeConverter(),
-                                    converterParameter: "date");
+                                    converterParameter: "date"));
             }
             else
             {
                 subTitle.Text = "分配时间";
-                subValue.SetBinding(Label.TextProperty, "SubTime",
+                subValue.SetBinding(Label.TextProperty, new Binding("SubTime",
                                     converter: new TimeConverter(),
-                                    converterParameter: "date");
+                                    converterParameter: "date"));
             }
 
             var ownLabel = new Label

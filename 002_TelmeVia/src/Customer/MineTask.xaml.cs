@@ -15,7 +15,7 @@ namespace TelmeVia.Customer
         /// </summary>
         bool isFirstTime = true;
         CollectionView collectionView = new CollectionView();
-        ViewModel.TaskDataListViewModel TaskDataListViewModel = new ViewModel.TaskDataListViewModel();
+        ViewModel.TaskDataListViewModel TaskDataListViewModel = new ViewModel.TaskDataListViewModel(null);
         /// <summary>
         /// Set while a next-page request is in flight, so repeated RemainingItemsThresholdReached
         /// events during the same scroll do not fetch one page twice; every exit path of that

@@ -43,7 +43,7 @@ namespace TelmeVia.Customer
             });
 
 
-            CustomerCountListViewModel = new CustomerCountListViewModel();
+            CustomerCountListViewModel = new CustomerCountListViewModel(null);
             long userId = PersonalData.UserId;
             var searchEntry = new Entry()
             {

@@ -3,10 +3,6 @@ using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
 using Xamarin;
-using TelmeVia.UI;
-using TelmeVia.Views;
-using TelmeVia.Views.Mine;
-using TelmeVia.Views.Talk;
 
 namespace TelmeVia.ListViewTemplate
 {

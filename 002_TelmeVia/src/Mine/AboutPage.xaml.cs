@@ -6,6 +6,7 @@ using TelmeVia.Services;
 using Acr.UserDialogs;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

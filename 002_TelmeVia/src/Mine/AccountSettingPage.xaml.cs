@@ -136,7 +136,7 @@ namespace TelmeVia.Mine
             {
                 // The label update is routed to the main thread because UI elements must only be
                 // changed there.
-                await Task.Run(() => Device.BeginInvokeOnMainThread((() => { mobileLabel.Text = PersonalData.MobilePhone; })));
+                await Task.Run(() => Device.BeginInvokeOnMainThread((() => { PersonalData = Newtonsoft.Json.JsonConvert.DeserializeObject<PersonalData>(Helpers.SettingsHelper.PersonalData); mobileLabel.Text = PersonalData.MobilePhone; })));
             });
 
             rootStack.Children.Add(number);

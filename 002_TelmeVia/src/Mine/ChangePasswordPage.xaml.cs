@@ -205,7 +205,7 @@ namespace TelmeVia.Mine
             };
             #endregion
 
-            Page page = new ContentPage
+            ContentPage wrapper = new ContentPage
             {
                 Title=Title,
                 Content = new ScrollView
@@ -228,7 +228,7 @@ namespace TelmeVia.Mine
 
             #endregion
             // Only the wrapper's content is used. The wrapper page itself is never shown.
-            Content = page.Content;
+            Content = wrapper.Content;
 
             InitializeComponent();
         }

@@ -22,6 +22,27 @@ namespace TelmeVia.Mine
 		/// either finishing is ignored; null lets the first tap through.
 		/// </summary>
 		private DateTime? lastClickTime;
+
+		public PersonalDataPage() : base("个人资料")
+		{
+			BindingContext = new ViewModel.PersonDataViewModel(PersonalData).Entry;
+			var backTap = new TapGestureRecognizer();
+			backTap.Tapped += NavigationBack_Tapped;
+			backView.GestureRecognizers.Add(backTap);
+			var updateButton = new Button { Text = "保存", TextColor = Color.White, BackgroundColor = Color.FromHex("#0099FF"), Margin = new Thickness(15, 20, 15, 0) };
+			updateButton.Clicked += UpDateBtnClicked;
+			var loginOutButton = new Button { Text = "退出登录", TextColor = Color.White, BackgroundColor = Color.FromHex("#FF6666"), Margin = new Thickness(15, 10, 15, 0) };
+			loginOutButton.Clicked += LoginOutBtn_Clicked;
+			Content = CombineControlService.GenerateForm(
+				CombineControlService.GenerateEntryCell("账号", "UserName", "", false),
+				CombineControlService.GenerateEntryCell("公司", "CompanyName", "", false),
+				CombineControlService.GenerateEntryCell("昵称", "NickName", "请输入昵称"),
+				CombineControlService.GenerateEntryCell("邮箱", "Email", "请输入邮箱"),
+				CombineControlService.GenerateEntryCell("手机", "MobilePhone", "请输入手机号"),
+				updateButton,
+				loginOutButton);
+			InitializeComponent();
+		}
 		private async void UpDateBtnClicked(object sender, EventArgs args)
 		{
 			if (lastClickTime != null)

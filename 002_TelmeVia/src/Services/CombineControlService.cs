@@ -80,6 +80,19 @@ namespace TelmeVia.Services
             sl.Children.Add(entry);
             return sl;
         }
+        /// <summary>
+        /// A scrolling form of the rows given, a horizontal divider under each.
+        /// </summary>
+        public static ScrollView GenerateForm(params View[] rows)
+        {
+            var form = new StackLayout() { Spacing = 0 };
+            foreach (var row in rows)
+            {
+                form.Children.Add(row);
+                form.Children.Add(GenerateSplitor("horizontal"));
+            }
+            return new ScrollView() { Content = form };
+        }
         public static BoxView GenerateSplitor(string orientation)
         {
             // Any string other than "horizontal", including null, gives a vertical 1-unit line.

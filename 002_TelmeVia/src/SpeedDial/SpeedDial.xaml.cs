@@ -9,6 +9,7 @@ using TelmeVia.Helpers;
 using TelmeVia.Mine;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
@@ -66,6 +67,28 @@ namespace TelmeVia.SpeedDial
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                         Glyph = "\ue60f",
                         Color = Color.FromHex("#EE7F50")
+                    }
+                },
+                new ListItem()
+                {
+                    Title = ListItemTitleEnum.CRMPhoneBook,
+                    FontImageSource = new FontImageSource()
+                    {
+                        Size = 50,
+                        FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
+                        Glyph = IconfontEnum.PhoneBook,
+                        Color = Color.FromHex("#5BB3F2")
+                    }
+                },
+                new ListItem()
+                {
+                    Title = ListItemTitleEnum.MobilePhoneBook,
+                    FontImageSource = new FontImageSource()
+                    {
+                        Size = 50,
+                        FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
+                        Glyph = IconfontEnum.PhoneBook,
+                        Color = Color.FromHex("#A7E6B7")
                     }
                 }
             };
@@ -150,7 +173,7 @@ namespace TelmeVia.SpeedDial
                     if (temp.Title == "企业通讯录")
                     {
                         // Push only when the target page is not already on top, so quick repeated
-                        // taps do not stack duplicates. The same rule applies to the other two
+                        // taps do not stack duplicates. The same rule applies to the other
                         // shortcuts.
                         if (Navigation.NavigationStack.Count == 0 ||
                             Navigation.NavigationStack.Last().GetType() != typeof(CustomerMain))
@@ -172,6 +195,29 @@ namespace TelmeVia.SpeedDial
                             Navigation.NavigationStack.Last().GetType() != typeof(CallRecordPage))
                         {
                             await Navigation.PushAsync(new CallRecordPage());
+                        }
+                    }
+                    else if (temp.Title == ListItemTitleEnum.CRMPhoneBook)
+                    {
+                        if (Navigation.NavigationStack.Count == 0 ||
+                            Navigation.NavigationStack.Last().GetType() != typeof(CRMPhoneBook))
+                        {
+                            await Navigation.PushAsync(new CRMPhoneBook());
+                        }
+                    }
+                    else if (temp.Title == ListItemTitleEnum.MobilePhoneBook)
+                    {
+                        var permissionResults = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Contacts);
+                        if (permissionResults[Permission.Contacts] != PermissionStatus.Granted)
+                        {
+                            CommonHelper.ShortToast("请先授予通讯录的权限");
+                            return;
+                        }
+                        var contacts = await DependencyService.Get<IUserContactsService>().GetAllContacts();
+                        if (Navigation.NavigationStack.Count == 0 ||
+                            Navigation.NavigationStack.Last().GetType() != typeof(MobilePhoneBook))
+                        {
+                            await Navigation.PushAsync(new MobilePhoneBook(new System.Collections.ObjectModel.ObservableCollection<PhoneBook>(contacts)));
                         }
                     }
                 };
