@@ -27,7 +27,7 @@ public static class SignalR
             ProtocolVersion = ctx.Request.Query["clientProtocol"].FirstOrDefault() ?? "1.5",
             TransportConnectTimeout = 5.0,
             LongPollDelay = 0.0,
-        }));
+        }, ServerApp.Json));
         app.MapGet("signalr/connect", async (HttpContext ctx) =>
         {
             var token = ctx.Request.Query["connectionToken"].ToString();
@@ -50,8 +50,8 @@ public static class SignalR
             }
             connections.TryRemove(token, out _);
         });
-        app.MapGet("signalr/start", () => Results.Json(new { Response = "started" }));
-        app.MapGet("signalr/ping", () => Results.Json(new { Response = "pong" }));
+        app.MapGet("signalr/start", () => Results.Json(new { Response = "started" }, ServerApp.Json));
+        app.MapGet("signalr/ping", () => Results.Json(new { Response = "pong" }, ServerApp.Json));
         app.MapPost("signalr/abort", (HttpContext ctx) =>
         {
             if (connections.TryRemove(ctx.Request.Query["connectionToken"].ToString(), out var channel))
@@ -62,7 +62,9 @@ public static class SignalR
         });
         app.MapPost("signalr/send", async (HttpContext ctx) =>
         {
-            var form = await ctx.Request.ReadFormAsync();
+            // The client posts "data=<invocation>" form-encoded, but without a Content-Type.
+            using var reader = new StreamReader(ctx.Request.Body);
+            var form = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(await reader.ReadToEndAsync());
             using var invocation = JsonDocument.Parse(form["data"].ToString());
             var root = invocation.RootElement;
             var id = root.GetProperty("I").ToString();
@@ -79,7 +81,7 @@ public static class SignalR
                     channel.Writer.TryWrite(message);
                 }
             }
-            return Results.Json(new { I = id });
+            return Results.Json(new { I = id }, ServerApp.Json);
         });
     }
 }

@@ -72,14 +72,14 @@ public sealed class AppHost
     }
 
     /// <summary>
-    /// Carries out one typed action (or answers the open dialog), waits until the app is idle and
-    /// returns the screen.
+    /// Carries out one typed action (or answers the open dialog with it; "show" only shows), waits
+    /// until the app is idle and returns the screen.
     /// </summary>
     public string Do(string line)
     {
         line = line.Trim();
         string reply = null;
-        if (dialog != null)
+        if (dialog != null && line != "show")
         {
             ui.Invoke(() => Answer(line));
         }
@@ -146,7 +146,7 @@ public sealed class AppHost
         switch (verb)
         {
             case "tap":
-                if (element is Button button)
+                if (element is Button button && button.IsEnabled)
                 {
                     ((IButtonController)button).SendClicked();
                     return null;
@@ -155,6 +155,10 @@ public sealed class AppHost
                 {
                     if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
                     {
+                        if (!view.IsEnabled)
+                        {
+                            return "(disabled)";
+                        }
                         tap.SendTapped(view);
                         return null;
                     }

@@ -64,12 +64,14 @@ namespace TelmeVia.Tests
         }
 
         /// <summary>
-        /// Starts the app as a phone on which the user logged in before: the session is saved.
+        /// Starts the app as a phone on which the user logged in before (as LoginPage does it): the
+        /// session is saved and the server knows this phone.
         /// </summary>
         public static AppHost StartAs(string userName, out string screen, string callSetting = "1")
         {
             Reset();
             var login = ApiService.Login(Server.Data.Company.LoginName, userName, Server.Data.Users.First(u => u.UserName == userName).Password, "1").GetAwaiter().GetResult();
+            ApiService.UpdateDeviceId(login.Data, "test-phone", login.Data.Token).GetAwaiter().GetResult();
             SettingsHelper.PersonalData = JsonConvert.SerializeObject(login.Data);
             SettingsHelper.Token = login.Data.Token;
             SettingsHelper.CallSetting = callSetting;
