@@ -1,9 +1,12 @@
 // Stand-in for the Plugin.Permissions package (not served by any registry here): the members the app calls.
 // A request asks the user through Page.DisplayAlert on the current main page; each answer is remembered
-// for the rest of the run, as the phone remembers a granted or refused permission.
+// with the phone's settings (Plugin.Settings), as the phone remembers a granted or refused permission
+// until the app is installed anew.
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Permissions.Abstractions;
+using Plugin.Settings;
 using Xamarin.Forms;
 
 namespace Plugin.Permissions.Abstractions
@@ -47,11 +50,12 @@ namespace Plugin.Permissions
             { Permission.Photos, "相册" }, { Permission.Storage, "存储" }
         };
 
-        readonly Dictionary<Permission, PermissionStatus> answers = new Dictionary<Permission, PermissionStatus>();
+        static PermissionStatus? Answer(Permission permission) =>
+            Enum.TryParse<PermissionStatus>(CrossSettings.Current.GetValueOrDefault("Permission." + permission, ""), out var status) ? status : (PermissionStatus?)null;
 
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
-            return Task.FromResult(answers.TryGetValue(permission, out var status) ? status : PermissionStatus.Denied);
+            return Task.FromResult(Answer(permission) ?? PermissionStatus.Denied);
         }
 
         public async Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
@@ -59,12 +63,14 @@ namespace Plugin.Permissions
             var result = new Dictionary<Permission, PermissionStatus>();
             foreach (var permission in permissions)
             {
-                if (!answers.TryGetValue(permission, out var status))
+                var status = Answer(permission);
+                if (status == null)
                 {
                     var allowed = await Application.Current.MainPage.DisplayAlert("权限", "允许访问" + Names[permission] + "?", "允许", "拒绝");
-                    answers[permission] = status = allowed ? PermissionStatus.Granted : PermissionStatus.Denied;
+                    status = allowed ? PermissionStatus.Granted : PermissionStatus.Denied;
+                    CrossSettings.Current.AddOrUpdateValue("Permission." + permission, status.ToString());
                 }
-                result[permission] = status;
+                result[permission] = status.Value;
             }
             return result;
         }

@@ -253,13 +253,18 @@ public sealed class AppHost
     }
 
     /// <summary>
-    /// The element with that number in the last listing, or the one whose text is exactly that.
+    /// The element with that number in the last listing, or the one whose text is exactly that
+    /// ("quoted" when the text is a number).
     /// </summary>
     public Element Find(string target)
     {
         if (int.TryParse(target, out var number) && number >= 1 && number <= elements.Count)
         {
             return elements[number - 1].Element;
+        }
+        if (target.Length > 1 && target.StartsWith('"') && target.EndsWith('"'))
+        {
+            target = target[1..^1];
         }
         var matches = elements.Where(e => Texts(e.Element).Contains(target)).Select(e => e.Element).ToList();
         if (matches.Count > 1)

@@ -93,6 +93,13 @@ namespace TelmeVia.Tests
             return screen;
         }
 
+        /// <summary>
+        /// The number of the first element (after skipping some) that the listing shows as that text.
+        /// </summary>
+        public static string Number(string screen, string text, int skip = 0) =>
+            screen.Split('\n').Select(l => l.Trim()).Where(l => l.EndsWith(". " + text) || l.Contains(". " + text + " (tap)"))
+                .Skip(skip).First().Split('.')[0];
+
         public static string LastEvent(this AppHost host, string kind) =>
             host.Phone.Events.LastOrDefault(e => e.StartsWith(kind + " "))?.Substring(kind.Length + 1);
     }
