@@ -3,6 +3,7 @@
 // actions on it. Alerts, action sheets, prompts and an opened picker are answered by the next line.
 using System.Collections;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using TelmeVia.Services;
 using Xamarin.Forms;
@@ -13,7 +14,6 @@ namespace TelmeVia.Host;
 public sealed class AppHost
 {
     static readonly HttpWatch http = new();
-    static AppHost active;
     readonly UiThread ui = new();
     readonly List<(Element Element, string Text)> elements = new();
     readonly Dictionary<Element, Element> parents = new();
@@ -42,13 +42,11 @@ public sealed class AppHost
             DependencyService.RegisterSingleton<IDeviceService>(Phone);
             DependencyService.RegisterSingleton<IUserContactsService>(Phone);
             DependencyService.RegisterSingleton<IProxyInfoProvider>(Phone);
-            if (active == null)
-            {
-                MessagingCenter.Subscribe<Page, AlertArguments>(http, Page.AlertSignalName, (page, args) => active.Open(page, args));
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(http, Page.ActionSheetSignalName, (page, args) => active.Open(page, args));
-                MessagingCenter.Subscribe<Page, PromptArguments>(http, Page.PromptSignalName, (page, args) => active.Open(page, args));
-            }
-            active = this;
+            // A phone starts the app in a new process: no page of an earlier run still listens.
+            ((IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance)).Clear();
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, Open);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, Open);
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, Open);
             App = new App();
             App.SendStart();
         });
