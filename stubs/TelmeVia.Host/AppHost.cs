@@ -310,8 +310,9 @@ public sealed class AppHost
     }
 
     /// <summary>
-    /// Waits until the app has nothing left to do: no work queued on the UI thread, no request
-    /// under way, the pages on screen told they appear, for a tenth of a second in a row.
+    /// Waits until the app has nothing left to do: no work queued on the UI thread or the thread
+    /// pool, no request under way, the pages on screen told they appear, for a tenth of a second in
+    /// a row.
     /// </summary>
     void Settle()
     {
@@ -319,7 +320,7 @@ public sealed class AppHost
         var quietSince = DateTime.UtcNow;
         while (DateTime.UtcNow < deadline)
         {
-            if (ui.Idle && http.Idle && !ui.Invoke(UpdateShown))
+            if (ui.Idle && http.Idle && ThreadPool.PendingWorkItemCount == 0 && !ui.Invoke(UpdateShown))
             {
                 if (DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(100))
                 {
