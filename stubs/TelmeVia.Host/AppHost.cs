@@ -87,6 +87,11 @@ public sealed class AppHost
             var verb = parts.Length > 0 ? parts[0] : "show";
             var target = parts.Length > 1 ? parts[1] : null;
             var rest = parts.Length > 2 ? parts[2] : "";
+            if (verb is "tap" or "enter" or "toggle" or "refresh" or "more" && rest != "")
+            {
+                // These name only an element, and a text may hold spaces.
+                target += " " + rest;
+            }
             if (verb == "wait")
             {
                 Thread.Sleep(TimeSpan.FromSeconds(double.Parse(target ?? "1", CultureInfo.InvariantCulture)));
@@ -494,6 +499,10 @@ public sealed class AppHost
                 foreach (var row in rows)
                 {
                     Walk(Row(items.ItemTemplate, row), items, output, depth + 1);
+                }
+                if (items is StructuredItemsView { Footer: View footer })
+                {
+                    Walk(footer, items, output, depth);
                 }
                 return;
             case ListView listView:

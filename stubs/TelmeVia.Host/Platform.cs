@@ -135,7 +135,7 @@ public sealed class HostPlatform : IPlatformServices, ISystemResourcesProvider
         return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
     }
 
-    public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on the host");
+    public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage();
 
     public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -157,6 +157,32 @@ public sealed class HostPlatform : IPlatformServices, ISystemResourcesProvider
     }
 
     public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+}
+
+/// <summary>
+/// The app's private storage (Xamarin.Forms keeps its image cache there): a folder in the temp folder.
+/// </summary>
+sealed class FolderStorage : IIsolatedStorageFile
+{
+    static readonly string root = Path.Combine(Path.GetTempPath(), "telmevia-storage");
+
+    static string Full(string path) => Path.Combine(root, path);
+
+    public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+    public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+    public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+    public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+        return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+    }
 }
 
 sealed class HostTicker : Ticker

@@ -123,9 +123,9 @@ namespace TelmeVia.Tests
         {
             var host = TestApp.StartAs("zhangwei", out _);
             var screen = host.Do("tap 企业通讯录", "tap 下属客户");
-            Assert.Contains("李娜", screen);
-            Assert.Contains("王强", screen);
-            screen = host.Do("tap 王强");
+            var names = TestApp.Server.Data.Users.Where(u => u.ManagerId == 1).Select(u => u.NickName).ToList();
+            Assert.All(names, name => Assert.Contains(name, screen));
+            screen = host.Do("tap " + names.Last());
             Assert.Contains("== 下属客户 ==", screen);
             Assert.Contains("温州正泰鞋业", screen);
             Assert.DoesNotContain("华南贸易有限公司", screen);

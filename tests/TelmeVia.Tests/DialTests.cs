@@ -82,8 +82,9 @@ namespace TelmeVia.Tests
             var host = TestApp.StartAs("zhangwei", out _);
             var screen = host.Do("tap CRM通讯录");
             Assert.Contains("<list 12 rows>", screen);
-            Assert.Contains("<list 19 rows>", host.Do("more"));
-            Assert.Contains("<list 19 rows>", host.Do("more"));
+            var contacts = TestApp.Server.Data.Customers.Sum(c => c.Contacts.Count);
+            Assert.Contains($"<list {contacts} rows>", host.Do("more"));
+            Assert.Contains($"<list {contacts} rows>", host.Do("more"));
             Assert.Contains("<list 12 rows>", host.Do("refresh"));
             screen = host.Do("enter 请输入关键字进行搜索");
             Assert.Contains("<list 12 rows>", screen);

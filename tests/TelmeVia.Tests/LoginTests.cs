@@ -23,7 +23,7 @@ namespace TelmeVia.Tests
             var code = TestApp.Server.SentSms.Last(s => s.Phone == "13800000003").Text.Split("验证码为")[1].Substring(0, 6);
             screen = host.Do($"type 请输入验证码 {code}", "tap 登录");
             Assert.Contains(Tabs, screen);
-            Assert.Equal("王强", JsonConvert.DeserializeObject<Model.PersonalData>(SettingsHelper.PersonalData).NickName);
+            Assert.Equal(3, JsonConvert.DeserializeObject<Model.PersonalData>(SettingsHelper.PersonalData).UserId);
         }
 
         [Fact]
