@@ -4,8 +4,6 @@ using Xamarin.Forms.Platform.Android;
 using TelmeVia.Droid.Effects;
 using View = Android.Views.View;
 
-[assembly: ResolutionGroupName("TelmeVia")]
-
 [assembly: ExportEffect(typeof(DroidNoUnderlineEffect), "NoUnderlineEffect")]
 namespace TelmeVia.Droid.Effects
 {

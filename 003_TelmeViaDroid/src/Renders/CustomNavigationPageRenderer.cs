@@ -1,7 +1,7 @@
 using TelmeVia.Droid.Renders;
 using Android.Content;
 using Android.Graphics.Drawables;
-using Android.Support.V7.Widget;
+using AndroidX.AppCompat.Widget;
 using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.AppCompat;
@@ -37,6 +37,7 @@ namespace TelmeVia.Droid.Renders
                 toolbar = FindViewById(attrString) as Toolbar;
                 // Zero insets let the toolbar content start at its edges.
                 toolbar.SetContentInsetsRelative(0, 0);
+                toolbar.ChildViewAdded += ToolbarChildAdded;
             }
         }
 

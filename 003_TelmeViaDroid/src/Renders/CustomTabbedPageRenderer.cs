@@ -1,7 +1,6 @@
 using Android.Content;
-using Android.Support.Design.BottomNavigation;
-using Android.Support.Design.Internal;
-using Android.Support.Design.Widget;
+using Google.Android.Material.BottomNavigation;
+using Google.Android.Material.Internal;
 using Android.Views;
 using TelmeVia.Droid.Renders;
 using Xamarin.Forms;

@@ -4,7 +4,7 @@ using TelmeVia.Droid.Renders;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Entry), typeof(SoftkeyboardDisabledEntryRenderer))]
+[assembly: ExportRenderer(typeof(TelmeVia.CustomControl.SoftkeyboardDisabledEntry), typeof(SoftkeyboardDisabledEntryRenderer))]
 namespace TelmeVia.Droid.Renders
 {
     public class SoftkeyboardDisabledEntryRenderer : EntryRenderer
@@ -12,6 +12,19 @@ namespace TelmeVia.Droid.Renders
         public SoftkeyboardDisabledEntryRenderer (Context context): base(context)
         {
 
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+            if (e.OldElement != null)
+            {
+                e.OldElement.PropertyChanging -= OnPropertyChanging;
+            }
+            if (e.NewElement != null)
+            {
+                e.NewElement.PropertyChanging += OnPropertyChanging;
+            }
         }
       
         /// <summary>
