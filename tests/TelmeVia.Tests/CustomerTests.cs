@@ -72,6 +72,15 @@ namespace TelmeVia.Tests
         }
 
         [Fact]
+        public void AddCustomerShowsTheServersRefusal()
+        {
+            var host = OpenMine("lina", out _);
+            var screen = host.Do("tap " + IconfontEnum.Add, "type 请输入客户名称 佛山宏图陶瓷", "type 请输入联系人 黄伟", "type 请输入手机号 13700000009", "tap 保存");
+            Assert.Equal("客户名称已存在", host.LastEvent("toast"));
+            Assert.Contains("== 新增客户 ==", screen);
+        }
+
+        [Fact]
         public void CustomerDetailShowsContactsFollowupsAndTracks()
         {
             var host = OpenMine("zhangwei", out _);

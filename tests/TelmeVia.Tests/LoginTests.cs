@@ -71,6 +71,16 @@ namespace TelmeVia.Tests
         }
 
         [Fact]
+        public async Task ATokenThatExpiresWhileInUseReturnsToLogIn()
+        {
+            var host = TestApp.StartAs("zhangwei", out _);
+            await ApiService.Login("xingchen", "zhangwei", "abc12345", "1");
+            var screen = host.Do("tap 我的任务");
+            Assert.Equal("登录状态失效，请重新登录", host.LastEvent("toast"));
+            Assert.Contains("用账号登录", screen);
+        }
+
+        [Fact]
         public void SavedSessionOfAUserNowOnAnotherDeviceReturnsToLogIn()
         {
             TestApp.StartAs("zhangwei", out _);
