@@ -80,6 +80,16 @@ namespace TelmeVia.CustomControl
             NavigationPage.SetHasBackButton(this, false);
         }
 
+        /// <summary>
+        /// A tap recogniser that calls the handler, for the title bar's back and right-hand views.
+        /// </summary>
+        protected static TapGestureRecognizer Tap(EventHandler handler)
+        {
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += handler;
+            return tap;
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -50,12 +50,8 @@ namespace TelmeVia.Customer
             CustomerData = customerData;
             isFirstTime = true;
             CustomerDetailViewModel = new CustomerDetailViewModel(null);
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += BackButton_Clicked;
-            backView.GestureRecognizers.Add(backTap);
-            var addTap = new TapGestureRecognizer();
-            addTap.Tapped += ToolbarEdit_Clicked;
-            extraView.GestureRecognizers.Add(addTap);
+            backView.GestureRecognizers.Add(Tap(BackButton_Clicked));
+            extraView.GestureRecognizers.Add(Tap(ToolbarEdit_Clicked));
 
             companyLable = new Label { Text = CustomerData.CustomerCompanyName, FontSize = 18, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.StartAndExpand };
             var editLabel = new Label
@@ -66,9 +62,7 @@ namespace TelmeVia.Customer
                 VerticalOptions = LayoutOptions.Center,
                 TextColor = Color.FromHex("#5BB3F2")
             };
-            var editTap = new TapGestureRecognizer();
-            editTap.Tapped += ToolbarRight_Clicked;
-            editLabel.GestureRecognizers.Add(editTap);
+            editLabel.GestureRecognizers.Add(Tap(ToolbarRight_Clicked));
 
             linkCollectionView = new CollectionView { SelectionMode = SelectionMode.None, ItemTemplate = new DataTemplate(CreateLinkManTemplate) };
             followupCollectionView = new CollectionView { SelectionMode = SelectionMode.None, ItemTemplate = new DataTemplate(CreateFollowupTemplate) };

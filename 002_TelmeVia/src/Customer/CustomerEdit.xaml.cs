@@ -41,12 +41,8 @@ namespace TelmeVia.Customer
             picker = new Picker { Title = "请选择客户来源", HorizontalOptions = LayoutOptions.FillAndExpand };
             IndustryPicker = new Picker { Title = "请选择行业", HorizontalOptions = LayoutOptions.FillAndExpand };
             tagsPicker = new Picker { Title = "请选择客户状态", HorizontalOptions = LayoutOptions.FillAndExpand };
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += BackClicked;
-            backView.GestureRecognizers.Add(backTap);
-            var saveTap = new TapGestureRecognizer();
-            saveTap.Tapped += Save_OnClicked;
-            extraView.GestureRecognizers.Add(saveTap);
+            backView.GestureRecognizers.Add(Tap(BackClicked));
+            extraView.GestureRecognizers.Add(Tap(Save_OnClicked));
             Content = CombineControlService.GenerateForm(
                 CombineControlService.GenerateEntryCell("客户名称", "CustomerCompanyName", "请输入客户名称"),
                 CombineControlService.GenerateEntryCell("联系人", "LinkManName", "请输入联系人"),

@@ -46,12 +46,8 @@ namespace TelmeVia.Customer
             provincePicker = new Picker { Title = "请选择省份", HorizontalOptions = LayoutOptions.FillAndExpand };
             cityPicker = new Picker { Title = "请选择城市", HorizontalOptions = LayoutOptions.FillAndExpand };
             provincePicker.SelectedIndexChanged += ProvincePicker_SelectedIndexChanged;
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += Return;
-            backView.GestureRecognizers.Add(backTap);
-            var saveTap = new TapGestureRecognizer();
-            saveTap.Tapped += Save_Button_Clicked;
-            extraView.GestureRecognizers.Add(saveTap);
+            backView.GestureRecognizers.Add(Tap(Return));
+            extraView.GestureRecognizers.Add(Tap(Save_Button_Clicked));
             Content = CombineControlService.GenerateForm(
                 CombineControlService.GenerateEntryCell("公司名称", "CompanyName", "请输入公司名称"),
                 CombineControlService.GenerateEntryCell("联系人", "ContractName", "请输入联系人"),

@@ -35,12 +35,8 @@ namespace TelmeVia.Customer
             BindingContext = followupViewModel.Entry;
             isFirstTime = true;
             picker = new Picker { Title = "请选择阶段类型", HorizontalOptions = LayoutOptions.FillAndExpand };
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += OnBackClicked;
-            backView.GestureRecognizers.Add(backTap);
-            var saveTap = new TapGestureRecognizer();
-            saveTap.Tapped += OnNextButtonClicked;
-            extraView.GestureRecognizers.Add(saveTap);
+            backView.GestureRecognizers.Add(Tap(OnBackClicked));
+            extraView.GestureRecognizers.Add(Tap(OnNextButtonClicked));
             Content = CombineControlService.GenerateForm(
                 CombineControlService.GenerateEntryCell("机会主题", "Title", "请输入机会主题"),
                 CombineControlService.GeneratePicerCell("阶段", picker),

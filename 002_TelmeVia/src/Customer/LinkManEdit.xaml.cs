@@ -29,12 +29,8 @@ namespace TelmeVia.Customer
             this.linkMan = linkMan;
             linkManViewModel = new LinkManViewModel(linkMan);
             BindingContext = linkManViewModel.Entry;
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += OnBackClicked;
-            backView.GestureRecognizers.Add(backTap);
-            var saveTap = new TapGestureRecognizer();
-            saveTap.Tapped += OnNextButtonClicked;
-            extraView.GestureRecognizers.Add(saveTap);
+            backView.GestureRecognizers.Add(Tap(OnBackClicked));
+            extraView.GestureRecognizers.Add(Tap(OnNextButtonClicked));
             var sexPicker = new Picker { ItemsSource = new[] { "女士", "先生" }, SelectedIndex = linkMan.Sex ? 1 : 0, HorizontalOptions = LayoutOptions.FillAndExpand };
             sexPicker.SelectedIndexChanged += (sender, args) => linkMan.Sex = sexPicker.SelectedIndex == 1;
             Content = CombineControlService.GenerateForm(

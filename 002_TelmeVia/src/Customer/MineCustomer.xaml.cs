@@ -44,12 +44,8 @@ namespace TelmeVia.Customer
         {
             belongToUserId = userId.GetValueOrDefault();
             customerListViewModel = new CustomerListViewModel(null);
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += contactBack;
-            backView.GestureRecognizers.Add(backTap);
-            var addTap = new TapGestureRecognizer();
-            addTap.Tapped += contactAdd;
-            extraView.GestureRecognizers.Add(addTap);
+            backView.GestureRecognizers.Add(Tap(contactBack));
+            extraView.GestureRecognizers.Add(Tap(contactAdd));
 
             searchEntry = new Entry
             {

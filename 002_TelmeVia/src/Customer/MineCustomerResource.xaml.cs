@@ -47,12 +47,8 @@ namespace TelmeVia.Customer
         {
             TaskId = taskId;
             InitializeComponent();
-            var backTap = new TapGestureRecognizer();
-            backTap.Tapped += OnTitleBarTapped;
-            backView.GestureRecognizers.Add(backTap);
-            var searchTap = new TapGestureRecognizer();
-            searchTap.Tapped += OnSearchTapped;
-            extraView.GestureRecognizers.Add(searchTap);
+            backView.GestureRecognizers.Add(Tap(OnTitleBarTapped));
+            extraView.GestureRecognizers.Add(Tap(OnSearchTapped));
             this.tabViewControl.PositionChanged += TabViewControl_PositionChanged;
 
             var tabHostView = new TabHostView();

@@ -26,9 +26,7 @@ namespace TelmeVia.Mine
 		public PersonalDataPage() : base("个人资料")
 		{
 			BindingContext = new ViewModel.PersonDataViewModel(PersonalData).Entry;
-			var backTap = new TapGestureRecognizer();
-			backTap.Tapped += NavigationBack_Tapped;
-			backView.GestureRecognizers.Add(backTap);
+			backView.GestureRecognizers.Add(Tap(NavigationBack_Tapped));
 			var updateButton = new Button { Text = "保存", TextColor = Color.White, BackgroundColor = Color.FromHex("#0099FF"), Margin = new Thickness(15, 20, 15, 0) };
 			updateButton.Clicked += UpDateBtnClicked;
 			var loginOutButton = new Button { Text = "退出登录", TextColor = Color.White, BackgroundColor = Color.FromHex("#FF6666"), Margin = new Thickness(15, 10, 15, 0) };
