@@ -56,8 +56,6 @@ public class Store
     public User UserOf(string token) =>
         token != null && sessions.TryGetValue(token, out var id) ? Data.Users.First(u => u.Id == id) : null;
 
-    public string TokenOf(User user) => sessions.FirstOrDefault(s => s.Value == user.Id).Key;
-
     /// <summary>
     /// Sends a 6-digit code to the phone: the message is printed on the console.
     /// </summary>
