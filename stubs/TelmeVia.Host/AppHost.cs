@@ -154,30 +154,26 @@ public sealed class AppHost
                     ((IButtonController)button).SendClicked();
                     return null;
                 }
-                for (var e = element; e != null; e = Parent(e))
+                var tapped = Ancestry(element).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                if (tapped == null)
                 {
-                    if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
-                    {
-                        if (!view.IsEnabled)
-                        {
-                            return "(disabled)";
-                        }
-                        tap.SendTapped(view);
-                        return null;
-                    }
+                    return "(nothing to tap there)";
                 }
-                return "(nothing to tap there)";
+                if (!tapped.IsEnabled)
+                {
+                    return "(disabled)";
+                }
+                tapped.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tapped);
+                return null;
             case "swipe":
                 var direction = Enum.Parse<SwipeDirection>(rest, true);
-                for (var e = element; e != null; e = Parent(e))
+                var swiped = Ancestry(element).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<SwipeGestureRecognizer>().Any(g => g.Direction.HasFlag(direction)));
+                if (swiped == null)
                 {
-                    if (e is View view && view.GestureRecognizers.OfType<SwipeGestureRecognizer>().FirstOrDefault(s => s.Direction.HasFlag(direction)) is { } swipe)
-                    {
-                        swipe.SendSwiped(view, direction);
-                        return null;
-                    }
+                    return "(nothing to swipe there)";
                 }
-                return "(nothing to swipe there)";
+                swiped.GestureRecognizers.OfType<SwipeGestureRecognizer>().First(g => g.Direction.HasFlag(direction)).SendSwiped(swiped, direction);
+                return null;
             case "type":
                 ((dynamic)element).Text = rest;
                 return null;
@@ -237,23 +233,21 @@ public sealed class AppHost
         }
     }
 
-    Element Parent(Element element) => parents.TryGetValue(element, out var parent) ? parent : element.Parent;
-
-    T Near<T>(string target) where T : Element
+    /// <summary>
+    /// The element and those it stands in, innermost first (a list's rows stand in the list).
+    /// </summary>
+    IEnumerable<Element> Ancestry(Element element)
     {
-        if (target == null)
+        for (var e = element; e != null; e = parents.TryGetValue(e, out var parent) ? parent : e.Parent)
         {
-            return elements.Select(e => e.Element).OfType<T>().First();
+            yield return e;
         }
-        for (var e = Find(target); e != null; e = Parent(e))
-        {
-            if (e is T found)
-            {
-                return found;
-            }
-        }
-        throw new InvalidOperationException("no " + typeof(T).Name + " at " + target);
     }
+
+    T Near<T>(string target) where T : Element =>
+        target == null
+            ? elements.Select(e => e.Element).OfType<T>().First()
+            : Ancestry(Find(target)).OfType<T>().FirstOrDefault() ?? throw new InvalidOperationException("no " + typeof(T).Name + " at " + target);
 
     /// <summary>
     /// The element with that number in the last listing, or the one whose text is exactly that
