@@ -362,8 +362,11 @@ public static class Api
         Post<Body>(app, store, "api/CustomerContacts/GetCustomerConPageList", (ctx, user, body) =>
         {
             var team = store.Team(user);
+            var key = Q(ctx, "searchKey");
             return Paged(data.Customers.Where(c => team.Any(u => u.Id == c.OwnerId))
-                .SelectMany(c => c.Contacts.Select(l => ContactView(c, l))), body);
+                .SelectMany(c => c.Contacts
+                    .Where(l => string.IsNullOrEmpty(key) || Has(l.Name, key) || Has(l.Mobile, key) || Has(l.PhoneNumber, key) || Has(c.CustomerCompanyName, key))
+                    .Select(l => ContactView(c, l))), body);
         });
         Post<Contact>(app, store, "api/CustomerContacts/Add", (ctx, user, body) =>
         {

@@ -86,11 +86,14 @@ namespace TelmeVia.Tests
             Assert.Contains($"<list {contacts} rows>", host.Do("more"));
             Assert.Contains($"<list {contacts} rows>", host.Do("more"));
             Assert.Contains("<list 12 rows>", host.Do("refresh"));
-            screen = host.Do("enter 请输入关键字进行搜索");
-            Assert.Contains("<list 12 rows>", screen);
-            screen = host.Do("tap " + TestApp.Number(screen, "<e6a0>"));
-            Assert.Contains("139****0001", screen);
-            Assert.Contains("请先接通来电", screen);
+            screen = host.Do("type 请输入关键字进行搜索 星河", "enter 请输入关键字进行搜索");
+            Assert.Contains("<list 1 rows>", screen);
+            Assert.Contains("宋涛", screen);
+            var calls = TestApp.Server.Data.CallRecords.Count;
+            host.Do("tap " + TestApp.Number(screen, "<e6a0>"));
+            Assert.Contains("请先接通来电", host.Do("允许"));
+            Assert.Equal(calls + 1, TestApp.Server.Data.CallRecords.Count);
+            Assert.Equal("深圳星河家居", TestApp.Server.Data.CallRecords.Last().CustomerName);
         }
 
         [Fact]

@@ -27,11 +27,12 @@ namespace TelmeVia.Services
         }
 
         /// <summary>
-        /// userId and key are accepted but are not sent. Only paging values go in the body.
+        /// userId is accepted but is not sent. The key goes in the query string, only paging
+        /// values go in the body.
         /// </summary>
         public static async Task<BaseListResponseModel<LinkMan>> GetLinkMen(long userId, string key, string token,int pageSize,int pageIndex)
         {
-            string path = "api/CustomerContacts/GetCustomerConPageList?token=" + token;
+            string path = "api/CustomerContacts/GetCustomerConPageList?token=" + token + "&searchKey=" + key;
            
             var data = new { pageIndex = pageIndex, pageSize = pageSize}.ToJson();
 

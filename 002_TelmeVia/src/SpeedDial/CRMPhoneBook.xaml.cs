@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using AiForms.Effects;
 using TelmeVia.Effects;
 using TelmeVia.Helpers;
@@ -268,9 +271,8 @@ namespace TelmeVia.SpeedDial
 					var visit = (LinkMan)((Label)sender).BindingContext;
 					var ownerTelephoneNumber = string.Empty;
 					var pseudoOwnerTelephoneNumber = string.Empty;
-					// The mobile number takes priority over the phone number. Only the masked
-					// counterpart is passed on, and when both are empty CallingPage receives an
-					// empty string.
+					// The mobile number takes priority over the phone number. The real number is
+					// dialled and the calling screen shows only its masked counterpart.
 					if (!string.IsNullOrEmpty(visit.Mobile))
 					{
 						ownerTelephoneNumber = visit.Mobile;
@@ -281,13 +283,7 @@ namespace TelmeVia.SpeedDial
 						ownerTelephoneNumber = visit.PhoneNumber;
 						pseudoOwnerTelephoneNumber = visit.PseudoPhoneNumber;
 					}
-					// Does not open a second calling page when one is already last on the
-					// navigation stack.
-					if (!(Navigation.NavigationStack.Count == 0 || Navigation.NavigationStack.Last().GetType() != typeof(CallingPage)))
-					{
-						return;
-					}
-					await Navigation.PushModalAsync(new CallingPage(pseudoOwnerTelephoneNumber, visit.CustomerId, "2"), false);
+					await CallLinkMan(visit, ownerTelephoneNumber, pseudoOwnerTelephoneNumber);
 				};
 				lbCall.GestureRecognizers.Add(tapGestureRecognizer);
 				Grid grid1 = new Grid()
@@ -468,6 +464,99 @@ namespace TelmeVia.SpeedDial
 		}
 
 		/// <summary>
+		/// Calls a contact as the customer detail's contacts tab does: call setting "1" through the
+		/// call centre, whose relay number is saved as a contact before the calling screen opens,
+		/// and "2" on the device dialer after a confirmation.
+		/// </summary>
+		private async Task CallLinkMan(LinkMan visit, string phone, string pseudoPhone)
+		{
+			if (string.IsNullOrEmpty(phone))
+			{
+				CommonHelper.ShortToast("未配置号码，无法拨打");
+				return;
+			}
+			string callSetting = SettingsHelper.CallSetting;
+			if (callSetting == "1")
+			{
+				var permissionStatuses = await CrossPermissions.Current.RequestPermissionsAsync(new[] { Permission.Contacts });
+				if (permissionStatuses[Permission.Contacts] != PermissionStatus.Granted)
+				{
+					CommonHelper.ShortToast("请先授予通讯录的权限");
+					return;
+				}
+				BaseResponseModel<string> responseData = null;
+				try
+				{
+					if (!CommonHelper.CheckHasNetwork())
+					{
+						CommonHelper.ShortToast("当前网络不可用，请稍后再试");
+						return;
+					}
+					responseData = await ApiService.InvokeCallCenter(visit.CustomerId, phone, "2", Token);
+				}
+				catch (Exception exception)
+				{
+					await CommonHelper.HandleException(exception);
+					return;
+				}
+				if (responseData.IsSuccess)
+				{
+					await DependencyService.Get<IUserContactsService>().AddContact(PersonalData.CompanyName, responseData.Data);
+					// The calling screen is modal, so a second one is kept off the modal stack.
+					if (Navigation.ModalStack.Count == 0 || Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
+					{
+						await Navigation.PushModalAsync(new CallingPage(pseudoPhone, visit.CustomerId, "2"), false);
+					}
+				}
+				else if (responseData.ErrorCode == "2000")
+				{
+					CommonHelper.ShortToast(responseData.Message);
+				}
+				else if (responseData.ErrorCode == "99999")
+				{
+					CommonHelper.ShortToast("登录状态失效，请重新登录");
+					CommonHelper.ClearSessionInfo();
+				}
+				else if (responseData.Message.Contains("出现错误"))
+				{
+					CommonHelper.ShortToast("系统正忙，请稍后再试");
+				}
+				else
+				{
+					CommonHelper.ShortToast(responseData.Message);
+				}
+			}
+			else if (callSetting == "2")
+			{
+				if (Device.RuntimePlatform == "Android")
+				{
+					var config = new ConfirmConfig() { Message = $"确定要拨打:{phone}吗?", OkText = "确定", CancelText = "取消" };
+					if (!await UserDialogs.Instance.ConfirmAsync(config))
+					{
+						return;
+					}
+					var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Phone);
+					if (status != PermissionStatus.Granted)
+					{
+						status = (await CrossPermissions.Current.RequestPermissionsAsync(new[] { Permission.Phone }))[Permission.Phone];
+					}
+					if (status == PermissionStatus.Granted)
+					{
+						DependencyService.Get<IPhoneCallService>().MakeQuickCall(phone);
+					}
+					else if (status != PermissionStatus.Unknown)
+					{
+						CommonHelper.ShortToast("请先授予拨打电话的权限");
+					}
+				}
+				else
+				{
+					DependencyService.Get<IPhoneCallService>().MakeQuickCall(phone);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Builds the same row layout and call-tap behaviour as the ItemTemplate set in the
 		/// constructor.
 		/// </summary>
@@ -517,11 +606,7 @@ namespace TelmeVia.SpeedDial
 					ownerTelephoneNumber = visit.PhoneNumber;
 					pseudoOwnerTelephoneNumber = visit.PseudoPhoneNumber;
 				}
-				if (!(Navigation.NavigationStack.Count == 0 || Navigation.NavigationStack.Last().GetType() != typeof(CallingPage)))
-				{
-					return;
-				}
-				await Navigation.PushModalAsync(new CallingPage(pseudoOwnerTelephoneNumber, visit.CustomerId, "2"), false);
+				await CallLinkMan(visit, ownerTelephoneNumber, pseudoOwnerTelephoneNumber);
 			};
 			lbCall.GestureRecognizers.Add(tapGestureRecognizer);
 			Grid grid1 = new Grid()
