@@ -248,9 +248,8 @@ namespace TelmeVia
                     var personalData = responseData.Data;
                     SettingsHelper.PersonalData = JsonConvert.SerializeObject(personalData);
                     SettingsHelper.Token = responseData.Data.Token;
-                    // Dictionary Add throws if the key already exists, so a second successful
-                    // login in the same app lifetime would fail here after the settings are
-                    // written.
+                    // Dictionary Add throws if the key already exists; every way back to this
+                    // page clears the session with both keys, so a later log-in adds them again.
                     Application.Current.Properties.Add("personData", personalData);
                     Application.Current.Properties.Add("token", responseData.Data.Token);
                     // The main page is shown before device registration and session clearing

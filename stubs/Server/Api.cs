@@ -474,7 +474,7 @@ public static class Api
             }
             else if (body.CallType == "2")
             {
-                customerName = data.Customers.FirstOrDefault(c => c.Id == body.CustomerId || c.Contacts.Any(l => l.Id == body.CustomerId))?.CustomerCompanyName;
+                customerName = data.Customers.FirstOrDefault(c => c.Id == body.CustomerId)?.CustomerCompanyName;
             }
             data.CallRecords.Add(new CallRecord
             {

@@ -38,7 +38,7 @@ namespace TelmeVia.Tests
             screen = host.Do("type 请输入关键字进行搜索 宁波", "enter 请输入关键字进行搜索");
             Assert.Contains("<list 2 rows>", screen);
             Assert.Contains("宁波海天机械", screen);
-            screen = host.Do("type 请输入关键字进行搜索 没有这个客户", "enter 请输入关键字进行搜索");
+            screen = host.Do("type 请输入关键字进行搜索 华南&x", "enter 请输入关键字进行搜索");
             Assert.Contains("无数据", screen);
 
             host.Do("type 请输入关键字进行搜索 宁波海天", "enter 请输入关键字进行搜索", "tap " + IconfontEnum.Op_Dial);
@@ -112,6 +112,7 @@ namespace TelmeVia.Tests
 
             host.Do("tap " + TestApp.Number(screen, "<e610>", 2));
             Assert.Contains("136****8888", host.Do("允许"));
+            Assert.Equal(TestApp.Server.Data.Customers.First(c => c.CustomerCompanyName == "温州正泰鞋业").Id, TestApp.Server.Data.CallRecords.Last().CustomerID);
         }
 
         [Fact]

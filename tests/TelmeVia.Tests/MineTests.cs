@@ -1,8 +1,10 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using TelmeVia.Helpers;
 using TelmeVia.Model;
+using TelmeVia.Services;
 using Xunit;
 
 namespace TelmeVia.Tests
@@ -18,6 +20,7 @@ namespace TelmeVia.Tests
             var screen = host.Do("tab 2");
             Assert.Contains("李娜", screen);
             Assert.Contains("星辰科技有限公司", screen);
+            host.Do("tap 个人资料", "type 请输入邮箱 lina@xingchen.cn", "tap 保存");
             Assert.Contains("[拍照]", host.Do("tap " + TestApp.Number(screen, "[image]")));
             Assert.Contains("允许访问存储?", host.Do("1"));
             Assert.Contains("图片文件路径", host.Do("允许"));
@@ -27,6 +30,7 @@ namespace TelmeVia.Tests
             var url = Saved.AvatarPath;
             Assert.StartsWith(TestApp.Url + "Avatar/", url);
             Assert.Equal(File.ReadAllBytes(photo), TestApp.Server.Avatars[url.Split('/').Last()]);
+            Assert.Equal("lina@xingchen.cn", Saved.Email);
         }
 
         [Fact]
@@ -73,6 +77,18 @@ namespace TelmeVia.Tests
             host.Do("tab 2", "tap 账号设置", "tap 修改密码", "type 请输入旧密码 " + old, "type 请输入新密码 " + password, "type 请再次输入新密码 " + again, "tap 确认保存");
             Assert.Equal(toast, host.LastEvent("toast"));
             Assert.Equal("abc12345", TestApp.Server.Data.Users.First(u => u.UserName == "zhangwei").Password);
+        }
+
+        [Fact]
+        public async Task PasswordChangeWithAStaleTokenReturnsToLogIn()
+        {
+            var host = TestApp.StartAs("zhangwei", out _);
+            host.Do("tab 2", "tap 账号设置", "tap 修改密码", "type 请输入旧密码 abc12345", "type 请输入新密码 abcd1234", "type 请再次输入新密码 abcd1234");
+            await ApiService.Login("xingchen", "zhangwei", "abc12345", "1");
+            var screen = host.Do("tap 确认保存");
+            Assert.Equal("登录状态失效，请重新登录", host.LastEvent("toast"));
+            Assert.Contains("用账号登录", screen);
+            Assert.Equal("", SettingsHelper.Token);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using Plugin.SimpleAudioPlayer;
 using TelmeVia.Utilities;
+using TelmeVia.Utilities.Enum;
 using Xunit;
 
 namespace TelmeVia.Tests
@@ -32,6 +34,26 @@ namespace TelmeVia.Tests
             host.Do(toggle);
             Assert.Equal("操作太快了，请稍等片刻吧", host.LastEvent("toast"));
             Assert.Contains("<switch on>", host.Do("show"));
+            host.Do("tab 0");
+            Assert.Contains(Figures(DateTime.Today, 1, 2, 3), host.Do("tab 1"));
+        }
+
+        [Fact]
+        public void AFailedPeriodTapKeepsThePeriodAndCanBeTappedAgain()
+        {
+            var host = TestApp.StartAs("zhangwei", out _);
+            host.Do("tab 1");
+            // A record the server can't read makes its statistics answer fail.
+            TestApp.Server.Data.CallRecords.Add(null);
+            try
+            {
+                host.Do("tap 本月", "tap 本月");
+            }
+            finally
+            {
+                TestApp.Server.Data.CallRecords.Remove(null);
+            }
+            Assert.Equal(2, host.Phone.Events.Count(e => e == "toast 网络请求失败，请稍后再试"));
         }
 
         [Fact]
@@ -50,7 +72,11 @@ namespace TelmeVia.Tests
             Assert.Contains("被叫号码137****0001", screen);
             Assert.Contains("<slider 0/60>", screen);
 
-            host.Do("tap 取消", "type 请输入关键字进行搜索 东莞", "enter 请输入关键字进行搜索", "tap 听录音");
+            Assert.True(CrossSimpleAudioPlayer.Current.IsPlaying);
+            host.Do("tap " + IconfontEnum.Back);
+            Assert.False(CrossSimpleAudioPlayer.Current.IsPlaying);
+
+            host.Do("tap 通话记录", "type 请输入关键字进行搜索 东莞", "enter 请输入关键字进行搜索", "tap 听录音");
             Assert.Equal("该通话无录音", host.LastEvent("toast"));
 
             host.Do("tap 打电话");

@@ -67,8 +67,7 @@ namespace TelmeVia.Tests
             screen = host.Do("tap " + IconfontEnum.Search, "tap 重置");
             Assert.Contains("<picker 省份: >", screen);
             Assert.Contains("<date 请选择日期>", screen);
-            expected = Resources.Count(r => r.LastDialedTime == null && r.Tags != 1);
-            Assert.Contains($"<list {Math.Min(12, expected)} rows>", host.Do("tap 搜索"));
+            Assert.Contains($"未拨资源({Resources.Count(r => r.LastDialedTime == null)})", host.Do("tap 搜索"));
         }
 
         [Fact]
@@ -101,12 +100,12 @@ namespace TelmeVia.Tests
             Assert.Contains("(广州市 | 深圳市)", screen);
             screen = host.Do("pick 请选择省份 1");
             Assert.Contains("(杭州市 | 宁波市)", screen);
-            host.Do("pick 请选择城市 1", "type 请输入电话号码A ", "tap 保存");
+            host.Do("type 请输入电话号码A ", "tap 保存");
             Assert.Equal("请填写电话号码A", host.LastEvent("toast"));
             host.Do("type 请输入电话号码A 057488886666", "type 请输入备注 下周回访", "tap 保存");
             Assert.Equal("保存成功", host.LastEvent("toast"));
             var saved = Resources.First(r => r.CompanyName == "宁波东方汽配");
-            Assert.Equal((330000L, 330200L, "057488886666", "下周回访"), (saved.ProvinceId.Value, saved.CityId.Value, saved.ContractPhoneA, saved.Remark));
+            Assert.Equal((330000L, (long?)null, "057488886666", "下周回访"), (saved.ProvinceId.Value, saved.CityId, saved.ContractPhoneA, saved.Remark));
         }
 
         [Fact]

@@ -1002,8 +1002,9 @@ namespace TelmeVia.Customer
                         if (CommonHelper.CheckHasNetwork())
                         {
                             // "2" is passed as the call type to both the call-centre API and
-                            // CallingPage, so the two values must stay in step.
-                            responseData = await ApiService.InvokeCallCenter(currentItem.Id, phone, "2", Token);
+                            // CallingPage, so the two values must stay in step. The call goes
+                            // out for the contact's customer.
+                            responseData = await ApiService.InvokeCallCenter(currentItem.CustomerId, phone, "2", Token);
                         }
                         else
                         {
@@ -1026,7 +1027,7 @@ namespace TelmeVia.Customer
                         // one is already on top, so repeated taps cannot stack calling pages.
                         if (Navigation.ModalStack.Count == 0 || Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
                         {
-                            await Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.Id, "2"), false);
+                            await Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.CustomerId, "2"), false);
                         }
 
                     }

@@ -263,8 +263,9 @@ namespace TelmeVia.Customer
                 CommonHelper.ShortToast("请填写电话号码A");
                 return;
             }
-            // A picker with no selection leaves the entry's existing value unchanged, so the field
-            // is never cleared to null on save.
+            // A picker with no selection leaves the entry's existing value unchanged, but for the
+            // city: with a province chosen it is the chosen city or none, never another
+            // province's.
             if (customerCatPicker.SelectedItem != null)
             {
                 DataDictionary dataDictionary = (DataDictionary)customerCatPicker.SelectedItem;
@@ -279,6 +280,7 @@ namespace TelmeVia.Customer
             {
                 Area area = (Area)provincePicker.SelectedItem;
                 entry.ProvinceId = Convert.ToInt64(area.Id);
+                entry.CityId = null;
             }
             if (cityPicker.SelectedItem != null)
             {

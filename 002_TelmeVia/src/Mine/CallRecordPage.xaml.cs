@@ -73,10 +73,12 @@ namespace TelmeVia.Mine
                     Command = new Command(async () =>
                     {
                         // Pops only when this page is on top of the stack, so a fast second tap
-                        // does not pop the page below.
+                        // does not pop the page below. Leaving stops the recording, as the
+                        // hardware back does.
                         if (Navigation.NavigationStack.Count != 0 && Navigation.NavigationStack.Last().GetType
                             () == typeof(CallRecordPage))
                         {
+                            player.Stop();
                             await Navigation.PopAsync();
                         }
                     })

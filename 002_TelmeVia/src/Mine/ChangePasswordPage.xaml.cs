@@ -153,7 +153,7 @@ namespace TelmeVia.Mine
                     if(!result.IsSuccess)
                     {
                         // "2000" shows the server's message, and "99999" shows a fixed re-login
-                        // message.
+                        // message and clears the session.
                         if(result.ErrorCode=="2000")
                         {
                             CommonHelper.ShortToast(result.Message);
@@ -164,6 +164,7 @@ namespace TelmeVia.Mine
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             lastClickTime=DateTime.Now;
+                            CommonHelper.ClearSessionInfo();
                             return;
                         }
                         else if (result.Message.Contains("出现错误"))

@@ -221,11 +221,13 @@ namespace TelmeVia.Mine
                 byte[] bytes = new byte[stream.Length];
                 stream.Read(bytes, 0, bytes.Length);
 
-                // The returned Data is taken as the new avatar path. It is written to PersonalData
-                // first, then serialised into settings and into Application.Current.Properties, so
-                // every reader of those copies sees the new path.
+                // The returned Data is taken as the new avatar path. It is written into the saved
+                // profile, which may have changed since this page was built, then serialised into
+                // settings and into Application.Current.Properties, so every reader of those
+                // copies sees the new path.
                 var result = await ApiService.UpdateAvatar(PersonalData, bytes, System.IO.Path.GetFileName(file.Path), Token);
 
+                PersonalData = JsonConvert.DeserializeObject<PersonalData>(SettingsHelper.PersonalData);
                 PersonalData.AvatarPath = result.Data;
                 SettingsHelper.PersonalData = JsonConvert.SerializeObject(PersonalData);
                 Application.Current.Properties["personData"] = PersonalData;

@@ -368,9 +368,7 @@ namespace TelmeVia.Search
                 dateStartPicker.CleanDate();
                 dateEndPicker.CleanDate();
                 noStatecb.IsChecked = true;
-                validcb.IsChecked = false;
-                // The reset leaves "valid" unchecked, unlike the initial state where all four
-                // boxes are checked.
+                validcb.IsChecked = true;
                 invalidcb.IsChecked = true;
                 determincb.IsChecked = true;
             };

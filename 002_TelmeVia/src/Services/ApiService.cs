@@ -1,5 +1,6 @@
 using TelmeVia.Utilities;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using TelmeVia.Helpers;
@@ -32,7 +33,7 @@ namespace TelmeVia.Services
         /// </summary>
         public static async Task<BaseListResponseModel<LinkMan>> GetLinkMen(long userId, string key, string token,int pageSize,int pageIndex)
         {
-            string path = "api/CustomerContacts/GetCustomerConPageList?token=" + token + "&searchKey=" + key;
+            string path = "api/CustomerContacts/GetCustomerConPageList?token=" + token + "&searchKey=" + WebUtility.UrlEncode(key);
            
             var data = new { pageIndex = pageIndex, pageSize = pageSize}.ToJson();
 
@@ -41,7 +42,7 @@ namespace TelmeVia.Services
 
         public static async Task<BaseListResponseModel<CustomerData>> GetCustomers(long userId, string key, string token,int pageSize,int pageIndex)
         {
-            string path = "api/Customer/GetCustomerPageList?token=" + token + "&searchKey=" + key;
+            string path = "api/Customer/GetCustomerPageList?token=" + token + "&searchKey=" + WebUtility.UrlEncode(key);
             // isMine=0 and isApp=1 are fixed flags sent with every request. userId goes in the
             // body, and the search key goes in the query string.
             var data = new { pageIndex = pageIndex, pageSize = pageSize,isMine=0 ,userId= userId ,isApp=1}.ToJson();
@@ -104,9 +105,8 @@ namespace TelmeVia.Services
         }
         public static async Task<BaseListResponseModel<FSCdrInfo>> GetFSCdrInfos(long userId, string key, string token, int pageSize, int pageIndex)
         {
-            // The search key is concatenated into the query string without encoding, so spaces,
-            // '&' or '#' in the key change the request the server receives.
-            string path = SettingsHelper.CallCenterApi + "api/SeatCdrInfo/GetPageListForApp?token=" + token + "&searchKey=" + key;
+            // The search key is escaped, so spaces, '&' or '#' in it reach the server as typed.
+            string path = SettingsHelper.CallCenterApi + "api/SeatCdrInfo/GetPageListForApp?token=" + token + "&searchKey=" + WebUtility.UrlEncode(key);
             // isNotConnectCall is always sent as the string "1" and cannot be changed by the
             // caller.
             var data = new { pageIndex=pageIndex,pageSize= pageSize,isNotConnectCall ="1" }.ToJson();
@@ -116,7 +116,7 @@ namespace TelmeVia.Services
         public static async Task<BaseListResponseModel<CustomerResourceData>> GetCustomerRess(long userId,  int? isDailed, SearchModel key, string token, int pageSize, int pageIndex, long? TaskId)
         {
             // key must not be null, because SearchKey is dereferenced before the body is built.
-            string path = "api/CustomerResources/GetCustomerResPageList?token=" + token + "&searchKey=" + key.SearchKey;
+            string path = "api/CustomerResources/GetCustomerResPageList?token=" + token + "&searchKey=" + WebUtility.UrlEncode(key.SearchKey);
             // An empty tag list is sent as null, so "no tags" and "tags not set" reach the server
             // the same way. Dates are reduced to yyyy-MM-dd, so any time-of-day part of the filter
             // is dropped.
@@ -193,7 +193,7 @@ namespace TelmeVia.Services
 
         public static async Task<BaseListResponseModel<CustomerCount>> GetCustomerCountPageList(long userId, string key, string token,int pageSize,int pageIndex)
         {
-            string path = "api/Customer/GetCustomerCountPageList?token=" + token + "&searchKey=" + key;
+            string path = "api/Customer/GetCustomerCountPageList?token=" + token + "&searchKey=" + WebUtility.UrlEncode(key);
             var data = new { pageIndex = pageIndex, pageSize = pageSize }.ToJson();
 
             return await Helpers.HttpHelper.HttpPostAsync<BaseListResponseModel<CustomerCount>>(path, data);
@@ -284,7 +284,7 @@ namespace TelmeVia.Services
 
         public static async Task<BaseListResponseModel<TaskData>> GetMineTaskPageList(long userId, string key, string token,int pageSize, int pageIndex)
         {
-            string path = "api/CustomerResources/GetMineTaskPageList?token=" + token + "&searchKey=" + key;
+            string path = "api/CustomerResources/GetMineTaskPageList?token=" + token + "&searchKey=" + WebUtility.UrlEncode(key);
 
             var data = new { pageIndex = pageIndex, pageSize =pageSize}.ToJson();
 

@@ -29,6 +29,7 @@ namespace TelmeVia.Statistics
 
         ShapeView curDayS, curWeekS, curMonthS;
         RefreshView refreshView;
+        Switch allSwitch;
         DateTime? lastClickTime = null;
         bool isKeep;
         string circle;
@@ -91,7 +92,7 @@ namespace TelmeVia.Statistics
                 VerticalOptions = LayoutOptions.Center
             };
 
-            var allSwitch = new Switch
+            allSwitch = new Switch
             {
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
@@ -476,10 +477,8 @@ namespace TelmeVia.Statistics
 
                     lastClickTime = DateTime.Now;
 
-                    // circle is changed before the request and is not restored on failure. After
-                    // an error the stored period can differ from the highlighted circle and from
-                    // the figures on screen.
-                    this.circle = "1";
+                    // circle changes only with a successful answer, so after an error the stored
+                    // period still matches the highlighted circle and the figures on screen.
                     UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
 
@@ -492,7 +491,7 @@ namespace TelmeVia.Statistics
                         if (CommonHelper.CheckHasNetwork())
                         {
                             // Keeps the current subordinate filter: on sends 0 and off sends 1.
-                            response = await ApiService.GetReportCountTraffic(PersonalData, circle, Token, allSwitch.IsToggled ? 0 : 1);
+                            response = await ApiService.GetReportCountTraffic(PersonalData, "1", Token, allSwitch.IsToggled ? 0 : 1);
                         }
                         else
                         {
@@ -556,6 +555,7 @@ namespace TelmeVia.Statistics
                         };
                     }
                     callTrafficViewModel.Entry = callTraffic;
+                    this.circle = "1";
                     UserDialogs.Instance.HideLoading();
 
                     // The highlight moves only after a successful load. On any failure the
@@ -596,7 +596,6 @@ namespace TelmeVia.Statistics
 
                     lastClickTime = DateTime.Now;
 
-                    this.circle = "2";
                     UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
                     BaseListResponseModel<CallTraffic> response = null;
@@ -605,7 +604,7 @@ namespace TelmeVia.Statistics
                     {
                         if (CommonHelper.CheckHasNetwork())
                         {
-                            response = await ApiService.GetReportCountTraffic(PersonalData, circle, Token, allSwitch.IsToggled ? 0 : 1);
+                            response = await ApiService.GetReportCountTraffic(PersonalData, "2", Token, allSwitch.IsToggled ? 0 : 1);
                         }
                         else
                         {
@@ -669,6 +668,7 @@ namespace TelmeVia.Statistics
                         };
                     }
                     callTrafficViewModel.Entry = callTraffic;
+                    this.circle = "2";
                     UserDialogs.Instance.HideLoading();
 
                     curDayS.BorderColor = Color.FromHex("#E0DCDC");
@@ -705,9 +705,6 @@ namespace TelmeVia.Statistics
                         return;
                     }
 
-                    // This order differs from the other two taps, which stamp the window before
-                    // setting circle. Both happen before any await, so the result is the same.
-                    this.circle = "3";
                     lastClickTime = DateTime.Now;
 
                     UserDialogs.Instance.ShowLoading("", MaskType.Black);
@@ -721,7 +718,7 @@ namespace TelmeVia.Statistics
                     {
                         if (CommonHelper.CheckHasNetwork())
                         {
-                            response = await ApiService.GetReportCountTraffic(PersonalData, circle, Token, allSwitch.IsToggled ? 0 : 1);
+                            response = await ApiService.GetReportCountTraffic(PersonalData, "3", Token, allSwitch.IsToggled ? 0 : 1);
                         }
                         else
                         {
@@ -785,6 +782,7 @@ namespace TelmeVia.Statistics
                         };
                     }
                     callTrafficViewModel.Entry = callTraffic;
+                    this.circle = "3";
                     UserDialogs.Instance.HideLoading();
 
                     curDayS.BorderColor = Color.FromHex("#E0DCDC");
@@ -928,9 +926,8 @@ namespace TelmeVia.Statistics
         #region [private methods]
 
         /// <summary>
-        /// Runs every time the page appears. It resets the period to today and reloads with the
-        /// subordinate argument fixed at 1, whatever the switch currently shows. It does not read
-        /// or stamp lastClickTime.
+        /// Runs every time the page appears. It resets the period to today and reloads with or
+        /// without subordinates as the switch shows. It does not read or stamp lastClickTime.
         /// </summary>
         protected override async void OnAppearing()
         {
@@ -952,7 +949,7 @@ namespace TelmeVia.Statistics
             {
                 if (CommonHelper.CheckHasNetwork())
                 {
-                    response = await ApiService.GetReportCountTraffic(PersonalData, circle, Token, 1);
+                    response = await ApiService.GetReportCountTraffic(PersonalData, circle, Token, allSwitch.IsToggled ? 0 : 1);
                 }
                 else
                 {
