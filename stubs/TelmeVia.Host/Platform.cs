@@ -201,11 +201,13 @@ sealed class HostTicker : Ticker
 /// <summary>
 /// Counts the app's HTTP requests that are under way (all of HttpClient's, through its diagnostic
 /// events), so the host can wait until the app has its answers. The SignalR stream, which stays
-/// open, is not counted.
+/// open, is not counted; the hub counts as busy from its connect until its start is answered, so
+/// the app's start, which waits for the hub, is not taken for quiet.
 /// </summary>
 public sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
 {
     readonly ConcurrentDictionary<object, byte> inFlight = new();
+    readonly object hubStarting = new();
 
     public HttpWatch() => DiagnosticListener.AllListeners.Subscribe(this);
 
@@ -221,9 +223,22 @@ public sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValu
 
     public void OnNext(KeyValuePair<string, object> e)
     {
-        if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is not HttpRequestMessage request
-            || request.RequestUri?.AbsolutePath.EndsWith("/signalr/connect") == true)
+        if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is not HttpRequestMessage request)
         {
+            return;
+        }
+        var path = request.RequestUri?.AbsolutePath ?? "";
+        if (path.EndsWith("/signalr/connect"))
+        {
+            // The stream's request stops once its headers are in; a connect that failed ends the wait.
+            if (e.Key.EndsWith(".Start"))
+            {
+                inFlight[hubStarting] = 0;
+            }
+            else if (e.Key.EndsWith(".Stop") && (e.Value.GetType().GetProperty("Response")?.GetValue(e.Value) as HttpResponseMessage)?.IsSuccessStatusCode != true)
+            {
+                inFlight.TryRemove(hubStarting, out _);
+            }
             return;
         }
         if (e.Key.EndsWith(".Start"))
@@ -233,6 +248,10 @@ public sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValu
         else if (e.Key.EndsWith(".Stop"))
         {
             inFlight.TryRemove(request, out _);
+            if (path.EndsWith("/signalr/start"))
+            {
+                inFlight.TryRemove(hubStarting, out _);
+            }
         }
     }
 

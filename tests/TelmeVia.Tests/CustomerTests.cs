@@ -91,7 +91,7 @@ namespace TelmeVia.Tests
             Assert.Contains("首次拜访 [初步接洽]", host.Do("tap 跟进记录"));
             Assert.Contains("新建客户", host.Do("tap 跟踪"));
             Assert.Contains("新建客户", host.Do("refresh"));
-            Assert.DoesNotContain(IconfontEnum.Add, host.Do("show"));
+            Assert.DoesNotContain("<e643>", host.Do("show"));
         }
 
         [Fact]

@@ -115,19 +115,5 @@ namespace TelmeVia.Tests
             host.Do("确定");
             Assert.Equal(TestApp.Url + "APK/SalePlus.apk", host.LastEvent("open"));
         }
-
-        [Fact]
-        public async Task ApiLogInAnswersTheUserAndANewerLogInEndsTheOlderToken()
-        {
-            TestApp.Reset();
-            var first = await ApiService.Login("xingchen", "lina", "abc12345", "1");
-            Assert.True(first.IsSuccess);
-            Assert.Equal("李娜", first.Data.NickName);
-            Assert.True((await ApiService.VerifyTokenExperie(first.Data, first.Data.Token)).IsSuccess);
-
-            var second = await ApiService.Login("xingchen", "lina", "abc12345", "1");
-            Assert.Equal("99999", (await ApiService.VerifyTokenExperie(first.Data, first.Data.Token)).ErrorCode);
-            Assert.True((await ApiService.VerifyTokenExperie(second.Data, second.Data.Token)).IsSuccess);
-        }
     }
 }

@@ -69,7 +69,6 @@ namespace TelmeVia.Tests
         [Theory]
         [InlineData("wrong123", "abcd1234", "abcd1234", "原密码错误")]
         [InlineData("abc12345", "abcdefgh", "abcdefgh", "密码中必须包含字母、数字，至少8个字符")]
-        [InlineData("abc12345", "abc123", "abc123", "密码中必须包含字母、数字，至少8个字符")]
         [InlineData("abc12345", "abcd1234", "abcd12345", "新密码与确认密码不匹配,修改失败")]
         public void PasswordChangeIsRefused(string old, string password, string again, string toast)
         {

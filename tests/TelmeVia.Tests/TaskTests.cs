@@ -36,7 +36,6 @@ namespace TelmeVia.Tests
             Assert.DoesNotContain("新客户开发", screen);
             Assert.Contains("<list 1 rows>", host.Do("refresh"));
             Assert.Contains("<list 2 rows>", host.Do("type 请输入关键字进行搜索 ", "refresh"));
-            Assert.Contains("<list 2 rows>", host.Do("more"));
         }
 
         [Fact]

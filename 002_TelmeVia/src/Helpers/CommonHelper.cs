@@ -19,18 +19,11 @@ namespace TelmeVia.Helpers
         }
 
         /// <summary>
-        /// Tells the user that the request failed and sends the exception to the server's log; never
-        /// throws.
+        /// Tells the user that the request failed and sends the exception to the server's log.
         /// </summary>
         public static async Task HandleException(Exception exception)
         {
-            try
-            {
-                ShortToast(exception is TaskCanceledException ? "请求超时，请稍后再试" : "网络请求失败，请稍后再试");
-            }
-            catch (Exception)
-            {
-            }
+            ShortToast("网络请求失败，请稍后再试");
             await ApiService.AddLog(exception);
         }
 
