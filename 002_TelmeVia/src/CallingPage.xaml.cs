@@ -74,7 +74,7 @@ namespace TelmeVia
             if (Navigation.ModalStack.Count != 0)
             {
                 var lat = Navigation.ModalStack.Last();
-                if (lat.GetType() == typeof(CallingPage))
+                if (lat == this)
                 {
                     await Navigation.PopModalAsync();
                 }

@@ -32,9 +32,9 @@ namespace TelmeVia.Tests
             var host = OpenMine("zhangwei", out var screen);
             Assert.Contains("<list 12 rows>", screen);
             var total = TestApp.Server.Data.Customers.Count(c => c.OwnerId == 1);
+            Assert.Contains($"<list {total} rows>", host.Do("type 请输入关键字进行搜索 宁波", "more"));
             Assert.Contains($"<list {total} rows>", host.Do("more"));
-            Assert.Contains($"<list {total} rows>", host.Do("more"));
-            Assert.Contains("<list 12 rows>", host.Do("refresh"));
+            Assert.Contains("<list 12 rows>", host.Do("type 请输入关键字进行搜索 ", "refresh"));
             screen = host.Do("type 请输入关键字进行搜索 宁波", "enter 请输入关键字进行搜索");
             Assert.Contains("<list 2 rows>", screen);
             Assert.Contains("宁波海天机械", screen);
@@ -123,7 +123,9 @@ namespace TelmeVia.Tests
             Assert.Equal("请输入机会主题", host.LastEvent("toast"));
             host.Do("type 请输入机会主题 秋季订单", "tap 保存");
             Assert.Equal("请选择阶段类型", host.LastEvent("toast"));
-            var screen = host.Do("pick 请选择阶段类型 2", "type 请输入内容 报价三万", "tap 保存");
+            host.Failing(TestApp.Server.Data.Customers, "pick 请选择阶段类型 2", "type 请输入内容 报价三万", "tap 保存");
+            Assert.Equal("网络请求失败，请稍后再试", host.LastEvent("toast"));
+            var screen = host.Do("wait 1.1", "tap 保存");
             Assert.Contains("秋季订单 [方案报价]", screen);
             Assert.Contains("报价三万", screen);
         }
@@ -132,7 +134,10 @@ namespace TelmeVia.Tests
         public void SubordinatesCountsLeadToTheirCustomers()
         {
             var host = TestApp.StartAs("zhangwei", out _);
-            var screen = host.Do("tap 企业通讯录", "tap 下属客户");
+            host.Do("tap 企业通讯录");
+            host.Failing(TestApp.Server.Data.Customers, "tap 下属客户");
+            Assert.Equal("网络请求失败，请稍后再试", host.LastEvent("toast"));
+            var screen = host.Do("refresh");
             var names = TestApp.Server.Data.Users.Where(u => u.ManagerId == 1).Select(u => u.NickName).ToList();
             Assert.All(names, name => Assert.Contains(name, screen));
             screen = host.Do("tap " + names.Last());

@@ -83,9 +83,11 @@ namespace TelmeVia.Tests
             var screen = host.Do("tap CRM通讯录");
             Assert.Contains("<list 12 rows>", screen);
             var contacts = TestApp.Server.Data.Customers.Sum(c => c.Contacts.Count);
+            Assert.Contains($"<list {contacts} rows>", host.Do("type 请输入关键字进行搜索 星河", "more"));
             Assert.Contains($"<list {contacts} rows>", host.Do("more"));
-            Assert.Contains($"<list {contacts} rows>", host.Do("more"));
-            Assert.Contains("<list 12 rows>", host.Do("refresh"));
+            host.Failing(TestApp.Server.Data.Customers, "refresh");
+            Assert.Equal("网络请求失败，请稍后再试", host.LastEvent("toast"));
+            Assert.Contains("<list 12 rows>", host.Do("type 请输入关键字进行搜索 ", "refresh"));
             screen = host.Do("type 请输入关键字进行搜索 星河", "enter 请输入关键字进行搜索");
             Assert.Contains("<list 1 rows>", screen);
             Assert.Contains("宋涛", screen);

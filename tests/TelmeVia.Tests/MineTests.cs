@@ -26,6 +26,19 @@ namespace TelmeVia.Tests
             Assert.Contains("图片文件路径", host.Do("允许"));
             var photo = Path.GetTempFileName();
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 1, 2, 3 });
+            // The upload goes to the address in the settings: a port where nothing listens.
+            SettingsHelper.UrlBase = "http://127.0.0.1:1/";
+            try
+            {
+                host.Do(photo);
+            }
+            finally
+            {
+                SettingsHelper.UrlBase = TestApp.Url;
+            }
+            Assert.Equal("网络请求失败，请稍后再试", host.LastEvent("toast"));
+            Assert.Null(Saved.AvatarPath);
+            Assert.Contains("图片文件路径", host.Do("tap " + TestApp.Number(screen, "[image]"), "1"));
             host.Do(photo);
             var url = Saved.AvatarPath;
             Assert.StartsWith(TestApp.Url + "Avatar/", url);

@@ -42,18 +42,9 @@ namespace TelmeVia.Tests
         public void AFailedPeriodTapKeepsThePeriodAndCanBeTappedAgain()
         {
             var host = TestApp.StartAs("zhangwei", out _);
-            host.Do("tab 1");
-            // A record the server can't read makes its statistics answer fail.
-            TestApp.Server.Data.CallRecords.Add(null);
-            try
-            {
-                host.Do("tap 本月", "tap 本月");
-            }
-            finally
-            {
-                TestApp.Server.Data.CallRecords.Remove(null);
-            }
-            Assert.Equal(2, host.Phone.Events.Count(e => e == "toast 网络请求失败，请稍后再试"));
+            host.Failing(TestApp.Server.Data.CallRecords, "tab 1", "tap 本月", "tap 本月");
+            Assert.Equal(3, host.Phone.Events.Count(e => e == "toast 网络请求失败，请稍后再试"));
+            Assert.Contains(Figures(DateTime.Today.StartOfMonth(), 1), host.Do("tap 本月"));
         }
 
         [Fact]

@@ -57,7 +57,10 @@ namespace TelmeVia.Tests
         public void FilterNarrowsByProvinceCityDateAndStatusThenResets()
         {
             var host = OpenTask(out _);
-            var screen = host.Do("tap " + IconfontEnum.Search, "pick 省份 1", "pick 城市 0", $"pick 6 {DateTime.Today.AddDays(-5):yyyy-MM-dd}");
+            host.Do("tap " + IconfontEnum.Search);
+            host.Failing(TestApp.Server.Data.Provinces, "pick 省份 0");
+            Assert.Equal("网络请求失败，请稍后再试", host.LastEvent("toast"));
+            var screen = host.Do("pick 省份 1", "pick 城市 0", $"pick 6 {DateTime.Today.AddDays(-5):yyyy-MM-dd}");
             screen = host.Do("toggle " + TestApp.Number(screen, "[x]", 2), "tap 搜索");
             var expected = Resources.Count(r => r.LastDialedTime == null && r.CityId == 330100 && r.Tags != 1 && r.SubTime >= DateTime.Today.AddDays(-5));
             Assert.Contains($"<list {expected} rows>", screen);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -99,6 +100,23 @@ namespace TelmeVia.Tests
         public static string Number(string screen, string text, int skip = 0) =>
             screen.Split('\n').Select(l => l.Trim()).Where(l => l.EndsWith(". " + text) || l.Contains(". " + text + " (tap)"))
                 .Skip(skip).First().Split('.')[0];
+
+        /// <summary>
+        /// Carries out the actions while the server holds a record it can't read at the head of the
+        /// list, so every request that reads the list fails as on a broken server.
+        /// </summary>
+        public static string Failing<T>(this AppHost host, List<T> records, params string[] actions) where T : class
+        {
+            records.Insert(0, null);
+            try
+            {
+                return host.Do(actions);
+            }
+            finally
+            {
+                records.RemoveAt(0);
+            }
+        }
 
         public static string LastEvent(this AppHost host, string kind) =>
             host.Phone.Events.LastOrDefault(e => e.StartsWith(kind + " "))?.Substring(kind.Length + 1);

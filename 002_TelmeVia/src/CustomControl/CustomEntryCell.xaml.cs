@@ -46,11 +46,7 @@ namespace TelmeVia.CustomControl
             set { SetValue(TextProperty, value); }
         }
 
-        /// <summary>
-        /// The field name differs from PlaceHolder, so callers must use this spelling to reach the
-        /// bindable property.
-        /// </summary>
-        public static readonly BindableProperty PlacceHolderProperty = BindableProperty.Create(
+        public static readonly BindableProperty PlaceHolderProperty = BindableProperty.Create(
             propertyName: nameof(PlaceHolder),
             returnType: typeof(string),
             declaringType: typeof(CustomEntryCell),
@@ -60,8 +56,8 @@ namespace TelmeVia.CustomControl
 
         public string PlaceHolder
         {
-            get { return (string)GetValue(PlacceHolderProperty); }
-            set { SetValue(PlacceHolderProperty, value); }
+            get { return (string)GetValue(PlaceHolderProperty); }
+            set { SetValue(PlaceHolderProperty, value); }
         }
     }
 }

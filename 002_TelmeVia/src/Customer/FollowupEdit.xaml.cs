@@ -49,7 +49,16 @@ namespace TelmeVia.Customer
             {
                 // Stage options come from a server-side dictionary and are shown by their
                 // DataName.
-                var typeDict = await ApiService.GetDataDictionary("2003", Token);
+                BaseListResponseModel<DataDictionary> typeDict;
+                try
+                {
+                    typeDict = await ApiService.GetDataDictionary("2003", Token);
+                }
+                catch (Exception ex)
+                {
+                    await CommonHelper.HandleException(ex);
+                    return;
+                }
                 picker.ItemsSource = typeDict.Data;
                 picker.ItemDisplayBinding = new Binding("DataName");
 
@@ -101,7 +110,18 @@ namespace TelmeVia.Customer
             // From here on, every exit path must hide this overlay.
             UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
-            var result = await ApiService.CreateSaleChance(entry, Token);
+            BaseResponseModel<string> result;
+            try
+            {
+                result = await ApiService.CreateSaleChance(entry, Token);
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.HideLoading();
+                lastClickTime = DateTime.Now;
+                await CommonHelper.HandleException(ex);
+                return;
+            }
 
             if (!result.IsSuccess)
             {

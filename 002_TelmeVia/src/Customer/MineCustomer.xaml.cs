@@ -26,6 +26,11 @@ namespace TelmeVia.Customer
 
 
         Entry searchEntry;
+        /// <summary>
+        /// The key the shown list was loaded with. Paging asks for more of that list, whatever the
+        /// search box holds by then.
+        /// </summary>
+        string searchKey;
         RefreshView refreshView;
 
         CollectionView collectionView;
@@ -231,7 +236,8 @@ namespace TelmeVia.Customer
             {
                 if (CommonHelper.CheckHasNetwork())
                 {
-                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                    searchKey = searchEntry.Text;
+                    response = await ApiService.GetCustomers(belongToUserId, searchKey, Token, PageSize, pageIndex);
                 }
                 else
                 {
@@ -317,7 +323,8 @@ namespace TelmeVia.Customer
             {
                 if (CommonHelper.CheckHasNetwork())
                 {
-                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                    searchKey = searchEntry.Text;
+                    response = await ApiService.GetCustomers(belongToUserId, searchKey, Token, PageSize, pageIndex);
                 }
                 else
                 {
@@ -401,7 +408,7 @@ namespace TelmeVia.Customer
             {
                 if (CommonHelper.CheckHasNetwork())
                 {
-                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                    response = await ApiService.GetCustomers(belongToUserId, searchKey, Token, PageSize, pageIndex);
                 }
                 else
                 {
@@ -480,7 +487,8 @@ namespace TelmeVia.Customer
             {
                 if (CommonHelper.CheckHasNetwork())
                 {
-                    response = await ApiService.GetCustomers(belongToUserId, searchEntry.Text, Token, PageSize, pageIndex);
+                    searchKey = searchEntry.Text;
+                    response = await ApiService.GetCustomers(belongToUserId, searchKey, Token, PageSize, pageIndex);
                 }
                 else
                 {

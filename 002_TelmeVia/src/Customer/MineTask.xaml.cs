@@ -39,6 +39,9 @@ namespace TelmeVia.Customer
             // Captured once at construction; search, refresh and paging all query with this id
             // even if PersonalData.UserId changes later.
             long userId = PersonalData.UserId;
+            // The key the shown list was loaded with. Paging asks for more of that list, whatever
+            // the search box holds by then.
+            string searchKey = null;
             Entry searchEntry = new Entry { Placeholder = "请输入关键字进行搜索", ClearButtonVisibility = ClearButtonVisibility.WhileEditing, HorizontalTextAlignment = TextAlignment.Start, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Entry)), HeightRequest = 40 };
             RefreshView refreshView = new RefreshView();
             searchEntry.Completed += async (sender, args) =>
@@ -54,7 +57,8 @@ namespace TelmeVia.Customer
                 {
                     if (Helpers.CommonHelper.CheckHasNetwork())
                     {
-                        response = await Services.ApiService.GetMineTaskPageList(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                        searchKey = searchEntry.Text;
+                        response = await Services.ApiService.GetMineTaskPageList(userId, searchKey, Token, PageSize, pageIndex);
                     }
                     else
                     {
@@ -155,7 +159,7 @@ namespace TelmeVia.Customer
                     {
                         if (Helpers.CommonHelper.CheckHasNetwork())
                         {
-                            response = await Services.ApiService.GetMineTaskPageList(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                            response = await Services.ApiService.GetMineTaskPageList(userId, searchKey, Token, PageSize, pageIndex);
                         }
                         else
                         {
@@ -289,7 +293,8 @@ namespace TelmeVia.Customer
                 {
                     if(Helpers.CommonHelper.CheckHasNetwork())
                     {
-                        response = await Services.ApiService.GetMineTaskPageList(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                        searchKey = searchEntry.Text;
+                        response = await Services.ApiService.GetMineTaskPageList(userId, searchKey, Token, PageSize, pageIndex);
                     }
                     else
                     {
@@ -333,8 +338,8 @@ namespace TelmeVia.Customer
                     }                                    
                 }
                 this.Total = response.Total.GetValueOrDefault();
-                // Unlike a search, a refresh leaves EmptyView as it was, so the "no data" text
-                // only changes when a search runs.
+                // As after a search, the "no data" text shows only when the new list is empty.
+                collectionView.EmptyView = this.Total == 0 ? "无数据" : null;
                 TaskDataListViewModel.Entries = new System.Collections.ObjectModel.ObservableCollection<Model.TaskData>(response.Data);
                 collectionView.ItemsSource = TaskDataListViewModel.Entries;
                 pageIndex += 1;

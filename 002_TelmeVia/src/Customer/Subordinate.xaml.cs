@@ -45,6 +45,9 @@ namespace TelmeVia.Customer
 
             CustomerCountListViewModel = new CustomerCountListViewModel(null);
             long userId = PersonalData.UserId;
+            // The key the shown list was loaded with. Paging asks for more of that list, whatever
+            // the search box holds by then.
+            string searchKey = null;
             var searchEntry = new Entry()
             {
                 Effects =
@@ -68,7 +71,18 @@ namespace TelmeVia.Customer
                 // until the new response sets it.
                 pageIndex=1;
                 Total=0;
-                var val =await ApiService.GetCustomerCountPageList(userId, searchEntry.Text, Token,PageSize,pageIndex);
+                searchKey = searchEntry.Text;
+                BaseListResponseModel<CustomerCount> val;
+                try
+                {
+                    val = await ApiService.GetCustomerCountPageList(userId, searchKey, Token,PageSize,pageIndex);
+                }
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    await CommonHelper.HandleException(ex);
+                    return;
+                }
                 if (!val.IsSuccess)
                 {
                     // Server errors are sorted in this order: code 2000 shows the server text,
@@ -129,7 +143,18 @@ namespace TelmeVia.Customer
             refreshView.Command=new Command(async()=>{
                     pageIndex=1;
                     Total=0;
-                    var val =await ApiService.GetCustomerCountPageList(userId, searchEntry.Text, Token,PageSize,pageIndex);
+                    searchKey = searchEntry.Text;
+                    BaseListResponseModel<CustomerCount> val;
+                    try
+                    {
+                        val = await ApiService.GetCustomerCountPageList(userId, searchKey, Token,PageSize,pageIndex);
+                    }
+                    catch (Exception ex)
+                    {
+                        refreshView.IsRefreshing=false;
+                        await CommonHelper.HandleException(ex);
+                        return;
+                    }
                      if (!val.IsSuccess)
                     {
                         if (val.ErrorCode == "2000")
@@ -158,9 +183,9 @@ namespace TelmeVia.Customer
                             return;
                         }
                     }
-                    // Refresh does not touch EmptyView, so whatever the last search or first load
-                    // set stays in place.
+                    // As after a search, the "no data" text shows only when the new list is empty.
                     Total=val.Total.GetValueOrDefault();
+                    collectionView.EmptyView = Total == 0 ? "无数据" : null;
                     CustomerCountListViewModel.Entries=new ObservableCollection<CustomerCount>(val.Data);
                     collectionView.ItemsSource=CustomerCountListViewModel.Entries;
                     pageIndex++;
@@ -244,7 +269,18 @@ namespace TelmeVia.Customer
 
                     UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
-                    var val = await ApiService.GetCustomerCountPageList(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                    BaseListResponseModel<CustomerCount> val;
+                    try
+                    {
+                        val = await ApiService.GetCustomerCountPageList(userId, searchKey, Token, PageSize, pageIndex);
+                    }
+                    catch (Exception ex)
+                    {
+                        isAdding = false;
+                        UserDialogs.Instance.HideLoading();
+                        await CommonHelper.HandleException(ex);
+                        return;
+                    }
                     if (!val.IsSuccess)
                     {
                         if (val.ErrorCode == "2000")
@@ -411,7 +447,18 @@ namespace TelmeVia.Customer
             {
                 UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
-                var val = await ApiService.GetCustomerCountPageList(PersonalData.UserId, "", Token, PageSize, pageIndex);
+                BaseListResponseModel<CustomerCount> val;
+                try
+                {
+                    val = await ApiService.GetCustomerCountPageList(PersonalData.UserId, "", Token, PageSize, pageIndex);
+                }
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    isFirstTime = false;
+                    await CommonHelper.HandleException(ex);
+                    return;
+                }
                 if (!val.IsSuccess)
                 {
                     if (val.ErrorCode == "2000")

@@ -52,6 +52,9 @@ namespace TelmeVia.Mine
             };
 
             var userId = PersonalData.UserId;
+            // The key the shown list was loaded with. Paging asks for more of that list, whatever
+            // the search box holds by then.
+            string searchKey = null;
             player = CrossSimpleAudioPlayer.Current;
 
             ContentView contentView = new ContentView
@@ -113,9 +116,10 @@ namespace TelmeVia.Mine
                 {
                     if (CommonHelper.CheckHasNetwork())
                     {
-                        // The entry's current text is sent as the keyword; the refresh and
-                        // load-more handlers read the same entry, so they keep the active search.
-                        response = await ApiService.GetFSCdrInfos(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                        // The entry's current text is sent as the keyword and kept, so load-more
+                        // asks for more of the same search; refresh reads the entry again.
+                        searchKey = searchEntry.Text;
+                        response = await ApiService.GetFSCdrInfos(userId, searchKey, Token, PageSize, pageIndex);
                     }
                     else
                     {
@@ -257,7 +261,7 @@ namespace TelmeVia.Mine
                     {
                         // pageIndex already points at the next page, because each successful load
                         // increments it after taking its data.
-                        response = await ApiService.GetFSCdrInfos(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                        response = await ApiService.GetFSCdrInfos(userId, searchKey, Token, PageSize, pageIndex);
                     }
                     else
                     {
@@ -683,7 +687,8 @@ namespace TelmeVia.Mine
                 {
                     if (CommonHelper.CheckHasNetwork())
                     {
-                        response = await ApiService.GetFSCdrInfos(userId, searchEntry.Text, Token, PageSize, pageIndex);
+                        searchKey = searchEntry.Text;
+                        response = await ApiService.GetFSCdrInfos(userId, searchKey, Token, PageSize, pageIndex);
                     }
                     else
                     {
@@ -809,9 +814,11 @@ namespace TelmeVia.Mine
                 Command = new Command(() =>
                 {
                     // Cancel stops the player, which also ends the slider timer, since its next
-                    // tick sees IsPlaying false.
+                    // tick sees IsPlaying false. The glyph goes back to pause, as the next
+                    // recording starts playing.
                     player.Stop();
                     contentView.IsVisible = false;
+                    buttonLabel.Text = "\ue677";
                 })
             });
 

@@ -92,8 +92,8 @@ namespace TelmeVia.Mine
                 //快速点击控制
                 if(lastClickTime!=null)
                 {
-                    // lastClickTime is set only after a request attempt ends, so failed input
-                    // checks are never throttled.
+                    // lastClickTime is set when a request starts and again when it ends, so
+                    // failed input checks are never throttled.
                     if(DateTime.Now.Subtract(lastClickTime.Value).TotalMilliseconds<1000)
                     {
                         return;
@@ -129,6 +129,7 @@ namespace TelmeVia.Mine
                     return;
                 }
 
+                lastClickTime = DateTime.Now;
                 // Every exit path below hides this loading indicator before returning.
                 UserDialogs.Instance.ShowLoading("",MaskType.None);
 

@@ -106,17 +106,17 @@ namespace TelmeVia.Mine
             picker.SelectedIndexChanged += async (sender, args) =>
             {
                 Picker selectedPicker = (Picker)sender;
+                // A -1 index comes from the resets in this handler, not from the user, so it must
+                // end here before anything else runs.
+                if (selectedPicker.SelectedIndex == -1)
+                {
+                    return;
+                }
+
                 if (!CommonHelper.CheckHasNetwork())
                 {
                     CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                     selectedPicker.SelectedIndex = -1;
-                    return;
-                }
-
-                // A -1 index comes from the resets in this handler, not from the user, so it must
-                // end here before the index is used.
-                if (selectedPicker.SelectedIndex == -1)
-                {
                     return;
                 }
 
@@ -128,7 +128,7 @@ namespace TelmeVia.Mine
 
                 await CrossMedia.Current.Initialize();
 
-                if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+                if (chooseItem == "拍照" && (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported))
                 {
                     await DisplayAlert("提示", ":( 相机不支持.", "确定");
                     selectedPicker.SelectedIndex = -1;
@@ -216,16 +216,37 @@ namespace TelmeVia.Mine
 
                 // The local file is shown at once as a preview, before the upload finishes.
                 cachedImage.Source = file.Path;
-                var stream = file.GetStream();
-                // The whole photo is buffered in memory before it is passed to UpdateAvatar.
-                byte[] bytes = new byte[stream.Length];
-                stream.Read(bytes, 0, bytes.Length);
+                byte[] bytes;
+                using (var stream = file.GetStream())
+                using (var buffer = new System.IO.MemoryStream())
+                {
+                    // The whole photo is buffered in memory before it is passed to UpdateAvatar.
+                    stream.CopyTo(buffer);
+                    bytes = buffer.ToArray();
+                }
 
                 // The returned Data is taken as the new avatar path. It is written into the saved
                 // profile, which may have changed since this page was built, then serialised into
                 // settings and into Application.Current.Properties, so every reader of those
-                // copies sees the new path.
-                var result = await ApiService.UpdateAvatar(PersonalData, bytes, System.IO.Path.GetFileName(file.Path), Token);
+                // copies sees the new path. A failed upload, or an empty answer, leaves the saved
+                // path as it was.
+                BaseResponseModel<string> result;
+                try
+                {
+                    result = await ApiService.UpdateAvatar(PersonalData, bytes, System.IO.Path.GetFileName(file.Path), Token);
+                    if (!result.IsSuccess)
+                    {
+                        CommonHelper.ShortToast(result.Message);
+                        selectedPicker.SelectedIndex = -1;
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    selectedPicker.SelectedIndex = -1;
+                    await CommonHelper.HandleException(ex);
+                    return;
+                }
 
                 PersonalData = JsonConvert.DeserializeObject<PersonalData>(SettingsHelper.PersonalData);
                 PersonalData.AvatarPath = result.Data;

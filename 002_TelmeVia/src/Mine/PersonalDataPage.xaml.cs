@@ -50,6 +50,7 @@ namespace TelmeVia.Mine
 					return;
 				}
 			}
+			lastClickTime = DateTime.Now;
 			UserDialogs.Instance.ShowLoading("", MaskType.None);
 			BaseResponseModel<string> responsedata = null;
 			try

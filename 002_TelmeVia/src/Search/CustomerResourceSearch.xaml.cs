@@ -233,8 +233,19 @@ namespace TelmeVia.Search
                 if(provincePicker.SelectedItem != null)
                 {
                     // The province Id is converted to long for the city request. Each selection
-                    // makes a new request, and the result replaces the city list.
-                    var res = await ApiService.GetCityPageList(Convert.ToInt64((provincePicker.SelectedItem as Area).Id),Token);
+                    // clears the old province's cities and makes a new request, whose result
+                    // becomes the city list.
+                    cityPicker.ItemsSource = null;
+                    BaseListResponseModel<Area> res;
+                    try
+                    {
+                        res = await ApiService.GetCityPageList(Convert.ToInt64((provincePicker.SelectedItem as Area).Id),Token);
+                    }
+                    catch (Exception ex)
+                    {
+                        await CommonHelper.HandleException(ex);
+                        return;
+                    }
                     if(!res.IsSuccess)
                     {
                         if (res.ErrorCode == "2000")
@@ -264,8 +275,7 @@ namespace TelmeVia.Search
                             }
                         }
                     }
-                    // Cities are replaced only on success. After a failure the picker keeps the
-                    // previous province's cities.
+                    // Cities are filled only on success. After a failure the picker stays empty.
                     cityPicker.ItemsSource = res.Data;
                     cityPicker.ItemDisplayBinding = new Binding("Name");
                 }
@@ -474,7 +484,17 @@ namespace TelmeVia.Search
             { 
                 // This call needs the session Token, so it is made here rather than in the
                 // constructor.
-                var res = await ApiService.GetProvincePageList(Token);
+                BaseListResponseModel<Area> res;
+                try
+                {
+                    res = await ApiService.GetProvincePageList(Token);
+                }
+                catch (Exception ex)
+                {
+                    isFirstTime = false;
+                    await CommonHelper.HandleException(ex);
+                    return;
+                }
                 if (!res.IsSuccess)
                 {
                     // The shown code treats "2000" as a server message fit to show as is, and

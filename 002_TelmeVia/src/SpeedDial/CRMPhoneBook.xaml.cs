@@ -53,6 +53,9 @@ namespace TelmeVia.SpeedDial
 			// The user id is read once, when the page is built. Search, refresh and paging all
 			// reuse it, while the first load in OnAppearing reads PersonalData.UserId again.
 			var userId = PersonalData.UserId;
+			// The key the shown list was loaded with. Paging asks for more of that list, whatever
+			// the search box holds by then.
+			string searchKey = null;
 			BoxView boxView1 = new BoxView()
 			{
 				HeightRequest = 13,
@@ -103,7 +106,18 @@ namespace TelmeVia.SpeedDial
 				// the request, so stale counts cannot end paging early.
 				pageIndex = 1;
 				Total = 0;
-				var baseListResponseModel = await ApiService.GetLinkMen(userId, searchEntry.Text, Token, PageSize, pageIndex);
+				searchKey = searchEntry.Text;
+				BaseListResponseModel<LinkMan> baseListResponseModel;
+				try
+				{
+					baseListResponseModel = await ApiService.GetLinkMen(userId, searchKey, Token, PageSize, pageIndex);
+				}
+				catch (Exception ex)
+				{
+					UserDialogs.Instance.HideLoading();
+					await CommonHelper.HandleException(ex);
+					return;
+				}
 				if (!baseListResponseModel.IsSuccess)
 				{
 					// Error handling order: code "2000" shows the server message, and "99999"
@@ -184,7 +198,18 @@ namespace TelmeVia.SpeedDial
 						return;
 					}
 					UserDialogs.Instance.ShowLoading("", MaskType.Black);
-					var baseListResponseModel = await ApiService.GetLinkMen(userId, searchEntry.Text, Token, PageSize, pageIndex);
+					BaseListResponseModel<LinkMan> baseListResponseModel;
+					try
+					{
+						baseListResponseModel = await ApiService.GetLinkMen(userId, searchKey, Token, PageSize, pageIndex);
+					}
+					catch (Exception ex)
+					{
+						UserDialogs.Instance.HideLoading();
+						isAdding = false;
+						await CommonHelper.HandleException(ex);
+						return;
+					}
 					if (!baseListResponseModel.IsSuccess)
 					{
 						if (baseListResponseModel.ErrorCode == "2000")
@@ -344,7 +369,18 @@ namespace TelmeVia.SpeedDial
 			{
 				pageIndex = 1;
 				Total = 0;
-				var baseListResponseModel = await ApiService.GetLinkMen(userId, searchEntry.Text, Token, PageSize, pageIndex);
+				searchKey = searchEntry.Text;
+				BaseListResponseModel<LinkMan> baseListResponseModel;
+				try
+				{
+					baseListResponseModel = await ApiService.GetLinkMen(userId, searchKey, Token, PageSize, pageIndex);
+				}
+				catch (Exception ex)
+				{
+					refreshView.IsRefreshing = false;
+					await CommonHelper.HandleException(ex);
+					return;
+				}
 				if (!baseListResponseModel.IsSuccess)
 				{
 					if (baseListResponseModel.ErrorCode == "2000")
@@ -407,7 +443,18 @@ namespace TelmeVia.SpeedDial
 			{
 				UserDialogs.Instance.ShowLoading("", MaskType.Black);
 				// The first load always uses an empty keyword, whatever is in the search box.
-				var baseListResponseModel = await ApiService.GetLinkMen(PersonalData.UserId, string.Empty, Token, PageSize, pageIndex);
+				BaseListResponseModel<LinkMan> baseListResponseModel;
+				try
+				{
+					baseListResponseModel = await ApiService.GetLinkMen(PersonalData.UserId, string.Empty, Token, PageSize, pageIndex);
+				}
+				catch (Exception ex)
+				{
+					UserDialogs.Instance.HideLoading();
+					isFirstTime = false;
+					await CommonHelper.HandleException(ex);
+					return;
+				}
 				if (!baseListResponseModel.IsSuccess)
 				{
 					if (baseListResponseModel.ErrorCode == "2000")

@@ -62,11 +62,12 @@ namespace TelmeVia.SpeedDial
             {
                 // Each keystroke rebuilds the list from the full phoneBooks, so deleting
                 // characters widens the results again. Empty text matches every contact with a
-                // non-null phone or name. A contact whose phone and name are both null never
-                // matches.
+                // non-null phone or name, and a cleared bar (null text) counts as empty. A contact
+                // whose phone and name are both null never matches.
+                var key = searchBar.Text ?? string.Empty;
                 phoneBookViewModel.Entries =
                     new System.Collections.ObjectModel.ObservableCollection<PhoneBook>
-                    (phoneBooks.Where(x => (x.Phone != null && x.Phone.Contains(searchBar.Text)) || (x.Name != null && x.Name.Contains(searchBar.Text))));
+                    (phoneBooks.Where(x => (x.Phone != null && x.Phone.Contains(key)) || (x.Name != null && x.Name.Contains(key))));
                 // The list still holds the previous collection, so it must be given the new one
                 // here.
                 listView.ItemsSource = phoneBookViewModel.Entries;

@@ -40,6 +40,9 @@ namespace TelmeVia.Statistics
         {
             isFirstTime = true;
             callTrafficViewModel = new CallTrafficViewModel(null);
+            // The tiles bind through this one instance from the start; every load replaces its
+            // Entry, so figures show whichever load succeeds first.
+            this.BindingContext = callTrafficViewModel;
             circle = "1";
             BackgroundColor = Color.FromHex("#F2F2F2");
 
@@ -129,10 +132,10 @@ namespace TelmeVia.Statistics
                     {
                         CommonHelper.ShortToast("操作太快了，请稍等片刻吧");
                         // Undo the flip the user just made so the switch keeps showing what the
-                        // figures are for. isKeep is set straight after, so the echo event from
-                        // this write returns at the top.
-                        allSwitch.IsToggled = !allSwitch.IsToggled;
+                        // figures are for. isKeep is set first, so the echo event from this write
+                        // returns at the top.
                         isKeep = true;
+                        allSwitch.IsToggled = !allSwitch.IsToggled;
                         return;
                     }
                 }
@@ -835,9 +838,9 @@ namespace TelmeVia.Statistics
                 curMonthS.Color = Color.FromHex("#AAAAAA");
 
                 // With IsRefreshing already true, the Toggled handler returns early. Neither
-                // isKeep nor a second request comes into play, and the thumb colour is left as it
-                // was.
+                // isKeep nor a second request comes into play, so the thumb colour is set here.
                 allSwitch.IsToggled = false;
+                allSwitch.ThumbColor = Color.FromHex("#E0DCDC");
 
                 BaseListResponseModel<CallTraffic> response = null;
 
@@ -967,8 +970,8 @@ namespace TelmeVia.Statistics
                 return;
             }
 
-            // On any failure here, BindingContext is not set. If this is the first appearance, the
-            // tiles stay empty until a later load succeeds.
+            // On any failure here the tiles keep what they showed, empty on the first appearance,
+            // until a later load succeeds.
             if (!response.IsSuccess)
             {
                 if (response.ErrorCode == "2000")
@@ -1011,9 +1014,6 @@ namespace TelmeVia.Statistics
                 };
             }
             callTrafficViewModel.Entry = callTraffic;
-            // The bindings take effect only from here. Later handlers change
-            // callTrafficViewModel.Entry and rely on this same instance staying the context.
-            this.BindingContext = callTrafficViewModel;
             UserDialogs.Instance.HideLoading();
 
             // The base call comes after the awaited load, so it runs only on the success path. The
