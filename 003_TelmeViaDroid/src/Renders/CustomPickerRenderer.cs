@@ -113,7 +113,7 @@ namespace TelmeVia.Droid.Renders
             // SelectedIndex is -1 when nothing is chosen, so no item is highlighted then.
             if (selectPos < 0) return;
             alertDialog.ListView.SetSelection(selectPos);
-            alertDialog.ListView.SetSelector(2131034159);
+            alertDialog.ListView.SetSelector(Resource.Color.colorAccent);
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace TelmeVia.Droid.Services
     {
         /// <summary>
         /// Adds the number to an existing raw contact matched by display name, or creates a new raw
-        /// contact with name and number. Any exception is swallowed, so the caller never learns of
-        /// a failure.
+        /// contact with name and number. A failure is shown to the user as a toast, and the call
+        /// that needed the number goes on.
         /// </summary>
         public async Task AddContact(string name, string phoneNumber)
         {
@@ -48,10 +48,11 @@ namespace TelmeVia.Droid.Services
                             values.Put("raw_contact_id", cid_back);
                             values.Put("mimetype", "vnd.android.cursor.item/phone_v2");
                             values.Put("data1", phoneNumber);
-                            values.Put("data2", "mobile");
+                            values.Put("data2", (int)PhoneDataKind.Mobile);
                             Android.App.Application.Context.ContentResolver.Insert(ContactsContract.Data.ContentUri, values);
                             values.Clear();
                         }
+                        newCursor.Close();
                     }
                     else
                     {
@@ -73,15 +74,16 @@ namespace TelmeVia.Droid.Services
                         values.Put("raw_contact_id", rawContactId);
                         values.Put("mimetype", "vnd.android.cursor.item/phone_v2");
                         values.Put("data1", phoneNumber);
-                        values.Put("data2", "mobile");
+                        values.Put("data2", (int)PhoneDataKind.Mobile);
                         Android.App.Application.Context.ContentResolver.Insert(ContactsContract.Data.ContentUri, values);
                         values.Clear();
                     }
+                    cursor?.Close();
                 });
             }
             catch (System.Exception)
             {
-
+                DependencyService.Get<IToastService>().ShortToast("号码未能保存到通讯录");
             }
         }
 
@@ -114,6 +116,7 @@ namespace TelmeVia.Droid.Services
                         }
                     } while (phoneCursor.MoveToNext());
                 }
+                phoneCursor.Close();
             });
            
 
