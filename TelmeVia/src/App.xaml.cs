@@ -1,6 +1,7 @@
 using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
 using System;
@@ -89,7 +90,7 @@ namespace TelmeVia
                     var personalData = JsonConvert.DeserializeObject<PersonalData>(SettingsHelper.PersonalData);
                     var token = SettingsHelper.Token;
                     var responseData = await ApiService.VerifyTokenExperie(personalData, token);
-                    if (responseData.ErrorCode == "99999")
+                    if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         await ApiService.LoginOut(token);
@@ -166,7 +167,7 @@ namespace TelmeVia
                         var personalData = JsonConvert.DeserializeObject<PersonalData>(SettingsHelper.PersonalData);
                         var token = SettingsHelper.Token;
                         var responseData = await ApiService.VerifyTokenExperie(personalData, token);
-                        if (responseData.ErrorCode == "99999")
+                        if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             await ApiService.LoginOut(token);

@@ -16,6 +16,7 @@ using TelmeVia.Services;
 using TelmeVia.Helpers;
 using TelmeVia.ViewModel;
 using TelmeVia.Converter;
+using TelmeVia.Utilities.Enum;
 
 using Acr.UserDialogs;
 
@@ -156,14 +157,14 @@ namespace TelmeVia.Customer
                     UserDialogs.Instance.HideLoading();
                     isFirstTime = false;
                 }
-                else if (response.ErrorCode == "2000")
+                else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     UserDialogs.Instance.HideLoading();
                     isFirstTime = false;
                     return;
                 }
-                else if (response.ErrorCode == "99999")
+                else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();
@@ -310,13 +311,13 @@ namespace TelmeVia.Customer
                         UserDialogs.Instance.HideLoading();
 
                     }
-                    else if (response.ErrorCode == "2000")
+                    else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
 
                     }
-                    else if (response.ErrorCode == "99999")
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -393,12 +394,12 @@ namespace TelmeVia.Customer
 
                         UserDialogs.Instance.HideLoading();
                     }
-                    else if (response.ErrorCode == "2000")
+                    else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                     }
-                    else if (response.ErrorCode == "99999")
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -465,12 +466,12 @@ namespace TelmeVia.Customer
 
                 refreshView.IsRefreshing = false;
             }
-            else if (response.ErrorCode == "2000")
+            else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
             {
                 CommonHelper.ShortToast(response.Message);
                 refreshView.IsRefreshing = false;
             }
-            else if (response.ErrorCode == "99999")
+            else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
             {
                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                 refreshView.IsRefreshing = false;
@@ -533,12 +534,12 @@ namespace TelmeVia.Customer
 
                 followupRefreshView.IsRefreshing = false;
             }
-            else if (response.ErrorCode == "2000")
+            else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
             {
                 CommonHelper.ShortToast(response.Message);
                 followupRefreshView.IsRefreshing = false;
             }
-            else if (response.ErrorCode == "99999")
+            else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
             {
                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                 followupRefreshView.IsRefreshing = false;
@@ -601,12 +602,12 @@ namespace TelmeVia.Customer
 
                 trackRefreshView.IsRefreshing = false;
             }
-            else if (response.ErrorCode == "2000")
+            else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
             {
                 CommonHelper.ShortToast(response.Message);
                 trackRefreshView.IsRefreshing = false;
             }
-            else if (response.ErrorCode == "99999")
+            else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
             {
                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                 trackRefreshView.IsRefreshing = false;
@@ -703,13 +704,13 @@ namespace TelmeVia.Customer
                         UserDialogs.Instance.HideLoading();
 
                     }
-                    else if (response.ErrorCode == "2000")
+                    else if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
 
                     }
-                    else if (response.ErrorCode == "99999")
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -1031,11 +1032,11 @@ namespace TelmeVia.Customer
                         }
 
                     }
-                    else if (responseData.ErrorCode == "2000")
+                    else if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(responseData.Message);
                     }
-                    else if (responseData.ErrorCode == "99999")
+                    else if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         CommonHelper.ClearSessionInfo();

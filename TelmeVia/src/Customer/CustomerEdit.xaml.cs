@@ -7,6 +7,7 @@ using TelmeVia.Services;
 using TelmeVia.Model;
 using TelmeVia.ViewModel;
 using TelmeVia.CustomControl;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -173,11 +174,11 @@ namespace TelmeVia.Customer
                     {
                         // "2000" carries a message meant for the user; "99999" means the session
                         // expired and is the only branch that clears the stored session.
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                         }
-                        else if (response.ErrorCode == "99999")
+                        else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -395,11 +396,11 @@ namespace TelmeVia.Customer
                     // so the throttle applies after a failure.
                     if (!data.IsSuccess)
                     {
-                        if (data.ErrorCode == "2000")
+                        if (data.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(data.Message);
                         }
-                        else if (data.ErrorCode == "99999")
+                        else if (data.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading(); 

@@ -7,6 +7,7 @@ using TelmeVia.CustomControl;
 using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Polly;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -219,13 +220,13 @@ namespace TelmeVia.Customer
             {
                 // Code "2000" shows the server's own message. Code "99999" means the session
                 // expired and clears the stored login.
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     UserDialogs.Instance.HideLoading();
                     return;
                 }
-                else if (response.ErrorCode == "99999")
+                else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();

@@ -14,6 +14,7 @@ using TelmeVia.ViewModel;
 
 using Acr.UserDialogs;
 using TelmeVia.CustomControl;
+using TelmeVia.Utilities.Enum;
 
 namespace TelmeVia.Customer
 {
@@ -313,14 +314,14 @@ namespace TelmeVia.Customer
 
             if (!response.IsSuccess)
             {
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     UserDialogs.Instance.HideLoading();
                     lastClickTime = DateTime.Now;
                     return;
                 }
-                else if (response.ErrorCode == "99999")
+                else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();

@@ -6,6 +6,7 @@ using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
 using TelmeVia.ViewModel;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -125,7 +126,7 @@ namespace TelmeVia.Customer
 
             if (!result.IsSuccess)
             {
-                if (result.ErrorCode == "2000")
+                if (result.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(result.Message);
                     UserDialogs.Instance.HideLoading();     
@@ -134,7 +135,7 @@ namespace TelmeVia.Customer
                 }
                 // 99999 is treated as an expired login, so the session is cleared after the
                 // notice.
-                if (result.ErrorCode == "99999")
+                if (result.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();     

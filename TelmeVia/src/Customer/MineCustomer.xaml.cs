@@ -137,7 +137,7 @@ namespace TelmeVia.Customer
                 // returned.
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
 
@@ -147,7 +147,7 @@ namespace TelmeVia.Customer
                     }
                     // Error code "99999" means the session is invalid. Session data is cleared
                     // after the toast.
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -255,13 +255,13 @@ namespace TelmeVia.Customer
 
             if (!response.IsSuccess)
             {
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     UserDialogs.Instance.HideLoading();
                     return;
                 }
-                if (response.ErrorCode == "99999")
+                if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();
@@ -342,13 +342,13 @@ namespace TelmeVia.Customer
 
             if (!response.IsSuccess)
             {
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     UserDialogs.Instance.HideLoading();
                     return;
                 }
-                if (response.ErrorCode == "99999")
+                if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();
@@ -428,14 +428,14 @@ namespace TelmeVia.Customer
 
             if (!response.IsSuccess)
             {
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     isAdding = false;
                     UserDialogs.Instance.HideLoading();
                     return;
                 }
-                if (response.ErrorCode == "99999")
+                if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     isAdding = false;
@@ -506,13 +506,13 @@ namespace TelmeVia.Customer
 
             if (!response.IsSuccess)
             {
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     refreshView.IsRefreshing = false;
                     return;
                 }
-                if (response.ErrorCode == "99999")
+                if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     refreshView.IsRefreshing = false;
@@ -682,12 +682,12 @@ namespace TelmeVia.Customer
 
                     if (!responseData.IsSuccess)
                     {
-                        if (responseData.ErrorCode == "2000")
+                        if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(responseData.Message);
                             return;
                         }
-                        if (responseData.ErrorCode == "99999")
+                        if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
 

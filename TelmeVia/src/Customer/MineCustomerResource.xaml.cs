@@ -16,6 +16,7 @@ using Plugin.Permissions.Abstractions;
 using TelmeVia.Services;
 using Acr.UserDialogs;
 using TelmeVia.Search;
+using TelmeVia.Utilities.Enum;
 
 namespace TelmeVia.Customer
 {
@@ -106,7 +107,7 @@ namespace TelmeVia.Customer
                 if (!response.IsSuccess)
                 {
                     // Code 2000 carries a server message meant for the user, so it is shown as is.
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         refreshView.IsRefreshing = false;
@@ -114,7 +115,7 @@ namespace TelmeVia.Customer
                     }
                     // Code 99999 means the login has lapsed; session data is cleared so the user
                     // must sign in again.
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         refreshView.IsRefreshing = false;
@@ -212,7 +213,7 @@ namespace TelmeVia.Customer
                     }
                     if (!response.IsSuccess)
                     {
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             isAdding = false;
@@ -220,7 +221,7 @@ namespace TelmeVia.Customer
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             isAdding = false;
@@ -307,13 +308,13 @@ namespace TelmeVia.Customer
                 }
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         refreshView1.IsRefreshing = false;
                         return;
                     }
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         refreshView1.IsRefreshing = false;
@@ -393,7 +394,7 @@ namespace TelmeVia.Customer
                     }
                     if (!response.IsSuccess)
                     {
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             isAdding = false;
@@ -401,7 +402,7 @@ namespace TelmeVia.Customer
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             isAdding = false;
@@ -474,13 +475,13 @@ namespace TelmeVia.Customer
                         }
                         if (!response.IsSuccess)
                         {
-                            if (response.ErrorCode == "2000")
+                            if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(response.Message);
                                 UserDialogs.Instance.HideLoading();
                                 return;
                             }
-                            if (response.ErrorCode == "99999")
+                            if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 UserDialogs.Instance.HideLoading();
@@ -551,13 +552,13 @@ namespace TelmeVia.Customer
                         }
                         if (!response.IsSuccess)
                         {
-                            if (response.ErrorCode == "2000")
+                            if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(response.Message);
                                 UserDialogs.Instance.HideLoading();
                                 return;
                             }
-                            if (response.ErrorCode == "99999")
+                            if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 UserDialogs.Instance.HideLoading();
@@ -623,13 +624,13 @@ namespace TelmeVia.Customer
                         }
                         if (!response.IsSuccess)
                         {
-                            if (response.ErrorCode == "2000")
+                            if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(response.Message);
                                 UserDialogs.Instance.HideLoading();
                                 return;
                             }
-                            if (response.ErrorCode == "99999")
+                            if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 UserDialogs.Instance.HideLoading();
@@ -695,13 +696,13 @@ namespace TelmeVia.Customer
                         }
                         if (!response.IsSuccess)
                         {
-                            if (response.ErrorCode == "2000")
+                            if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(response.Message);
                                 UserDialogs.Instance.HideLoading();
                                 return;
                             }
-                            if (response.ErrorCode == "99999")
+                            if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 UserDialogs.Instance.HideLoading();
@@ -772,7 +773,7 @@ namespace TelmeVia.Customer
                 }
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
@@ -780,7 +781,7 @@ namespace TelmeVia.Customer
                         return;
                     }
 
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -873,7 +874,7 @@ namespace TelmeVia.Customer
 
                         if (!dialedResponse.IsSuccess)
                         {
-                            if (dialedResponse.ErrorCode == "2000")
+                            if (dialedResponse.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(dialedResponse.Message);
                                 UserDialogs.Instance.HideLoading();
@@ -881,7 +882,7 @@ namespace TelmeVia.Customer
                                 break;
                             }
 
-                            if (dialedResponse.ErrorCode == "99999")
+                            if (dialedResponse.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 UserDialogs.Instance.HideLoading();
@@ -1156,12 +1157,12 @@ namespace TelmeVia.Customer
                     }
                     if (!responseData.IsSuccess)
                     {
-                        if (responseData.ErrorCode == "2000")
+                        if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(responseData.Message);
                             return;
                         }
-                        if (responseData.ErrorCode == "99999")
+                        if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             CommonHelper.ClearSessionInfo();
@@ -1296,13 +1297,13 @@ namespace TelmeVia.Customer
                     {
                         currentItem.Tags = oldTag;
                         currentItem.TagsName = oldTagName;
-                        if (data.ErrorCode == "2000")
+                        if (data.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(data.Message);
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        if (data.ErrorCode == "99999")
+                        if (data.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -1383,13 +1384,13 @@ namespace TelmeVia.Customer
                     {
                         currentItem.Tags = oldTag;
                         currentItem.TagsName = oldTagName;
-                        if (data.ErrorCode == "2000")
+                        if (data.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(data.Message);
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        if (data.ErrorCode == "99999")
+                        if (data.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -1475,13 +1476,13 @@ namespace TelmeVia.Customer
                     {
                         currentItem.Tags = oldTag;
                         currentItem.TagsName = oldTagName;
-                        if (data.ErrorCode == "2000")
+                        if (data.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(data.Message);
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        if (data.ErrorCode == "99999")
+                        if (data.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();

@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using TelmeVia.Utilities.Enum;
 namespace TelmeVia.Customer
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -79,13 +80,13 @@ namespace TelmeVia.Customer
                 {
                     // Code "2000" carries a message meant for the user, so it is shown as sent;
                     // "99999" means the session expired and also clears the stored session.
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         Helpers.CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         return;
                     }
-                    else if (response.ErrorCode == "99999")
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         Helpers.CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -178,14 +179,14 @@ namespace TelmeVia.Customer
                     }
                     if (!response.IsSuccess)
                     {
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             Helpers.CommonHelper.ShortToast(response.Message);
                             isAdding = false;
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        else if (response.ErrorCode == "99999")
+                        else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             Helpers.CommonHelper.ShortToast("登录状态失效，请重新登录");
                             isAdding = false;
@@ -311,13 +312,13 @@ namespace TelmeVia.Customer
                 }
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         Helpers.CommonHelper.ShortToast(response.Message);
                         refreshView.IsRefreshing = false;
                         return;
                     }
-                    else if (response.ErrorCode == "99999")
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         Helpers.CommonHelper.ShortToast("登录状态失效，请重新登录");
                         refreshView.IsRefreshing = false;
@@ -409,14 +410,14 @@ namespace TelmeVia.Customer
                 }
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         Helpers.CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         isFirstTime = false;
                         return;
                     }
-                    else if (response.ErrorCode == "99999")
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         Helpers.CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();

@@ -9,6 +9,7 @@ using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
 using TelmeVia.ViewModel;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -90,13 +91,13 @@ namespace TelmeVia.Customer
                     // generic error text is replaced by a "system busy" notice, and anything else
                     // shows the raw message. Every branch hides the loading mask before returning
                     // so the page never stays blocked.
-                    if (val.ErrorCode == "2000")
+                    if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(val.Message);
                         UserDialogs.Instance.HideLoading();
                         return;
                     }
-                    else if (val.ErrorCode == "99999")
+                    else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -157,13 +158,13 @@ namespace TelmeVia.Customer
                     }
                      if (!val.IsSuccess)
                     {
-                        if (val.ErrorCode == "2000")
+                        if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(val.Message);
                             refreshView.IsRefreshing=false;
                             return;
                         }
-                        else if (val.ErrorCode == "99999")
+                        else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             refreshView.IsRefreshing=false;
@@ -283,14 +284,14 @@ namespace TelmeVia.Customer
                     }
                     if (!val.IsSuccess)
                     {
-                        if (val.ErrorCode == "2000")
+                        if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(val.Message);
                             isAdding = false;
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        else if (val.ErrorCode == "99999")
+                        else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             isAdding = false;
@@ -461,14 +462,14 @@ namespace TelmeVia.Customer
                 }
                 if (!val.IsSuccess)
                 {
-                    if (val.ErrorCode == "2000")
+                    if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(val.Message);
                         UserDialogs.Instance.HideLoading();
                         isFirstTime = false;
                         return;
                     }
-                    else if (val.ErrorCode == "99999")
+                    else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();

@@ -6,6 +6,7 @@ using TelmeVia.CustomControl;
 using TelmeVia.Effects;
 using TelmeVia.Helpers;
 using TelmeVia.Model;
+using TelmeVia.Utilities.Enum;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -190,11 +191,11 @@ namespace TelmeVia.Mine
                     // "2000" shows the server message and "99999" means the login session has
                     // expired, which clears the stored session. Other errors whose message
                     // contains "出现错误" are replaced by a generic busy message.
-                    if (responsedata.ErrorCode == "2000")
+                    if (responsedata.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(responsedata.Message);
                         lastClickTime = DateTime.Now;
-                    }else if(responsedata.ErrorCode == "99999")
+                    }else if(responsedata.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         lastClickTime = DateTime.Now;

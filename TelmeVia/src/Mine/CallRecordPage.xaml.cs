@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using TelmeVia.Services;
 using System.Threading.Tasks;
 using TelmeVia.ViewModel;
+using TelmeVia.Utilities.Enum;
 using Plugin.SimpleAudioPlayer;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -143,14 +144,14 @@ namespace TelmeVia.Mine
                     // also clears the session, a message containing "出现错误" is replaced by a
                     // generic busy text, and any other failure shows the server's message. The
                     // loading dialog is hidden on each path.
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         return;
                     }
 
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -283,7 +284,7 @@ namespace TelmeVia.Mine
 
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
@@ -291,7 +292,7 @@ namespace TelmeVia.Mine
                         return;
                     }
 
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -562,13 +563,13 @@ namespace TelmeVia.Mine
 
                         if (!responseData.IsSuccess)
                         {
-                            if (responseData.ErrorCode == "2000")
+                            if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(responseData.Message);
                                 return;
                             }
 
-                            if (responseData.ErrorCode == "99999")
+                            if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 CommonHelper.ClearSessionInfo();
@@ -708,14 +709,14 @@ namespace TelmeVia.Mine
 
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         refreshView.IsRefreshing = false;
                         return;
                     }
 
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         refreshView.IsRefreshing = false;
@@ -925,7 +926,7 @@ namespace TelmeVia.Mine
 
                 if (!response.IsSuccess)
                 {
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
@@ -933,7 +934,7 @@ namespace TelmeVia.Mine
                         return;
                     }
 
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();

@@ -14,6 +14,7 @@ using TelmeVia.Model;
 using TelmeVia.CustomControl;
 using Newtonsoft.Json;
 using TelmeVia.Effects;
+using TelmeVia.Utilities.Enum;
 
 using AiForms.Effects;
 
@@ -155,13 +156,13 @@ namespace TelmeVia.Mine
                     {
                         // "2000" shows the server's message, and "99999" shows a fixed re-login
                         // message and clears the session.
-                        if(result.ErrorCode=="2000")
+                        if(result.ErrorCode==ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(result.Message);
                             lastClickTime=DateTime.Now;
                             return;
                         }
-                        else if(result.ErrorCode=="99999")
+                        else if(result.ErrorCode==ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             lastClickTime=DateTime.Now;

@@ -6,6 +6,7 @@ using TelmeVia.Services;
 using TelmeVia.Model;
 using Newtonsoft.Json;
 using TelmeVia.CustomControl;
+using TelmeVia.Utilities.Enum;
 using Acr.UserDialogs;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -81,13 +82,13 @@ namespace TelmeVia.Mine
             UserDialogs.Instance.HideLoading();
             if (!responsedata.IsSuccess)
 			{
-				if (responsedata.ErrorCode == "2000")
+				if (responsedata.ErrorCode == ResponseCodeEnum.ErrorCode)
 				{
 					CommonHelper.ShortToast(responsedata.Message);
 					lastClickTime = DateTime.Now;
 					return;
 				}
-				else if (responsedata.ErrorCode == "99999")
+				else if (responsedata.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 				{
 					// Error 99999 also clears the stored session, not just shows the notice.
 					CommonHelper.ShortToast("登录状态失效，请重新登录");
@@ -166,13 +167,13 @@ namespace TelmeVia.Mine
 			if (!responseData.IsSuccess)
 			{
 				lastClickTime = DateTime.Now;
-				if (responseData.ErrorCode == "2000")
+				if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
 				{
 					CommonHelper.ShortToast(responseData.Message);
 					lastClickTime = DateTime.Now;
 					return;
 				}
-				else if (responseData.ErrorCode == "99999")
+				else if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 				{
 					CommonHelper.ShortToast("登录状态失效，请重新登录");
 					lastClickTime = DateTime.Now;

@@ -3,6 +3,7 @@ using TelmeVia.Effects;
 using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -248,12 +249,12 @@ namespace TelmeVia.Search
                     }
                     if(!res.IsSuccess)
                     {
-                        if (res.ErrorCode == "2000")
+                        if (res.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(res.Message);
                             return;
                         }
-                        else if (res.ErrorCode == "99999")
+                        else if (res.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             // Clearing the session here only ends the login. The user stays on
@@ -500,13 +501,13 @@ namespace TelmeVia.Search
                     // The shown code treats "2000" as a server message fit to show as is, and
                     // "99999" as an expired login that clears the session. Other failures show
                     // either a generic busy message or the server text.
-                    if (res.ErrorCode == "2000")
+                    if (res.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(res.Message);
                         isFirstTime = false;
                         return;
                     }
-                    else if (res.ErrorCode == "99999")
+                    else if (res.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         CommonHelper.ClearSessionInfo();

@@ -15,6 +15,7 @@ using TelmeVia.Model;
 using TelmeVia.Services;
 using TelmeVia.ViewModel;
 using TelmeVia.CustomControl;
+using TelmeVia.Utilities.Enum;
 
 namespace TelmeVia.SpeedDial
 {
@@ -124,13 +125,13 @@ namespace TelmeVia.SpeedDial
 					// means the login expired, so the session is cleared. A message containing
 					// "出现错误" is replaced by a generic busy notice, and anything else is shown as
 					// sent. Each branch hides the loading mask before returning.
-					if (baseListResponseModel.ErrorCode == "2000")
+					if (baseListResponseModel.ErrorCode == ResponseCodeEnum.ErrorCode)
 					{
 						CommonHelper.ShortToast(baseListResponseModel.Message);
 						UserDialogs.Instance.HideLoading();
 						return;
 					}
-					if (baseListResponseModel.ErrorCode == "99999")
+					if (baseListResponseModel.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 					{
 
 						CommonHelper.ShortToast("登录状态失效，请重新登录");
@@ -212,14 +213,14 @@ namespace TelmeVia.SpeedDial
 					}
 					if (!baseListResponseModel.IsSuccess)
 					{
-						if (baseListResponseModel.ErrorCode == "2000")
+						if (baseListResponseModel.ErrorCode == ResponseCodeEnum.ErrorCode)
 						{
 							CommonHelper.ShortToast(baseListResponseModel.Message);
 							UserDialogs.Instance.HideLoading();
 							isAdding = false;
 							return;
 						}
-						if (baseListResponseModel.ErrorCode == "99999")
+						if (baseListResponseModel.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 						{
 
 							CommonHelper.ShortToast("登录状态失效，请重新登录");
@@ -383,7 +384,7 @@ namespace TelmeVia.SpeedDial
 				}
 				if (!baseListResponseModel.IsSuccess)
 				{
-					if (baseListResponseModel.ErrorCode == "2000")
+					if (baseListResponseModel.ErrorCode == ResponseCodeEnum.ErrorCode)
 					{
 						CommonHelper.ShortToast(baseListResponseModel.Message);
 						// Each exit must end the refresh, or the pull-to-refresh spinner keeps
@@ -391,7 +392,7 @@ namespace TelmeVia.SpeedDial
 						refreshView.IsRefreshing = false;
 						return;
 					}
-					if (baseListResponseModel.ErrorCode == "99999")
+					if (baseListResponseModel.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 					{
 						CommonHelper.ShortToast("登录状态失效，请重新登录");
 						refreshView.IsRefreshing = false;
@@ -457,14 +458,14 @@ namespace TelmeVia.SpeedDial
 				}
 				if (!baseListResponseModel.IsSuccess)
 				{
-					if (baseListResponseModel.ErrorCode == "2000")
+					if (baseListResponseModel.ErrorCode == ResponseCodeEnum.ErrorCode)
 					{
 						CommonHelper.ShortToast(baseListResponseModel.Message);
 						UserDialogs.Instance.HideLoading();
 						isFirstTime = false;
 						return;
 					}
-					if (baseListResponseModel.ErrorCode == "99999")
+					if (baseListResponseModel.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 					{
 						CommonHelper.ShortToast("登录状态失效，请重新登录");
 						UserDialogs.Instance.HideLoading();
@@ -555,11 +556,11 @@ namespace TelmeVia.SpeedDial
 						await Navigation.PushModalAsync(new CallingPage(pseudoPhone, visit.CustomerId, "2"), false);
 					}
 				}
-				else if (responseData.ErrorCode == "2000")
+				else if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
 				{
 					CommonHelper.ShortToast(responseData.Message);
 				}
-				else if (responseData.ErrorCode == "99999")
+				else if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
 				{
 					CommonHelper.ShortToast("登录状态失效，请重新登录");
 					CommonHelper.ClearSessionInfo();

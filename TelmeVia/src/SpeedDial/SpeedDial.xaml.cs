@@ -452,13 +452,13 @@ namespace TelmeVia.SpeedDial
                         // opened only on success.
                         if (!responseData.IsSuccess)
                         {
-                            if (responseData.ErrorCode == "2000")
+                            if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
                             {
                                 CommonHelper.ShortToast(responseData.Message);
                                 return;
                             }
 
-                            if (responseData.ErrorCode == "99999")
+                            if (responseData.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                             {
                                 CommonHelper.ShortToast("登录状态失效，请重新登录");
                                 // Error code 99999 means the login is no longer valid, so local

@@ -11,6 +11,7 @@ using Acr.UserDialogs;
 using TelmeVia.ViewModel;
 using XFShapeView;
 using TelmeVia.Model;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Essentials;
 
 namespace TelmeVia.Statistics
@@ -198,14 +199,14 @@ namespace TelmeVia.Statistics
                         // drops the stored session. Any other message containing the error phrase
                         // is replaced with a generic busy notice. Everything else is shown as
                         // sent.
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             UserDialogs.Instance.HideLoading();
                             isFirstTime = false;
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -288,14 +289,14 @@ namespace TelmeVia.Statistics
                         lastClickTime = null;
                         isKeep = true;
                         allSwitch.IsToggled = !allSwitch.IsToggled;
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             UserDialogs.Instance.HideLoading();
                             isFirstTime = false;
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -517,14 +518,14 @@ namespace TelmeVia.Statistics
                     if (!response.IsSuccess)
                     {
                         lastClickTime = null;
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             UserDialogs.Instance.HideLoading();
                             isFirstTime = false;
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -630,14 +631,14 @@ namespace TelmeVia.Statistics
                     if (!response.IsSuccess)
                     {
                         lastClickTime = null;
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             UserDialogs.Instance.HideLoading();
                             isFirstTime = false;
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -744,14 +745,14 @@ namespace TelmeVia.Statistics
                     if (!response.IsSuccess)
                     {
                         lastClickTime = null;
-                        if (response.ErrorCode == "2000")
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
                             CommonHelper.ShortToast(response.Message);
                             UserDialogs.Instance.HideLoading();
                             isFirstTime = false;
                             return;
                         }
-                        if (response.ErrorCode == "99999")
+                        if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             UserDialogs.Instance.HideLoading();
@@ -873,14 +874,14 @@ namespace TelmeVia.Statistics
                 if (!response.IsSuccess)
                 {
                     lastClickTime = null;
-                    if (response.ErrorCode == "2000")
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
                         isFirstTime = false;
                         refreshView.IsRefreshing = false;
                         return;
                     }
-                    if (response.ErrorCode == "99999")
+                    if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         CommonHelper.ClearSessionInfo();
@@ -974,14 +975,14 @@ namespace TelmeVia.Statistics
             // until a later load succeeds.
             if (!response.IsSuccess)
             {
-                if (response.ErrorCode == "2000")
+                if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                 {
                     CommonHelper.ShortToast(response.Message);
                     UserDialogs.Instance.HideLoading();
                     isFirstTime = false;
                     return;
                 }
-                if (response.ErrorCode == "99999")
+                if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                 {
                     CommonHelper.ShortToast("登录状态失效，请重新登录");
                     UserDialogs.Instance.HideLoading();
