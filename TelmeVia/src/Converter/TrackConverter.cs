@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Xamarin.Forms;
+using TelmeVia.Utilities.Enum;
 
 namespace TelmeVia.Converter
 {
@@ -17,26 +18,26 @@ namespace TelmeVia.Converter
             switch (dataVal)
             {
                 case "1":
-                    return "\ue60b";
+                    return IconfontEnum.Track_Mission;
                 case "2":
-                    return "\ue60a";
+                    return IconfontEnum.Track_Contract;
                 case "3":
-                    return "\ue601";
+                    return IconfontEnum.Track_Order;
                 case "4":
-                    return "\ue60e";
+                    return IconfontEnum.Track_Ticket;
                 case "5":
-                    return "\ue70b";
+                    return IconfontEnum.Track_Chance;
                 case "6":
-                    return "\ue602";
+                    return IconfontEnum.Track_Solution;
                 case "7":
-                    return "\ue601";
+                    return IconfontEnum.Track_Order;
                 case "8":
-                    return "\ue62f";
+                    return IconfontEnum.Track_Compete;
                 case "9":
-                    return "\ue62a";
+                    return IconfontEnum.Track_Fee;
             };
             // Codes not listed above fall back to the same glyph as "3" and "7".
-            return "\ue601";
+            return IconfontEnum.Track_Order;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using TelmeVia.Utilities.Enum;
 
 namespace TelmeVia.CustomControl
 {
@@ -19,7 +20,7 @@ namespace TelmeVia.CustomControl
             backView = new Label
             {
 				FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-				Text = "\ue629",
+				Text = IconfontEnum.Back,
 				FontSize = 25,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.CenterAndExpand,

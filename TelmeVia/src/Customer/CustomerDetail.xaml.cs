@@ -46,7 +46,7 @@ namespace TelmeVia.Customer
         /// and tracks (2); the add glyph adds to the tab shown.
         /// </summary>
         public CustomerDetail(CustomerData customerData)
-            : base("客户详情", new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = Utilities.Enum.IconfontEnum.Add })
+            : base("客户详情", new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = IconfontEnum.Add })
         {
             CustomerData = customerData;
             isFirstTime = true;
@@ -58,7 +58,7 @@ namespace TelmeVia.Customer
             var editLabel = new Label
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = Utilities.Enum.IconfontEnum.Edit,
+                Text = IconfontEnum.Edit,
                 FontSize = 25,
                 VerticalOptions = LayoutOptions.Center,
                 TextColor = Color.FromHex("#5BB3F2")
@@ -944,7 +944,7 @@ namespace TelmeVia.Customer
             {
                 FontSize = 30,
                 FontFamily = Device.RuntimePlatform == nameof(Device.Android) ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue610",
+                Text = IconfontEnum.Op_Dial,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 TextColor = Color.FromHex("#5BB3F2")

@@ -45,7 +45,7 @@ namespace TelmeVia.Customer
 
                     Size = 50,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                     Glyph = "\uE707",
+                     Glyph = IconfontEnum.MineCustomer,
                      Color = Color.FromHex("#F09366")}
 
 
@@ -56,7 +56,7 @@ namespace TelmeVia.Customer
                         Size = 50,
                         FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                         Color = Color.FromHex("#7FE4A4"),
-                            Glyph = "\uE64C"
+                            Glyph = IconfontEnum.MineCustomerResource
                     }
                     }                   
                                           };
@@ -119,7 +119,7 @@ namespace TelmeVia.Customer
                 var Arrow = new Label()
                 {
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                    Text = "\uE708",
+                    Text = IconfontEnum.Forward,
                     TextColor = Color.FromHex("#A4A4A4"),
                     FontSize = 25,
                     HorizontalOptions = LayoutOptions.End,

@@ -598,7 +598,7 @@ namespace TelmeVia.Customer
 
                 FontSize = 40,
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\uE610",
+                Text = IconfontEnum.Op_Dial,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.Center,
                 TextColor = Color.FromHex("#5BB3F2"),

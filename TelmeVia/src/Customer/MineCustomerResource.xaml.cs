@@ -44,7 +44,7 @@ namespace TelmeVia.Customer
         SearchModel dialedSearchModel = new SearchModel();
 
         public MineCustomerResource(long? taskId)
-            : base("客户资源", new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = Utilities.Enum.IconfontEnum.Search })
+            : base("客户资源", new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = IconfontEnum.Search })
         {
             TaskId = taskId;
             InitializeComponent();
@@ -1089,10 +1089,10 @@ namespace TelmeVia.Customer
 
 
             // Icon glyphs come from a custom icon font set in GetOpStackLayout.
-            var callStackLayout = GetOpStackLayout("\ue608", "打电话");
-            var waiteStackLayout = GetOpStackLayout("\ue64b", "设待定");
-            var validStackLayout = GetOpStackLayout("\ue61a", "设有效");
-            var invalidStackLayout = GetOpStackLayout("\ue633", "设无效");
+            var callStackLayout = GetOpStackLayout(IconfontEnum.Op1_Phone, "打电话");
+            var waiteStackLayout = GetOpStackLayout(IconfontEnum.Op1_Determin, "设待定");
+            var validStackLayout = GetOpStackLayout(IconfontEnum.Op1_Convert, "设有效");
+            var invalidStackLayout = GetOpStackLayout(IconfontEnum.Op1_Invalid, "设无效");
             var callTapGesture = new TapGestureRecognizer();
             callTapGesture.Tapped += async (sender, args) =>
             {

@@ -355,7 +355,7 @@ namespace TelmeVia.Customer
                             RowDefinitions = new RowDefinitionCollection{new RowDefinition { Height = GridLength.Auto}},
                             ColumnDefinitions = new ColumnDefinitionCollection { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto)}, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }},
                             Children ={
-                                {new Label{ FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = "\ue60c", VerticalOptions = LayoutOptions.CenterAndExpand, Margin = new Thickness(10, 0, 0, 0), FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))  },0,0 },
+                                {new Label{ FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = IconfontEnum.Search, VerticalOptions = LayoutOptions.CenterAndExpand, Margin = new Thickness(10, 0, 0, 0), FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))  },0,0 },
                                 {searchEntry,1,0 }
                             },
                             },

@@ -224,7 +224,7 @@ namespace TelmeVia.Customer
                                      // Android loads the icon font by file name plus family, while
                                      // the other platforms use the family name alone.
                                      FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                                     Text = "\ue60c",
+                                     Text = IconfontEnum.Search,
                                      VerticalOptions =LayoutOptions.CenterAndExpand,
                                      Margin=new Thickness(10,0,0,0),
                                      FontSize=Device.GetNamedSize(NamedSize.Large,typeof(Label)),

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Xamarin;
 namespace TelmeVia.ListViewTemplate
 {
@@ -114,7 +115,7 @@ namespace TelmeVia.ListViewTemplate
             {
                 FontSize = 30,
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue6a0",
+                Text = IconfontEnum.Dial,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Margin = new Thickness(0, 0, 20, 0),

@@ -1,6 +1,7 @@
 using TelmeVia.Model;
 using System;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Xamarin;
 using Xamarin.Forms;
 
@@ -34,7 +35,7 @@ namespace TelmeVia.ListViewTemplate
             {
                 FontSize = 30,
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue6a0",
+                Text = IconfontEnum.Dial,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Margin = new Thickness(0, 0, 20, 0),

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using TelmeVia.CustomControl;
 using TelmeVia.Model;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -67,7 +68,7 @@ namespace TelmeVia.Mine
             var arrow = new Label
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue708", TextColor = Color.FromHex("#A4A4A4"),
+                Text = IconfontEnum.Forward, TextColor = Color.FromHex("#A4A4A4"),
                 FontSize = 25,
                 HorizontalOptions = LayoutOptions.End
             };
@@ -108,7 +109,7 @@ namespace TelmeVia.Mine
             var arrow1 = new Label
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue708", TextColor = Color.FromHex("#A4A4A4"),
+                Text = IconfontEnum.Forward, TextColor = Color.FromHex("#A4A4A4"),
                 FontSize = 25,
                 HorizontalOptions = LayoutOptions.End
             };

@@ -209,7 +209,7 @@ namespace TelmeVia.Mine
             searchGrid.Children.Add(new Label
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue60c",
+                Text = IconfontEnum.Search,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(10, 0, 0, 0),
                 FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))
@@ -435,8 +435,8 @@ namespace TelmeVia.Mine
                     ColumnSpacing = 0
                 };
 
-                StackLayout recordStackLayout = GetOpStackLayout("\ue889", "听录音");
-                StackLayout callStackLayout = GetOpStackLayout("\ue608", "打电话");
+                StackLayout recordStackLayout = GetOpStackLayout(IconfontEnum.Op1_Play, "听录音");
+                StackLayout callStackLayout = GetOpStackLayout(IconfontEnum.Op1_Phone, "打电话");
 
                 TapGestureRecognizer recordTapGestureRecognizer = new TapGestureRecognizer();
                 recordTapGestureRecognizer.Tapped += async (sender, args) =>
@@ -797,7 +797,7 @@ namespace TelmeVia.Mine
             Label buttonLabel = new Label
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue677",
+                Text = IconfontEnum.AudioPause,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) * 1.5,
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.EndAndExpand
@@ -819,7 +819,7 @@ namespace TelmeVia.Mine
                     // recording starts playing.
                     player.Stop();
                     contentView.IsVisible = false;
-                    buttonLabel.Text = "\ue677";
+                    buttonLabel.Text = IconfontEnum.AudioPause;
                 })
             });
 
@@ -828,10 +828,10 @@ namespace TelmeVia.Mine
                 {
                     Command = new Command(() =>
                     {
-                        if (buttonLabel.Text == "\ue61c")
+                        if (buttonLabel.Text == IconfontEnum.AudioStart)
                         {
                             player.Play();
-                            buttonLabel.Text = "\ue677";
+                            buttonLabel.Text = IconfontEnum.AudioPause;
                             Device.StartTimer(TimeSpan.FromSeconds(0.5), () =>
                             {
                                 // The same detach, set and reattach as the first play timer, so
@@ -847,7 +847,7 @@ namespace TelmeVia.Mine
                         else
                         {
                             player.Pause();
-                            buttonLabel.Text = "\ue61c";
+                            buttonLabel.Text = IconfontEnum.AudioStart;
                         }
                     })
                 });

@@ -10,6 +10,7 @@ using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
 using TelmeVia.Utilities;
+using TelmeVia.Utilities.Enum;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -312,18 +313,18 @@ namespace TelmeVia.Mine
 
             var list = new System.Collections.Generic.List<ListItem>
             {
-                new ListItem {Title = "个人资料",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph= "\ue603",Color=Color.FromHex("#F4BE55")} },
-                new ListItem {Title = "账号设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph="\ue611",Color=Color.FromHex("#7FE4A4")} },
-                new ListItem {Title = "通话设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph="\ue605",Color=Color.FromHex("#F09366")} },
-                new ListItem {Title = "在线客服",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph="\ue60D",Color=Color.FromHex("#CC5657")} },
-                new ListItem {Title = "关于我们",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph="\ue609",Color=Color.FromHex("#60CBEA")} }
+                new ListItem {Title = "个人资料",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph= IconfontEnum.Mine,Color=Color.FromHex("#F4BE55")} },
+                new ListItem {Title = "账号设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.setting,Color=Color.FromHex("#7FE4A4")} },
+                new ListItem {Title = "通话设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.CallSetting,Color=Color.FromHex("#F09366")} },
+                new ListItem {Title = "在线客服",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.OnlineSupportStaff,Color=Color.FromHex("#CC5657")} },
+                new ListItem {Title = "关于我们",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.About,Color=Color.FromHex("#60CBEA")} }
 
             };
             if (Device.RuntimePlatform == "Android")
             {
                 // Inserting at Count - 1 places the update row just before "关于我们", which stays
                 // last. With the five base items it goes to index 4.
-                list.Insert(list.Count - 1, new ListItem { Title = "版本更新", IsNewVisible = false, FontImageSource = new FontImageSource { Size = 50, FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Glyph = "\ue65b", Color = Color.FromHex("#FF7742") } });
+                list.Insert(list.Count - 1, new ListItem { Title = "版本更新", IsNewVisible = false, FontImageSource = new FontImageSource { Size = 50, FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Glyph = IconfontEnum.UpdateVersion, Color = Color.FromHex("#FF7742") } });
             }
 
             collectionView.ItemsSource = list;
@@ -364,13 +365,13 @@ namespace TelmeVia.Mine
                 var lblTitle = new Label { HeightRequest = 50, VerticalTextAlignment = TextAlignment.Center };
                 lblTitle.SetBinding(Label.TextProperty, "Title");
 
-                var lblNew = new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = "\ue654", FontSize = 50, VerticalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#FF4C03"), HorizontalOptions = LayoutOptions.EndAndExpand };
+                var lblNew = new Label { FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Text = IconfontEnum.New, FontSize = 50, VerticalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#FF4C03"), HorizontalOptions = LayoutOptions.EndAndExpand };
                 lblNew.SetBinding(Label.IsVisibleProperty, "IsNewVisible");
 
                 var lblArrow = new Label
                 {
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                    Text = "\ue708",
+                    Text = IconfontEnum.Forward,
                     TextColor = Color.FromHex("#A4A4A4"),
                     FontSize = 25,
                     HorizontalOptions = LayoutOptions.End,

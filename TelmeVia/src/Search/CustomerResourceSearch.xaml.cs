@@ -62,7 +62,7 @@ namespace TelmeVia.Search
             {
                 //图标按钮设置字体文件，安卓和ios严格区分大小，安卓：只支持小写 ios：iconfont
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                Text = "\ue60c",
+                Text = IconfontEnum.Search,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(10,0,0,0),
                 FontSize = Device.GetNamedSize(NamedSize.Small,typeof(Label))

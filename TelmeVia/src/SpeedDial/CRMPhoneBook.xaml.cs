@@ -87,7 +87,7 @@ namespace TelmeVia.SpeedDial
 			var searchLabel = new Label
 			{
 				FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-				Text = "\ue60c",
+				Text = IconfontEnum.Search,
 				VerticalOptions = LayoutOptions.CenterAndExpand,
 				Margin = new Thickness(10, 0, 0, 0),
 				FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))
@@ -285,7 +285,7 @@ namespace TelmeVia.SpeedDial
 				{
 					FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) * 2,
 					FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-					Text = "\ue6a0",
+					Text = IconfontEnum.Dial,
 					VerticalOptions = LayoutOptions.CenterAndExpand,
 					HorizontalOptions = LayoutOptions.EndAndExpand,
 				};
@@ -634,7 +634,7 @@ namespace TelmeVia.SpeedDial
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) * 2,
 				FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-				Text = "\ue6a0",
+				Text = IconfontEnum.Dial,
 				VerticalOptions = LayoutOptions.CenterAndExpand,
 				HorizontalOptions = LayoutOptions.EndAndExpand,
 			};

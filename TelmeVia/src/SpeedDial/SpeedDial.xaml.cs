@@ -43,7 +43,7 @@ namespace TelmeVia.SpeedDial
                     {
                         Size = 50,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
-                        Glyph = "\ue707",
+                        Glyph = IconfontEnum.MineCustomer,
                         Color = Color.FromHex("#7CC8E6")
                     }
                 },
@@ -54,7 +54,7 @@ namespace TelmeVia.SpeedDial
                     {
                         Size = 50,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
-                        Glyph = "\ue64c",
+                        Glyph = IconfontEnum.MineCustomerResource,
                         Color = Color.FromHex("#F8D471")
                     }
                 },
@@ -65,7 +65,7 @@ namespace TelmeVia.SpeedDial
                     {
                         Size = 50,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
-                        Glyph = "\ue60f",
+                        Glyph = IconfontEnum.CallRecord,
                         Color = Color.FromHex("#EE7F50")
                     }
                 },
@@ -145,7 +145,7 @@ namespace TelmeVia.SpeedDial
                 Label faLab = new Label()
                 {
                     FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
-                    Text = "\ue708",
+                    Text = IconfontEnum.Forward,
                     TextColor = Color.FromHex("#A4A4A4"),
                     FontSize = 25,
                     HorizontalOptions = LayoutOptions.End,
@@ -285,7 +285,7 @@ namespace TelmeVia.SpeedDial
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
                 Padding = new Thickness(10, 0, 10, 0),
-                Text = "\ue600",
+                Text = IconfontEnum.Cancel,
                 FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                 FontSize = 25
             };
@@ -373,7 +373,7 @@ namespace TelmeVia.SpeedDial
                 Content = new Label()
                 {
                     TextColor = Color.White,
-                    Text = "\ue6a0",
+                    Text = IconfontEnum.Dial,
                     Padding = new Thickness(5,0,0,0),
                     FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                     HorizontalOptions = LayoutOptions.Center,
@@ -548,7 +548,7 @@ namespace TelmeVia.SpeedDial
             Label dialPad = new Label()
             {
                 FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
-                Text = "\ue6d5",
+                Text = IconfontEnum.DialPad,
                 TextColor = Color.FromHex("#A4A4A4"),
                 FontSize = 60,
                 Padding = new Thickness(0,0,20,20),
