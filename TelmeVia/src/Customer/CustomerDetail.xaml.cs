@@ -1005,7 +1005,7 @@ namespace TelmeVia.Customer
                             // "2" is passed as the call type to both the call-centre API and
                             // CallingPage, so the two values must stay in step. The call goes
                             // out for the contact's customer.
-                            responseData = await ApiService.InvokeCallCenter(currentItem.CustomerId, phone, "2", Token);
+                            responseData = await ApiService.InvokeCallCenter(currentItem.CustomerId, phone, CallType.Customer, Token);
                         }
                         else
                         {
@@ -1028,7 +1028,7 @@ namespace TelmeVia.Customer
                         // one is already on top, so repeated taps cannot stack calling pages.
                         if (Navigation.ModalStack.Count == 0 || Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
                         {
-                            await Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.CustomerId, "2"), false);
+                            await Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.CustomerId, CallType.Customer), false);
                         }
 
                     }

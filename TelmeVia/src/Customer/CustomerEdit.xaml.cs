@@ -97,7 +97,7 @@ namespace TelmeVia.Customer
                     {
                         // The record is fetched only after both lists load, because the selections
                         // further down search the pickers' ItemsSource.
-                        var pickerData = await  ApiService.GetDataDictionary("1000",Token);
+                        var pickerData = await  ApiService.GetDataDictionary(DataTypeEnum.CustomerInforSource,Token);
                        
                         if (pickerData.IsSuccess)
                         {
@@ -116,7 +116,7 @@ namespace TelmeVia.Customer
 
                         // A failure here leaves the lead-source picker filled but the industry and
                         // tag pickers empty, and the record is not fetched.
-                        var industryData = await  ApiService.GetDataDictionary("1005",Token);
+                        var industryData = await  ApiService.GetDataDictionary(DataTypeEnum.IndustryType,Token);
                         if (industryData.IsSuccess)
                         {
                             var IndustryPickerValues  = industryData.Data;
@@ -229,7 +229,7 @@ namespace TelmeVia.Customer
                     try
 
                     {
-                        var pickerData = await  ApiService.GetDataDictionary("1000",Token);
+                        var pickerData = await  ApiService.GetDataDictionary(DataTypeEnum.CustomerInforSource,Token);
                        
                         if (pickerData.IsSuccess)
                         {
@@ -245,7 +245,7 @@ namespace TelmeVia.Customer
                             return;
                         }
 
-                        var industryData = await  ApiService.GetDataDictionary("1005",Token);
+                        var industryData = await  ApiService.GetDataDictionary(DataTypeEnum.IndustryType,Token);
                         if (industryData.IsSuccess)
                         {
                             var IndustryPickerValues  = industryData.Data;

@@ -83,7 +83,7 @@ namespace TelmeVia.Customer
                 {
                     // The three lists are requested one after another. The first failure hides the
                     // mask and stops the load, so any pickers after it stay empty.
-                    pickerData = await ApiService.GetDataDictionary("1001", Token);
+                    pickerData = await ApiService.GetDataDictionary(DataTypeEnum.CustomerCategory, Token);
                 }
                 catch (Exception ex)
                 {
@@ -112,7 +112,7 @@ namespace TelmeVia.Customer
                 BaseListResponseModel<DataDictionary> industryCatPickerData;
                 try
                 {
-                    industryCatPickerData = await ApiService.GetDataDictionary("1005", Token);
+                    industryCatPickerData = await ApiService.GetDataDictionary(DataTypeEnum.IndustryType, Token);
                 }
                 catch (Exception ex)
                 {

@@ -53,7 +53,7 @@ namespace TelmeVia.Customer
                 BaseListResponseModel<DataDictionary> typeDict;
                 try
                 {
-                    typeDict = await ApiService.GetDataDictionary("2003", Token);
+                    typeDict = await ApiService.GetDataDictionary(DataTypeEnum.Phase, Token);
                 }
                 catch (Exception ex)
                 {

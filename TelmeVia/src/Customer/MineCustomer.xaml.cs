@@ -665,7 +665,7 @@ namespace TelmeVia.Customer
                             //客服中心中的电话为小铃铛 bellType=2
 
 
-                            responseData = await ApiService.InvokeCallCenter(currentItem.Id, phone, "2", Token);
+                            responseData = await ApiService.InvokeCallCenter(currentItem.Id, phone, CallType.Customer, Token);
 
                         }
                         else
@@ -714,7 +714,7 @@ namespace TelmeVia.Customer
                     // Stops a second CallingPage from stacking up if the button is tapped again.
                     if (this.Navigation.ModalStack.Count == 0 || this.Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
                     {
-                        await this.Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.Id, "2"), false);
+                        await this.Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.Id, CallType.Customer), false);
 
                     }
                     #endregion

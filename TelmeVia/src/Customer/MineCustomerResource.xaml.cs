@@ -93,7 +93,7 @@ namespace TelmeVia.Customer
                     }
                     // List kind 1 is the not-yet-called tab; the saved search model keeps a
                     // refresh inside the current search.
-                    response = await ApiService.GetCustomerRess(userId, 1,
+                    response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.UnDialTask,
                         this.searchModel, this.Token, this.PageSize, this.pageIndex, TaskId);
                 }
                 catch (Exception ex)
@@ -200,7 +200,7 @@ namespace TelmeVia.Customer
                             CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                             return;
                         }
-                        response = await ApiService.GetCustomerRess(userId, 1,
+                        response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.UnDialTask,
                         this.searchModel, this.Token, this.PageSize, this.pageIndex, TaskId);
                     }
                     catch (Exception ex)
@@ -297,7 +297,7 @@ namespace TelmeVia.Customer
                         return;
                     }
                     // List kind 2 is the called tab, using its own search model and page size.
-                    response = await ApiService.GetCustomerRess(userId, 2,
+                    response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.DialedTask,
                         this.dialedSearchModel, this.Token, this.dialedPageSize, this.dialedpageIndex, TaskId);
                 }
                 catch (Exception ex)
@@ -381,7 +381,7 @@ namespace TelmeVia.Customer
                             return;
                         }
                         response =
-                        await ApiService.GetCustomerRess(userId, 2,
+                        await ApiService.GetCustomerRess(userId, DialTaskTypeV.DialedTask,
                         this.dialedSearchModel, this.Token, this.dialedPageSize, this.dialedpageIndex, TaskId);
                     }
                     catch (Exception ex)
@@ -464,7 +464,7 @@ namespace TelmeVia.Customer
                                 CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                                 return;
                             }
-                            response = await ApiService.GetCustomerRess(userId, 1,
+                            response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.UnDialTask,
                                 arg, this.Token, this.PageSize, this.pageIndex, TaskId);
                         }
                         catch (Exception ex)
@@ -541,7 +541,7 @@ namespace TelmeVia.Customer
                                 CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                                 return;
                             }
-                            response = await ApiService.GetCustomerRess(userId, 1,
+                            response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.UnDialTask,
                                 this.searchModel, this.Token, this.PageSize, this.pageIndex, TaskId);
                         }
                         catch (Exception ex)
@@ -613,7 +613,7 @@ namespace TelmeVia.Customer
                                 CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                                 return;
                             }
-                            response = await ApiService.GetCustomerRess(userId, 2,
+                            response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.DialedTask,
                                 arg, this.Token, this.dialedPageSize, this.dialedpageIndex, TaskId);
                         }
                         catch (Exception ex)
@@ -685,7 +685,7 @@ namespace TelmeVia.Customer
                                 CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                                 return;
                             }
-                            response = await ApiService.GetCustomerRess(userId, 2,
+                            response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.DialedTask,
                                 this.dialedSearchModel, this.Token, this.dialedPageSize, this.dialedpageIndex, TaskId);
                         }
                         catch (Exception ex)
@@ -761,7 +761,7 @@ namespace TelmeVia.Customer
                         CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                         return;
                     }
-                    response = await ApiService.GetCustomerRess(userId, 1,
+                    response = await ApiService.GetCustomerRess(userId, DialTaskTypeV.UnDialTask,
                     this.searchModel, this.Token, this.PageSize, this.pageIndex, TaskId);
                 }
                 catch (Exception ex)
@@ -861,7 +861,7 @@ namespace TelmeVia.Customer
                                 // return here.
                                 break;
                             }
-                            dialedResponse = await ApiService.GetCustomerRess(userId, 2,
+                            dialedResponse = await ApiService.GetCustomerRess(userId, DialTaskTypeV.DialedTask,
                             this.dialedSearchModel, this.Token, this.dialedPageSize, this.dialedpageIndex, TaskId);
                         }
                         catch (Exception ex)
@@ -1148,7 +1148,7 @@ namespace TelmeVia.Customer
                         }
                         // The call centre is asked to place the call, and the number it returns is
                         // what gets saved below.
-                        responseData = await ApiService.InvokeCallCenter(currentItem.Id, phone, "1", Token);
+                        responseData = await ApiService.InvokeCallCenter(currentItem.Id, phone, CallType.CustomrResource, Token);
                     }
                     catch (Exception ex)
                     {
@@ -1185,7 +1185,7 @@ namespace TelmeVia.Customer
                     if (Navigation.ModalStack.Count == 0 || Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
                     {
                         // The calling page is given the pseudo number, not the real one.
-                        await Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.Id, "1"), false);
+                        await Navigation.PushModalAsync(new CallingPage(pseudoPhone, currentItem.Id, CallType.CustomrResource), false);
                     }
                     return;
                 }

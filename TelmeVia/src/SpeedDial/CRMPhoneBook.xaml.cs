@@ -540,7 +540,7 @@ namespace TelmeVia.SpeedDial
 						CommonHelper.ShortToast("当前网络不可用，请稍后再试");
 						return;
 					}
-					responseData = await ApiService.InvokeCallCenter(visit.CustomerId, phone, "2", Token);
+					responseData = await ApiService.InvokeCallCenter(visit.CustomerId, phone, CallType.Customer, Token);
 				}
 				catch (Exception exception)
 				{
@@ -553,7 +553,7 @@ namespace TelmeVia.SpeedDial
 					// The calling screen is modal, so a second one is kept off the modal stack.
 					if (Navigation.ModalStack.Count == 0 || Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
 					{
-						await Navigation.PushModalAsync(new CallingPage(pseudoPhone, visit.CustomerId, "2"), false);
+						await Navigation.PushModalAsync(new CallingPage(pseudoPhone, visit.CustomerId, CallType.Customer), false);
 					}
 				}
 				else if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)

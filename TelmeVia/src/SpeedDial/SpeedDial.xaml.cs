@@ -435,7 +435,7 @@ namespace TelmeVia.SpeedDial
                             // Without a network the user gets a toast and the call-center service
                             // is never invoked.
                             if(CommonHelper.CheckHasNetwork())
-                            responseData = await ApiService.InvokeCallCenter(null,phone,"3",Token);
+                            responseData = await ApiService.InvokeCallCenter(null,phone,CallType.Direct,Token);
                             else
                             {
                                 CommonHelper.ShortToast("当前网络不可用，请稍后再试");
@@ -490,7 +490,7 @@ namespace TelmeVia.SpeedDial
                         // stack, so a second tap on the dial button does not open a second one.
                         if (Navigation.ModalStack.Count == 0 ||
                             Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
-                            await Navigation.PushModalAsync(new CallingPage(phone, null, "3"), false);
+                            await Navigation.PushModalAsync(new CallingPage(phone, null, CallType.Direct), false);
                     }
                     else if (callSetting == "2")
                     {
