@@ -22,7 +22,7 @@ namespace TelmeVia
             SettingsHelper.ScreenSize = (DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density).ToString();
             if (string.IsNullOrEmpty(SettingsHelper.PersonalData) || string.IsNullOrEmpty(SettingsHelper.Token))
             {
-                MainPage = new NavigationPage(new LoginPage()) { BarBackgroundColor = Color.FromHex("#0099FF") };
+                MainPage = new NavigationPage(new LoginPage()) { BarBackgroundColor = Color.FromHex(ColorEnum.BarBackgroundColor) };
             }
             else
             {
@@ -43,7 +43,7 @@ namespace TelmeVia
                 {
                     Current.Properties.Add("token", SettingsHelper.Token);
                 }
-                MainPage = new NavigationPage(new MainPage()) { BarBackgroundColor = Color.FromHex("#0099FF") };
+                MainPage = new NavigationPage(new MainPage()) { BarBackgroundColor = Color.FromHex(ColorEnum.BarBackgroundColor) };
             }
             if (string.IsNullOrEmpty(SettingsHelper.CallSetting))
             {

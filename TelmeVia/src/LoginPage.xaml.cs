@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 using TelmeVia.Helpers;
 using TelmeVia.Model;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms.PlatformConfiguration;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
@@ -53,7 +54,7 @@ namespace TelmeVia
                 },
                 RowSpacing = 0
             };
-            var firstSplit = new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8"), IsVisible = false };
+            var firstSplit = new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor), IsVisible = false };
             var companyLabel = new Label { Text = "公司名", FontSize = 18, VerticalOptions = LayoutOptions.Center, IsVisible = false };
             var nameLabel = new Label { Text = "手机号", FontSize = 18, VerticalOptions = LayoutOptions.Center };
             var passwordLabel = new Label { Text = "验证码", FontSize = 18, VerticalOptions = LayoutOptions.Center };
@@ -256,7 +257,7 @@ namespace TelmeVia
                     // finish; the loading mask stays up until those calls return or fail.
                     Application.Current.MainPage = new NavigationPage(new MainPage())
                     {
-                        BarBackgroundColor = Color.FromHex("#0099FF"),
+                        BarBackgroundColor = Color.FromHex(ColorEnum.BarBackgroundColor),
                     };
                     var deviceId = DependencyService.Get<IDeviceService>().GetDeviceId();
                     // A failure in device registration or the hub call is only logged, so the user
@@ -306,7 +307,7 @@ namespace TelmeVia
             grid.Children.Add(firstSplit, 1, 4, 2, 3);
             grid.Children.Add(nameLabel, 1, 2, 3, 4);
             grid.Children.Add(nameEntry, 2, 4, 3, 4);
-            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") }, 1, 4, 4, 5);
+            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) }, 1, 4, 4, 5);
             grid.Children.Add(passwordLabel, 1, 2, 5, 6);
             grid.Children.Add(stackLayoutPassword, 2, 4, 5, 6);
             grid.Children.Add(loginType, 1, 4, 6, 7);

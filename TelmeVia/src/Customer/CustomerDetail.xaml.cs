@@ -61,7 +61,7 @@ namespace TelmeVia.Customer
                 Text = IconfontEnum.Edit,
                 FontSize = 25,
                 VerticalOptions = LayoutOptions.Center,
-                TextColor = Color.FromHex("#5BB3F2")
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor)
             };
             editLabel.GestureRecognizers.Add(Tap(ToolbarRight_Clicked));
 
@@ -88,7 +88,7 @@ namespace TelmeVia.Customer
                 Children =
                 {
                     new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(10), Children = { companyLable, editLabel } },
-                    new BoxView { HeightRequest = 1, Color = Color.FromHex("#d8d8d8") },
+                    new BoxView { HeightRequest = 1, Color = Color.FromHex(ColorEnum.SeparatorColor) },
                     tabViewControl
                 }
             };
@@ -769,13 +769,13 @@ namespace TelmeVia.Customer
             };
 
             grid.Children.Add(nameGrid, 0, 0);
-            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") }, 0, 1);
+            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) }, 0, 1);
             grid.Children.Add(mobileGrid, 0, 2);
-            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") }, 0, 3);
+            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) }, 0, 3);
             grid.Children.Add(wxGrid, 0, 4);
-            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") }, 0, 5);
+            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) }, 0, 5);
             grid.Children.Add(phoneGrid, 0, 6);
-            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") }, 0, 7);
+            grid.Children.Add(new BoxView { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) }, 0, 7);
             grid.Children.Add(emailGrid, 0, 8);
 
             grid.HeightRequest = 200;
@@ -947,7 +947,7 @@ namespace TelmeVia.Customer
                 Text = IconfontEnum.Op_Dial,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
-                TextColor = Color.FromHex("#5BB3F2")
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor)
             };
 
             TapGestureRecognizer phoneImageTap = new TapGestureRecognizer();

@@ -135,7 +135,7 @@ namespace TelmeVia.Customer
                 {
                     HeightRequest = 1,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Color = Color.FromHex("#d8d8d8")
+                    Color = Color.FromHex(ColorEnum.SeparatorColor)
                 }, 1, 3, 1, 2);
                 frameGird.Children.Add(Arrow, 2, 3, 0, 1);
 

@@ -601,7 +601,7 @@ namespace TelmeVia.Customer
                 Text = IconfontEnum.Op_Dial,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.Center,
-                TextColor = Color.FromHex("#5BB3F2"),
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor),
 
             };
             var tapPhone = new TapGestureRecognizer();
@@ -822,7 +822,7 @@ namespace TelmeVia.Customer
             StackLayout sks = new StackLayout();
             sks.Children.Add(gd);
             // A one-pixel divider under each row. Spacing 0 keeps it flush against the grid.
-            sks.Children.Add(new BoxView() { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex("#d8d8d8") });
+            sks.Children.Add(new BoxView() { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) });
             sks.Spacing = 0;
             return sks;
 

@@ -1550,7 +1550,7 @@ namespace TelmeVia.Customer
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8"),
+                Color = Color.FromHex(ColorEnum.SeparatorColor),
                 Margin = new Thickness(0, 10, 0, 0)
             }, 0, 1);
             contentGrid.Children.Add(opGrid, 0, 2);
@@ -1583,7 +1583,7 @@ namespace TelmeVia.Customer
                 HorizontalTextAlignment = TextAlignment.End,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                TextColor = Color.FromHex("#5BB3F2")
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor)
             };
 
             var opLabel = new Label
@@ -1592,7 +1592,7 @@ namespace TelmeVia.Customer
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                TextColor = Color.FromHex("#5BB3F2")
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor)
             };
 
             stackLayout.Children.Add(iconFontLabel);

@@ -278,7 +278,7 @@ namespace TelmeVia.Customer
                 {
                     HeightRequest = 1,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Color = Color.FromHex("#d8d8d8")
+                    Color = Color.FromHex(ColorEnum.SeparatorColor)
                 } }, Spacing = 0 };
             });
             refreshView.Content = collectionView;

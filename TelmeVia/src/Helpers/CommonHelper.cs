@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using TelmeVia.Services;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -36,7 +37,7 @@ namespace TelmeVia.Helpers
             SettingsHelper.Token = "";
             Application.Current.Properties.Remove("personData");
             Application.Current.Properties.Remove("token");
-            Application.Current.MainPage = new NavigationPage(new LoginPage()) { BarBackgroundColor = Color.FromHex("#0099FF") };
+            Application.Current.MainPage = new NavigationPage(new LoginPage()) { BarBackgroundColor = Color.FromHex(ColorEnum.BarBackgroundColor) };
         }
     }
 }

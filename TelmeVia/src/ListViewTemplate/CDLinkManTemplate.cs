@@ -49,28 +49,28 @@ namespace TelmeVia.ListViewTemplate
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 1);
             grid.Children.Add(mobile, 0, 2);
             grid.Children.Add(new BoxView
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 3);
             grid.Children.Add(wx, 0, 4);
             grid.Children.Add(new BoxView
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 5);
             grid.Children.Add(phone, 0, 6);
             grid.Children.Add(new BoxView
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 7);
             grid.Children.Add(email, 0, 8);
 

@@ -658,7 +658,7 @@ namespace TelmeVia.Mine
                 {
                     HeightRequest = 1,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Color = Color.FromHex("#d8d8d8"),
+                    Color = Color.FromHex(ColorEnum.SeparatorColor),
                     Margin = new Thickness(0, 10, 0, 0)
                 }, 0, 1);
                 itemGrid.Children.Add(opGrid, 0, 2);
@@ -1080,7 +1080,7 @@ namespace TelmeVia.Mine
                 HorizontalTextAlignment = TextAlignment.End,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                TextColor = Color.FromHex("#5BB3F2"),
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor),
             };
 
             Label divider1Label = new Label
@@ -1089,7 +1089,7 @@ namespace TelmeVia.Mine
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                TextColor = Color.FromHex("#5BB3F2")
+                TextColor = Color.FromHex(ColorEnum.NormalOpColor)
             };
 
             scanStackLayout.Children.Add(label);

@@ -16,6 +16,7 @@ using TelmeVia.Model;
 using TelmeVia.CustomControl;
 using Newtonsoft.Json;
 using TelmeVia.Effects;
+using TelmeVia.Utilities.Enum;
 
 using AiForms.Effects;
 
@@ -145,7 +146,7 @@ namespace TelmeVia.Mine
                 {
                     Children = {
                         stackLayout,
-                        new BoxView { HeightRequest= 1,HorizontalOptions=LayoutOptions.FillAndExpand,Color=Color.FromHex("#d8d8d8")}
+                        new BoxView { HeightRequest= 1,HorizontalOptions=LayoutOptions.FillAndExpand,Color=Color.FromHex(ColorEnum.SeparatorColor)}
                     },
                     Spacing = 0
                 };

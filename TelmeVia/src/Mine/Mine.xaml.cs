@@ -34,7 +34,7 @@ namespace TelmeVia.Mine
         CollectionView collectionView;
         public Mine()
         {
-            BackgroundColor = Color.FromHex("#F2F2F2");
+            BackgroundColor = Color.FromHex(ColorEnum.TabChildBackColor);
 
             Title = "我的";
 
@@ -395,7 +395,7 @@ namespace TelmeVia.Mine
                 {
                     HeightRequest = 1,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Color = Color.FromHex("#d8d8d8"),
+                    Color = Color.FromHex(ColorEnum.SeparatorColor),
 
                 }, 1, 3, 1, 2);
 

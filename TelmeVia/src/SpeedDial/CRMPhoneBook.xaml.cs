@@ -358,7 +358,7 @@ namespace TelmeVia.SpeedDial
 						{
 							HeightRequest = 1,
 							HorizontalOptions = LayoutOptions.FillAndExpand,
-							Color = Color.FromHex("#d8d8d8")
+							Color = Color.FromHex(ColorEnum.SeparatorColor)
 						}
 					}
 				};
@@ -702,7 +702,7 @@ namespace TelmeVia.SpeedDial
 						{
 							HeightRequest = 1,
 							HorizontalOptions = LayoutOptions.FillAndExpand,
-							Color = Color.FromHex("#d8d8d8")
+							Color = Color.FromHex(ColorEnum.SeparatorColor)
 						}
 					}
 			};

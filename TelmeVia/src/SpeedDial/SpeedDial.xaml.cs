@@ -32,7 +32,7 @@ namespace TelmeVia.SpeedDial
         public SpeedDial()
         {
             InitializeComponent();
-            BackgroundColor = Color.FromHex("#F2F2F2");
+            BackgroundColor = Color.FromHex(ColorEnum.TabChildBackColor);
             CollectionView collectionView = new CollectionView();
             collectionView.ItemsSource = new ListItem[]
             {
@@ -161,7 +161,7 @@ namespace TelmeVia.SpeedDial
                 {
                     HeightRequest = 1,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    Color = Color.FromHex("#d8d8d8")
+                    Color = Color.FromHex(ColorEnum.SeparatorColor)
                 },1,3,1,2);
                 grid.Children.Add(faLab,2,3,0,1);
                 TapGestureRecognizer tapGesture = new TapGestureRecognizer();
@@ -311,7 +311,7 @@ namespace TelmeVia.SpeedDial
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 5, 2, 3);
             mainGrid.Children.Add(GetLabel("1"), 0, 3);
             // Row span 2 to 10 draws this divider from the line under the entry down through the
@@ -320,21 +320,21 @@ namespace TelmeVia.SpeedDial
             {
                 WidthRequest = 1,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 1, 2, 2, 10);
             mainGrid.Children.Add(GetLabel("2"), 2, 3);
             mainGrid.Children.Add(new BoxView()
             {
                 WidthRequest = 1,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 3, 4, 2, 10);
             mainGrid.Children.Add(GetLabel("3"), 4, 3);
             mainGrid.Children.Add(new BoxView()
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 5, 4, 5);
             mainGrid.Children.Add(GetLabel("4"), 0, 5);
             mainGrid.Children.Add(GetLabel("5"), 2, 5);
@@ -343,7 +343,7 @@ namespace TelmeVia.SpeedDial
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 5, 6, 7);
             mainGrid.Children.Add(GetLabel("7"), 0, 7);
             mainGrid.Children.Add(GetLabel("8"), 2, 7);
@@ -352,7 +352,7 @@ namespace TelmeVia.SpeedDial
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 5, 8, 9);
             mainGrid.Children.Add(GetLabel("*"), 0, 9);
             mainGrid.Children.Add(GetLabel("0"), 2, 9);
@@ -361,7 +361,7 @@ namespace TelmeVia.SpeedDial
             {
                 HeightRequest = 1,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Color = Color.FromHex("#d8d8d8")
+                Color = Color.FromHex(ColorEnum.SeparatorColor)
             }, 0, 5, 10, 11);
             dialStackLayout = new StackLayout()
             {

@@ -45,7 +45,7 @@ namespace TelmeVia.Statistics
             // Entry, so figures show whichever load succeeds first.
             this.BindingContext = callTrafficViewModel;
             circle = "1";
-            BackgroundColor = Color.FromHex("#F2F2F2");
+            BackgroundColor = Color.FromHex(ColorEnum.TabChildBackColor);
 
             InitializeComponent();
 
