@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 using TelmeVia.SpeedDial;
 using TelmeVia.Mine;
 using TelmeVia.Statistics;
+using TelmeVia.Utilities.Enum;
 
 namespace TelmeVia
 {
@@ -34,7 +35,7 @@ namespace TelmeVia
                 {
                     Size = 35,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                    Glyph = ((char)0xE69A).ToString()
+                    Glyph = IconfontEnum.Phone
                 }
             };
 
@@ -45,7 +46,7 @@ namespace TelmeVia
                 {
                     Size = 35,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                    Glyph = ((char)0xE68E).ToString()
+                    Glyph = IconfontEnum.Statistics
                 }
             };
 
@@ -56,7 +57,7 @@ namespace TelmeVia
                 {
                     Size = 35,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
-                    Glyph = ((char)0xE603).ToString()
+                    Glyph = IconfontEnum.Mine
                 }
             };
 
