@@ -26,7 +26,7 @@ namespace TelmeVia
         public LoginPage()
         {
             var title = new Label { Text = "", HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center };
-            var titleLabel = new Label { Text = "销售加", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center, FontSize = 20, TextColor = Color.White };
+            var titleLabel = new Label { Text = "销售加", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center, FontSize = ViewSizeEnum.BarTitleFontSize, TextColor = Color.White };
             var rightTitle = new Label { Text = "", HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Center };
             NavigationPage.SetTitleView(this, new StackLayout {
                 Children = { title, titleLabel, rightTitle }, Orientation = StackOrientation.Horizontal

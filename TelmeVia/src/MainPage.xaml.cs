@@ -33,7 +33,7 @@ namespace TelmeVia
                 Title = "联系",
                 IconImageSource = new FontImageSource
                 {
-                    Size = 35,
+                    Size = ViewSizeEnum.MenuIconSize,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                     Glyph = IconfontEnum.Phone
                 }
@@ -44,7 +44,7 @@ namespace TelmeVia
                 Title = "统计",
                 IconImageSource = new FontImageSource
                 {
-                    Size = 35,
+                    Size = ViewSizeEnum.MenuIconSize,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                     Glyph = IconfontEnum.Statistics
                 }
@@ -55,7 +55,7 @@ namespace TelmeVia
                 Title = "我的",
                 IconImageSource = new FontImageSource
                 {
-                    Size = 35,
+                    Size = ViewSizeEnum.MenuIconSize,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                     Glyph = IconfontEnum.Mine
                 }
@@ -93,7 +93,7 @@ namespace TelmeVia
                 Text = title,
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = 20,
+                FontSize = ViewSizeEnum.BarTitleFontSize,
                 TextColor = Color.White
             };
             Label label_right = new Label

@@ -30,7 +30,7 @@ namespace TelmeVia.CustomControl
             titlelabel = new Label
             {
                 Text = Title,
-				FontSize = 20,
+				FontSize = ViewSizeEnum.BarTitleFontSize,
 				TextColor = Color.White,
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				VerticalOptions = LayoutOptions.CenterAndExpand,

@@ -43,7 +43,7 @@ namespace TelmeVia.Customer
             MenuList = new List<ListItem>() {
                     new ListItem(){Title = "我的客户",FontImageSource = new FontImageSource(){
 
-                    Size = 50,
+                    Size = ViewSizeEnum.SubMenuIconSize,
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                      Glyph = IconfontEnum.MineCustomer,
                      Color = Color.FromHex("#F09366")}
@@ -53,7 +53,7 @@ namespace TelmeVia.Customer
                     new ListItem(){
                     Title = "下属客户",
                     FontImageSource = new FontImageSource(){
-                        Size = 50,
+                        Size = ViewSizeEnum.SubMenuIconSize,
                         FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                         Color = Color.FromHex("#7FE4A4"),
                             Glyph = IconfontEnum.MineCustomerResource
@@ -121,7 +121,7 @@ namespace TelmeVia.Customer
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                     Text = IconfontEnum.Forward,
                     TextColor = Color.FromHex("#A4A4A4"),
-                    FontSize = 25,
+                    FontSize = ViewSizeEnum.SubMenuforwardSize,
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     Margin = new Thickness(0, 0, 10, 0),

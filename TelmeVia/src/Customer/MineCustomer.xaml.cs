@@ -57,7 +57,7 @@ namespace TelmeVia.Customer
                 Placeholder = "请输入关键字进行搜索",
                 ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Entry)),
-                HeightRequest = 40,
+                HeightRequest = ViewSizeEnum.EntryHeightRequest,
                 Effects = { new NoUnderlineEffect() }
             };
             searchEntry.Completed += SearchButton_Clicked;
@@ -83,7 +83,7 @@ namespace TelmeVia.Customer
                             searchEntry
                         }
                     },
-                    new BoxView { HeightRequest = 13, Color = Color.FromHex("#D8D8DA") },
+                    new BoxView { HeightRequest = ViewSizeEnum.SearchDataSepHeightRequest, Color = Color.FromHex("#D8D8DA") },
                     refreshView
                 }
             };

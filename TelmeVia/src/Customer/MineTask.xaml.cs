@@ -361,7 +361,7 @@ namespace TelmeVia.Customer
                             },
                             new BoxView
                             {
-                                HeightRequest = 13,
+                                HeightRequest = ViewSizeEnum.SearchDataSepHeightRequest,
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
                                 Color = Color.FromHex("#D8D8DA")
                             },

@@ -59,7 +59,7 @@ namespace TelmeVia.Customer
                 ClearButtonVisibility=ClearButtonVisibility.WhileEditing,
                 HorizontalTextAlignment=TextAlignment.Start,
                 FontSize=Device.GetNamedSize(NamedSize.Medium,typeof(Entry)),
-                HeightRequest=40
+                HeightRequest=ViewSizeEnum.EntryHeightRequest
             };
             // Turning the border effect on with width 0 removes the platform frame around the
             // entry, while NoUnderlineEffect removes the Android underline.
@@ -233,7 +233,7 @@ namespace TelmeVia.Customer
                                 searchEntry,1,0 }
                          }
                     },
-                    new BoxView(){ HeightRequest=13,HorizontalOptions=LayoutOptions.FillAndExpand,Color=Color.FromHex("#D8D8DA")},
+                    new BoxView(){ HeightRequest=ViewSizeEnum.SearchDataSepHeightRequest,HorizontalOptions=LayoutOptions.FillAndExpand,Color=Color.FromHex("#D8D8DA")},
                     refreshView,
                 },
                 Spacing = 0

@@ -69,7 +69,7 @@ namespace TelmeVia.Mine
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                 Text = IconfontEnum.Forward, TextColor = Color.FromHex("#A4A4A4"),
-                FontSize = 25,
+                FontSize = ViewSizeEnum.SubMenuforwardSize,
                 HorizontalOptions = LayoutOptions.End
             };
             
@@ -110,7 +110,7 @@ namespace TelmeVia.Mine
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                 Text = IconfontEnum.Forward, TextColor = Color.FromHex("#A4A4A4"),
-                FontSize = 25,
+                FontSize = ViewSizeEnum.SubMenuforwardSize,
                 HorizontalOptions = LayoutOptions.End
             };
             

@@ -98,7 +98,7 @@ namespace TelmeVia.Mine
                 {
                     new TelmeVia.Effects.NoUnderlineEffect()
                 },
-                HeightRequest = 40
+                HeightRequest = ViewSizeEnum.EntryHeightRequest
             };
             AiForms.Effects.Border.SetOn(searchEntry, true);
             AiForms.Effects.Border.SetWidth(searchEntry, 0);
@@ -762,7 +762,7 @@ namespace TelmeVia.Mine
 
                     new BoxView
                     {
-                        HeightRequest=13,
+                        HeightRequest=ViewSizeEnum.SearchDataSepHeightRequest,
                         HorizontalOptions=LayoutOptions.FillAndExpand,
                         Color=Color.FromHex("#D8D8DA")
                     },

@@ -55,12 +55,12 @@ namespace TelmeVia.Mine
 
             #region 修改密码视图
 
-            Entry oldPassword = new Entry { IsPassword = true, Placeholder = "请输入旧密码",FontSize=14,Margin=new Thickness(8,0,0,0),HeightRequest=40,ClearButtonVisibility=ClearButtonVisibility.Never };
+            Entry oldPassword = new Entry { IsPassword = true, Placeholder = "请输入旧密码",FontSize=14,Margin=new Thickness(8,0,0,0),HeightRequest=ViewSizeEnum.EntryHeightRequest,ClearButtonVisibility=ClearButtonVisibility.Never };
             oldPassword.Effects.Add(new NoUnderlineEffect());
 
-            Entry newPassword = new Entry { IsPassword = true, Placeholder = "请输入新密码",FontSize=14,Margin=new Thickness(8,0,0,0),HeightRequest=40,ClearButtonVisibility=ClearButtonVisibility.Never };
+            Entry newPassword = new Entry { IsPassword = true, Placeholder = "请输入新密码",FontSize=14,Margin=new Thickness(8,0,0,0),HeightRequest=ViewSizeEnum.EntryHeightRequest,ClearButtonVisibility=ClearButtonVisibility.Never };
             newPassword.Effects.Add(new NoUnderlineEffect());
-            Entry newVerifyPassword = new Entry { IsPassword = true, Placeholder = "请再次输入新密码",FontSize=14,Margin=new Thickness(8,0,0,0),HeightRequest=40,ClearButtonVisibility=ClearButtonVisibility.Never };
+            Entry newVerifyPassword = new Entry { IsPassword = true, Placeholder = "请再次输入新密码",FontSize=14,Margin=new Thickness(8,0,0,0),HeightRequest=ViewSizeEnum.EntryHeightRequest,ClearButtonVisibility=ClearButtonVisibility.Never };
             newVerifyPassword.Effects.Add(new NoUnderlineEffect());
 
             Border.SetOn(oldPassword, true);

@@ -313,18 +313,18 @@ namespace TelmeVia.Mine
 
             var list = new System.Collections.Generic.List<ListItem>
             {
-                new ListItem {Title = "个人资料",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph= IconfontEnum.Mine,Color=Color.FromHex("#F4BE55")} },
-                new ListItem {Title = "账号设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.setting,Color=Color.FromHex("#7FE4A4")} },
-                new ListItem {Title = "通话设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.CallSetting,Color=Color.FromHex("#F09366")} },
-                new ListItem {Title = "在线客服",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.OnlineSupportStaff,Color=Color.FromHex("#CC5657")} },
-                new ListItem {Title = "关于我们",IsNewVisible=false,FontImageSource=new FontImageSource{Size=50,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.About,Color=Color.FromHex("#60CBEA")} }
+                new ListItem {Title = "个人资料",IsNewVisible=false,FontImageSource=new FontImageSource{Size=ViewSizeEnum.SubMenuIconSize,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph= IconfontEnum.Mine,Color=Color.FromHex("#F4BE55")} },
+                new ListItem {Title = "账号设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=ViewSizeEnum.SubMenuIconSize,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.setting,Color=Color.FromHex("#7FE4A4")} },
+                new ListItem {Title = "通话设置",IsNewVisible=false,FontImageSource=new FontImageSource{Size=ViewSizeEnum.SubMenuIconSize,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.CallSetting,Color=Color.FromHex("#F09366")} },
+                new ListItem {Title = "在线客服",IsNewVisible=false,FontImageSource=new FontImageSource{Size=ViewSizeEnum.SubMenuIconSize,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.OnlineSupportStaff,Color=Color.FromHex("#CC5657")} },
+                new ListItem {Title = "关于我们",IsNewVisible=false,FontImageSource=new FontImageSource{Size=ViewSizeEnum.SubMenuIconSize,FontFamily= Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",Glyph=IconfontEnum.About,Color=Color.FromHex("#60CBEA")} }
 
             };
             if (Device.RuntimePlatform == "Android")
             {
                 // Inserting at Count - 1 places the update row just before "关于我们", which stays
                 // last. With the five base items it goes to index 4.
-                list.Insert(list.Count - 1, new ListItem { Title = "版本更新", IsNewVisible = false, FontImageSource = new FontImageSource { Size = 50, FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Glyph = IconfontEnum.UpdateVersion, Color = Color.FromHex("#FF7742") } });
+                list.Insert(list.Count - 1, new ListItem { Title = "版本更新", IsNewVisible = false, FontImageSource = new FontImageSource { Size = ViewSizeEnum.SubMenuIconSize, FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont", Glyph = IconfontEnum.UpdateVersion, Color = Color.FromHex("#FF7742") } });
             }
 
             collectionView.ItemsSource = list;
@@ -373,7 +373,7 @@ namespace TelmeVia.Mine
                     FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                     Text = IconfontEnum.Forward,
                     TextColor = Color.FromHex("#A4A4A4"),
-                    FontSize = 25,
+                    FontSize = ViewSizeEnum.SubMenuforwardSize,
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     Margin = new Thickness(0, 0, 10, 0),

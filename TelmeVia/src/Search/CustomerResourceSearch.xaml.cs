@@ -74,7 +74,7 @@ namespace TelmeVia.Search
                 ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontSize = Device.GetNamedSize(NamedSize.Medium,typeof(Entry)),
-                HeightRequest = 40,
+                HeightRequest = ViewSizeEnum.EntryHeightRequest,
             };
             searchEntry.Effects.Add(new NoUnderlineEffect());
             // The AiForms border is turned on with width 0, which removes the native Entry frame

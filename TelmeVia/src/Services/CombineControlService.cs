@@ -1,5 +1,6 @@
 using AiForms.Effects;
 using TelmeVia.Effects;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms;
 
 namespace TelmeVia.Services
@@ -66,7 +67,7 @@ namespace TelmeVia.Services
                 FontSize=14,
                 VerticalOptions=LayoutOptions.Center,
                 HorizontalOptions=LayoutOptions.FillAndExpand,
-                HeightRequest = 40,
+                HeightRequest = ViewSizeEnum.EntryHeightRequest,
                
                 HorizontalTextAlignment=TextAlignment.End,
                 IsEnabled=IsEnabled

@@ -59,7 +59,7 @@ namespace TelmeVia.SpeedDial
 			string searchKey = null;
 			BoxView boxView1 = new BoxView()
 			{
-				HeightRequest = 13,
+				HeightRequest = ViewSizeEnum.SearchDataSepHeightRequest,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				Color = Color.FromHex("#D8D8DA")
 			};
@@ -98,7 +98,7 @@ namespace TelmeVia.SpeedDial
 				ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
 				HorizontalTextAlignment = TextAlignment.Start,
 				FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Entry)),
-				HeightRequest = 40
+				HeightRequest = ViewSizeEnum.EntryHeightRequest
 			};
 			searchEntry.Completed += async (sender, args) =>
 			{

@@ -3,6 +3,7 @@ using TelmeVia.Effects;
 using TelmeVia.ListViewTemplate;
 using TelmeVia.Model;
 using TelmeVia.ViewModel;
+using TelmeVia.Utilities.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -82,7 +83,7 @@ namespace TelmeVia.SpeedDial
                     new BoxView
                         {
                             //灰线
-                            HeightRequest = 13,
+                            HeightRequest = ViewSizeEnum.SearchDataSepHeightRequest,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             Color = Color.FromHex("#D8D8DA")
                         },

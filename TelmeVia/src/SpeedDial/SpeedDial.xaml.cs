@@ -41,7 +41,7 @@ namespace TelmeVia.SpeedDial
                     Title = "我的任务",
                     FontImageSource = new FontImageSource()
                     {
-                        Size = 50,
+                        Size = ViewSizeEnum.SubMenuIconSize,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                         Glyph = IconfontEnum.MineCustomer,
                         Color = Color.FromHex("#7CC8E6")
@@ -52,7 +52,7 @@ namespace TelmeVia.SpeedDial
                     Title = "企业通讯录",
                     FontImageSource = new FontImageSource()
                     {
-                        Size = 50,
+                        Size = ViewSizeEnum.SubMenuIconSize,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                         Glyph = IconfontEnum.MineCustomerResource,
                         Color = Color.FromHex("#F8D471")
@@ -63,7 +63,7 @@ namespace TelmeVia.SpeedDial
                     Title = "通话记录",
                     FontImageSource = new FontImageSource()
                     {
-                        Size = 50,
+                        Size = ViewSizeEnum.SubMenuIconSize,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                         Glyph = IconfontEnum.CallRecord,
                         Color = Color.FromHex("#EE7F50")
@@ -74,7 +74,7 @@ namespace TelmeVia.SpeedDial
                     Title = ListItemTitleEnum.CRMPhoneBook,
                     FontImageSource = new FontImageSource()
                     {
-                        Size = 50,
+                        Size = ViewSizeEnum.SubMenuIconSize,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                         Glyph = IconfontEnum.PhoneBook,
                         Color = Color.FromHex("#5BB3F2")
@@ -85,7 +85,7 @@ namespace TelmeVia.SpeedDial
                     Title = ListItemTitleEnum.MobilePhoneBook,
                     FontImageSource = new FontImageSource()
                     {
-                        Size = 50,
+                        Size = ViewSizeEnum.SubMenuIconSize,
                         FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                         Glyph = IconfontEnum.PhoneBook,
                         Color = Color.FromHex("#A7E6B7")
@@ -147,7 +147,7 @@ namespace TelmeVia.SpeedDial
                     FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                     Text = IconfontEnum.Forward,
                     TextColor = Color.FromHex("#A4A4A4"),
-                    FontSize = 25,
+                    FontSize = ViewSizeEnum.SubMenuforwardSize,
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     Margin = new Thickness(0,0,10,0)
