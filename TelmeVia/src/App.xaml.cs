@@ -150,8 +150,7 @@ namespace TelmeVia
                             var appVersion = AppInfo.VersionString;
                             if (version != appVersion)
                             {
-                                var b = await MainPage.DisplayAlert("提示", "存在新版本是否更新?", "确定", "取消");
-                                if (b)
+                                if (await MainPage.DisplayAlert("提示", "存在新版本是否更新?", "确定", "取消"))
                                 {
                                     DependencyService.Get<IUpdateAppService>().UpdateApp(SettingsHelper.UpdateAppUrl + @"APK/SalePlus.apk");
                                 }
