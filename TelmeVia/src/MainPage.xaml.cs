@@ -88,7 +88,7 @@ namespace TelmeVia
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.Center
             };
-            Label label1 = new Label
+            Label titleLabel = new Label
             {
                 Text = title,
                 HorizontalOptions = LayoutOptions.Center,
@@ -106,13 +106,13 @@ namespace TelmeVia
             // check must match the Title given to that page exactly.
             if (title == "统计")
             {
-                label1.Text = "通话统计";
+                titleLabel.Text = "通话统计";
             }
             // The empty labels on each side expand to share the free width, which keeps the title
             // label centred in the bar.
             NavigationPage.SetTitleView(page, new StackLayout
             {
-                Children = { label_left, label1, label_right },
+                Children = { label_left, titleLabel, label_right },
                 Orientation = StackOrientation.Horizontal
             });
         }

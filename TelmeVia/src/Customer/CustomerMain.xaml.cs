@@ -97,13 +97,13 @@ namespace TelmeVia.Customer
                     Orientation = StackOrientation.Horizontal
                 };
 
-                var Title = new Label
+                var titleLabel = new Label
                 {
                     HeightRequest = 50,
                     VerticalTextAlignment = TextAlignment.Center
                 };
 
-                Title.SetBinding(Label.TextProperty, "Title");
+                titleLabel.SetBinding(Label.TextProperty, "Title");
 
                 var Count = new Label
                 {
@@ -113,7 +113,7 @@ namespace TelmeVia.Customer
                 Count.SetBinding(Label.TextProperty, new Binding("Count",converter:new CustomerCountConverter()));
 
 
-                messageView.Children.Add(Title);
+                messageView.Children.Add(titleLabel);
                 messageView.Children.Add(Count);
 
                 var Arrow = new Label()
@@ -141,9 +141,9 @@ namespace TelmeVia.Customer
 
 
                 #region 选择点击状态栏
-                var TapGestureZZBM = new TapGestureRecognizer();
+                var itemTap = new TapGestureRecognizer();
 
-                TapGestureZZBM.Tapped += async (sender, async) =>
+                itemTap.Tapped += async (sender, async) =>
                 {
                     // The sender is the Grid built by the template, and its BindingContext is the
                     // ListItem for that row.
@@ -170,7 +170,7 @@ namespace TelmeVia.Customer
                     }
 
                 };
-                frameGird.GestureRecognizers.Add(TapGestureZZBM);
+                frameGird.GestureRecognizers.Add(itemTap);
 
                 #endregion
 

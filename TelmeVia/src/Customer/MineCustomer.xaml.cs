@@ -65,7 +65,7 @@ namespace TelmeVia.Customer
             {
                 SelectionMode = SelectionMode.None,
                 RemainingItemsThreshold = 2,
-                ItemTemplate = new DataTemplate(UIBarcodeView)
+                ItemTemplate = new DataTemplate(CreateTemplate)
             };
             collectionView.RemainingItemsThresholdReached += LoadMoreCustomers;
             refreshView = new RefreshView { Content = collectionView, Command = new Command(RefreshCustomers) };
@@ -543,15 +543,15 @@ namespace TelmeVia.Customer
         /// Builds the row template for one customer. The labels bind to CustomerData properties
         /// through the row's BindingContext.
         /// </summary>
-        private View UIBarcodeView()
+        private View CreateTemplate()
         {
-            var gd = new Grid();
-            gd.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-            gd.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-            gd.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-            gd.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(8, GridUnitType.Star) });
-            gd.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
-            gd.RowSpacing = 5;
+            var grid = new Grid();
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(8, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+            grid.RowSpacing = 5;
 
 
 
@@ -635,12 +635,12 @@ namespace TelmeVia.Customer
                 }
 
                 //拔打方式
-                var s = SettingsHelper.CallSetting;
+                var callSetting = SettingsHelper.CallSetting;
                 
 
                 // CallSetting "1" routes the call through the call centre, and "2" dials directly.
                 // Any other value does nothing.
-                if (s == "1")
+                if (callSetting == "1")
                 {
                     // Contacts permission is needed because the masked number is saved as a
                     // contact before the call is placed.
@@ -720,13 +720,13 @@ namespace TelmeVia.Customer
                     #endregion
 
                 }
-                else if (s == "2")
+                else if (callSetting == "2")
                 {
                     #region 直接手机呼出方式
 
                     if (Device.RuntimePlatform == "Android")
                     {
-                        var by = new Acr.UserDialogs.ConfirmConfig
+                        var config = new Acr.UserDialogs.ConfirmConfig
                         {
                             Message = $"确定要拨打:{phone}吗?",
                             OkText = "确定",
@@ -736,24 +736,24 @@ namespace TelmeVia.Customer
                         };
 
 
-                        var resu = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(by);
+                        var confirmResult = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(config);
 
-                        if (resu)
+                        if (confirmResult)
                         {
                             // Permission is requested only when it is not already granted. Unknown
                             // status gives no toast and no call.
-                            var statu = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Phone);
-                            if (statu != PermissionStatus.Granted)
+                            var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Phone);
+                            if (status != PermissionStatus.Granted)
                             {
-                                statu = (await CrossPermissions.Current.RequestPermissionsAsync(Permission.Phone))[Permission.Phone];
+                                status = (await CrossPermissions.Current.RequestPermissionsAsync(Permission.Phone))[Permission.Phone];
                             }
 
-                            if (statu == PermissionStatus.Granted)
+                            if (status == PermissionStatus.Granted)
                             {
 
                                 DependencyService.Get<IPhoneCallService>().MakeQuickCall(phone);
                             }
-                            else if (statu != PermissionStatus.Unknown)
+                            else if (status != PermissionStatus.Unknown)
                             {
                                 CommonHelper.ShortToast("请先授予拨打电话的权限");
                                 return;
@@ -783,17 +783,17 @@ namespace TelmeVia.Customer
             lblphoneImg.GestureRecognizers.Add(tapPhone);
 
 
-            gd.Children.Add(lblCustomerCompanyName, 0, 0); // row =1 col=0， 且 占1行1列
+            grid.Children.Add(lblCustomerCompanyName, 0, 0); // row =1 col=0， 且 占1行1列
 
 
 
 
-            gd.Children.Add(lblIndustryName, 0, 1); // row =2 col=0， 且 占1行1列
+            grid.Children.Add(lblIndustryName, 0, 1); // row =2 col=0， 且 占1行1列
             
-            gd.Children.Add(lblCustomerPhone, 0, 2); // row =3 col=0， 且 占1行1列
+            grid.Children.Add(lblCustomerPhone, 0, 2); // row =3 col=0， 且 占1行1列
 
             // The phone icon sits in column 1 and spans all three rows.
-            gd.Children.Add(lblphoneImg, 1, 2, 0, 3);
+            grid.Children.Add(lblphoneImg, 1, 2, 0, 3);
 
 
 
@@ -813,18 +813,18 @@ namespace TelmeVia.Customer
 
                 }
             };
-            gd.GestureRecognizers.Add(tapGestureRecognizerDetail);
+            grid.GestureRecognizers.Add(tapGestureRecognizerDetail);
 
-            gd.Margin = new Thickness(10, 0, 10, 0);
-            gd.Padding = new Thickness(0, 10, 0, 10);
+            grid.Margin = new Thickness(10, 0, 10, 0);
+            grid.Padding = new Thickness(0, 10, 0, 10);
 
             
-            StackLayout sks = new StackLayout();
-            sks.Children.Add(gd);
+            StackLayout stackLayout = new StackLayout();
+            stackLayout.Children.Add(grid);
             // A one-pixel divider under each row. Spacing 0 keeps it flush against the grid.
-            sks.Children.Add(new BoxView() { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) });
-            sks.Spacing = 0;
-            return sks;
+            stackLayout.Children.Add(new BoxView() { HeightRequest = 1, HorizontalOptions = LayoutOptions.FillAndExpand, Color = Color.FromHex(ColorEnum.SeparatorColor) });
+            stackLayout.Spacing = 0;
+            return stackLayout;
 
         }
 

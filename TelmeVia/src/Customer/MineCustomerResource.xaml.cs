@@ -272,16 +272,16 @@ namespace TelmeVia.Customer
                 Margin = new Thickness(0, 0, 0, 0),
             };
 
-            var refreshView1 = new RefreshView
+            var dialedRefreshView = new RefreshView
             {
                 CommandParameter = collectionView,
                 RefreshColor = Color.White,
                 Content = dialedCollectionView
             };
             tabViewControl.ItemSource[0].Content = refreshView;
-            tabViewControl.ItemSource[1].Content = refreshView1;
+            tabViewControl.ItemSource[1].Content = dialedRefreshView;
             //下拉刷新
-            refreshView1.Refreshing += async (s, a) =>
+            dialedRefreshView.Refreshing += async (s, a) =>
             {
                 // The called tab keeps its own page index and total so paging here never disturbs
                 // the other tab.
@@ -292,7 +292,7 @@ namespace TelmeVia.Customer
                 {
                     if (!CommonHelper.CheckHasNetwork())
                     {
-                        refreshView1.IsRefreshing = false;
+                        dialedRefreshView.IsRefreshing = false;
                         CommonHelper.ShortToast("当前网络不可用，请稍后再试");
                         return;
                     }
@@ -302,7 +302,7 @@ namespace TelmeVia.Customer
                 }
                 catch (Exception ex)
                 {
-                    refreshView1.IsRefreshing = false;
+                    dialedRefreshView.IsRefreshing = false;
                     await CommonHelper.HandleException(ex);
                     return;
                 }
@@ -311,24 +311,24 @@ namespace TelmeVia.Customer
                     if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
                         CommonHelper.ShortToast(response.Message);
-                        refreshView1.IsRefreshing = false;
+                        dialedRefreshView.IsRefreshing = false;
                         return;
                     }
                     if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
-                        refreshView1.IsRefreshing = false;
+                        dialedRefreshView.IsRefreshing = false;
                         CommonHelper.ClearSessionInfo();
                         return;
                     }
                     if (response.Message.Contains("出现错误"))
                     {
                         CommonHelper.ShortToast("系统正忙，请稍后再试");
-                        refreshView1.IsRefreshing = false;
+                        dialedRefreshView.IsRefreshing = false;
                         return;
                     }
                     CommonHelper.ShortToast(response.Message);
-                    refreshView1.IsRefreshing = false;
+                    dialedRefreshView.IsRefreshing = false;
                     return;
                 }
                 dialedTotal = response.Total.GetValueOrDefault();
@@ -336,7 +336,7 @@ namespace TelmeVia.Customer
                 dialedCollectionView.ItemsSource = dialedCustomerResListViewModel.Entries;
                 dialedpageIndex++;
                 tabViewControl.ItemSource[1].HeaderText = "已拨资源(" + dialedTotal + ")";
-                refreshView1.IsRefreshing = false;
+                dialedRefreshView.IsRefreshing = false;
             };
 
             //上拉加载

@@ -77,8 +77,8 @@ namespace TelmeVia.Mine
             number.Children.Add(mobileLabel);
             number.Children.Add(arrow);
             
-            var number1Tapped = new TapGestureRecognizer();
-            number1Tapped.Tapped += async (sender, async) =>
+            var numberTapped = new TapGestureRecognizer();
+            numberTapped.Tapped += async (sender, async) =>
             {
                 // Guards against double taps stacking two BindNumberPage instances while the first
                 // push is still animating.
@@ -88,7 +88,7 @@ namespace TelmeVia.Mine
                     await Navigation.PushAsync(new BindNumberPage());
                 }
             };
-            number.GestureRecognizers.Add(number1Tapped);
+            number.GestureRecognizers.Add(numberTapped);
 
             var changePassword = new StackLayout
             {
@@ -106,7 +106,7 @@ namespace TelmeVia.Mine
                 FontSize = 16
             };
             
-            var arrow1 = new Label
+            var changePasswordArrow = new Label
             {
                 FontFamily = Device.RuntimePlatform == "Android" ? "iconfont.ttf#iconfont" : "iconfont",
                 Text = IconfontEnum.Forward, TextColor = Color.FromHex("#A4A4A4"),
@@ -115,10 +115,10 @@ namespace TelmeVia.Mine
             };
             
             changePassword.Children.Add(changePasswordLabel);
-            changePassword.Children.Add(arrow1);
+            changePassword.Children.Add(changePasswordArrow);
             
-            var number2Tapped = new TapGestureRecognizer();
-            number2Tapped.Tapped += async (sender, async) =>
+            var changePasswordTapped = new TapGestureRecognizer();
+            changePasswordTapped.Tapped += async (sender, async) =>
             {
                 // Same double-tap guard as the number row, for ChangePasswordPage.
                 if (Navigation.NavigationStack.Count == 0
@@ -127,7 +127,7 @@ namespace TelmeVia.Mine
                     await Navigation.PushAsync(new ChangePasswordPage());
                 }
             };
-            changePassword.GestureRecognizers.Add(number2Tapped);
+            changePassword.GestureRecognizers.Add(changePasswordTapped);
             
             
             // The subscription lives as long as this page instance. Reading PersonalData again,

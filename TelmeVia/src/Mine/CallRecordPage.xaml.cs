@@ -1083,7 +1083,7 @@ namespace TelmeVia.Mine
                 TextColor = Color.FromHex(ColorEnum.NormalOpColor),
             };
 
-            Label divider1Label = new Label
+            Label opLabel = new Label
             {
                 Text = op,
                 HorizontalTextAlignment = TextAlignment.Start,
@@ -1093,7 +1093,7 @@ namespace TelmeVia.Mine
             };
 
             scanStackLayout.Children.Add(label);
-            scanStackLayout.Children.Add(divider1Label);
+            scanStackLayout.Children.Add(opLabel);
 
             return scanStackLayout;
         }

@@ -57,7 +57,7 @@ namespace TelmeVia.SpeedDial
 			// The key the shown list was loaded with. Paging asks for more of that list, whatever
 			// the search box holds by then.
 			string searchKey = null;
-			BoxView boxView1 = new BoxView()
+			BoxView searchSeparator = new BoxView()
 			{
 				HeightRequest = ViewSizeEnum.SearchDataSepHeightRequest,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -294,25 +294,25 @@ namespace TelmeVia.SpeedDial
 				{
 					// The tap comes from the call label, whose BindingContext is the row's
 					// LinkMan.
-					var visit = (LinkMan)((Label)sender).BindingContext;
+					var linkMan = (LinkMan)((Label)sender).BindingContext;
 					var ownerTelephoneNumber = string.Empty;
 					var pseudoOwnerTelephoneNumber = string.Empty;
 					// The mobile number takes priority over the phone number. The real number is
 					// dialled and the calling screen shows only its masked counterpart.
-					if (!string.IsNullOrEmpty(visit.Mobile))
+					if (!string.IsNullOrEmpty(linkMan.Mobile))
 					{
-						ownerTelephoneNumber = visit.Mobile;
-						pseudoOwnerTelephoneNumber = visit.PseudoMobile;
+						ownerTelephoneNumber = linkMan.Mobile;
+						pseudoOwnerTelephoneNumber = linkMan.PseudoMobile;
 					}
-					else if (!string.IsNullOrEmpty(visit.PhoneNumber))
+					else if (!string.IsNullOrEmpty(linkMan.PhoneNumber))
 					{
-						ownerTelephoneNumber = visit.PhoneNumber;
-						pseudoOwnerTelephoneNumber = visit.PseudoPhoneNumber;
+						ownerTelephoneNumber = linkMan.PhoneNumber;
+						pseudoOwnerTelephoneNumber = linkMan.PseudoPhoneNumber;
 					}
-					await CallLinkMan(visit, ownerTelephoneNumber, pseudoOwnerTelephoneNumber);
+					await CallLinkMan(linkMan, ownerTelephoneNumber, pseudoOwnerTelephoneNumber);
 				};
 				lbCall.GestureRecognizers.Add(tapGestureRecognizer);
-				Grid grid1 = new Grid()
+				Grid itemGrid = new Grid()
 				{
 					RowDefinitions =
 					{
@@ -342,18 +342,18 @@ namespace TelmeVia.SpeedDial
 					},
 					RowSpacing = 0
 				};
-				grid1.Margin = new Thickness(10, 0, 10, 0);
-				grid1.Children.Add(lbName, 0, 0);
-				grid1.Children.Add(lbSex, 0, 1);
-				grid1.Children.Add(lbCompany, 0, 2);
+				itemGrid.Margin = new Thickness(10, 0, 10, 0);
+				itemGrid.Children.Add(lbName, 0, 0);
+				itemGrid.Children.Add(lbSex, 0, 1);
+				itemGrid.Children.Add(lbCompany, 0, 2);
 				// The call icon spans all three text rows in the right column.
-				grid1.Children.Add(lbCall, 1, 2, 0, 3);
-				grid1.Padding = new Thickness(0, 5, 0, 5);
+				itemGrid.Children.Add(lbCall, 1, 2, 0, 3);
+				itemGrid.Padding = new Thickness(0, 5, 0, 5);
 				StackLayout stackLayout = new StackLayout()
 				{
 					Children =
 					{
-						grid1,
+						itemGrid,
 						new BoxView()
 						{
 							HeightRequest = 1,
@@ -428,7 +428,7 @@ namespace TelmeVia.SpeedDial
 				Children =
 				{
 					grid,
-					boxView1,
+					searchSeparator,
 					refreshView
 				},
 				Spacing = 0
@@ -516,7 +516,7 @@ namespace TelmeVia.SpeedDial
 		/// call centre, whose relay number is saved as a contact before the calling screen opens,
 		/// and "2" on the device dialer after a confirmation.
 		/// </summary>
-		private async Task CallLinkMan(LinkMan visit, string phone, string pseudoPhone)
+		private async Task CallLinkMan(LinkMan linkMan, string phone, string pseudoPhone)
 		{
 			if (string.IsNullOrEmpty(phone))
 			{
@@ -540,7 +540,7 @@ namespace TelmeVia.SpeedDial
 						CommonHelper.ShortToast("当前网络不可用，请稍后再试");
 						return;
 					}
-					responseData = await ApiService.InvokeCallCenter(visit.CustomerId, phone, CallType.Customer, Token);
+					responseData = await ApiService.InvokeCallCenter(linkMan.CustomerId, phone, CallType.Customer, Token);
 				}
 				catch (Exception exception)
 				{
@@ -553,7 +553,7 @@ namespace TelmeVia.SpeedDial
 					// The calling screen is modal, so a second one is kept off the modal stack.
 					if (Navigation.ModalStack.Count == 0 || Navigation.ModalStack.Last().GetType() != typeof(CallingPage))
 					{
-						await Navigation.PushModalAsync(new CallingPage(pseudoPhone, visit.CustomerId, CallType.Customer), false);
+						await Navigation.PushModalAsync(new CallingPage(pseudoPhone, linkMan.CustomerId, CallType.Customer), false);
 					}
 				}
 				else if (responseData.ErrorCode == ResponseCodeEnum.ErrorCode)
@@ -641,23 +641,23 @@ namespace TelmeVia.SpeedDial
 			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
 			tapGestureRecognizer.Tapped += async (sender, args) =>
 			{
-				var visit = (LinkMan)((Label)sender).BindingContext;
+				var linkMan = (LinkMan)((Label)sender).BindingContext;
 				var ownerTelephoneNumber = string.Empty;
 				var pseudoOwnerTelephoneNumber = string.Empty;
-				if (!string.IsNullOrEmpty(visit.Mobile))
+				if (!string.IsNullOrEmpty(linkMan.Mobile))
 				{
-					ownerTelephoneNumber = visit.Mobile;
-					pseudoOwnerTelephoneNumber = visit.PseudoMobile;
+					ownerTelephoneNumber = linkMan.Mobile;
+					pseudoOwnerTelephoneNumber = linkMan.PseudoMobile;
 				}
-				else if (!string.IsNullOrEmpty(visit.PhoneNumber))
+				else if (!string.IsNullOrEmpty(linkMan.PhoneNumber))
 				{
-					ownerTelephoneNumber = visit.PhoneNumber;
-					pseudoOwnerTelephoneNumber = visit.PseudoPhoneNumber;
+					ownerTelephoneNumber = linkMan.PhoneNumber;
+					pseudoOwnerTelephoneNumber = linkMan.PseudoPhoneNumber;
 				}
-				await CallLinkMan(visit, ownerTelephoneNumber, pseudoOwnerTelephoneNumber);
+				await CallLinkMan(linkMan, ownerTelephoneNumber, pseudoOwnerTelephoneNumber);
 			};
 			lbCall.GestureRecognizers.Add(tapGestureRecognizer);
-			Grid grid1 = new Grid()
+			Grid itemGrid = new Grid()
 			{
 				RowDefinitions =
 					{
@@ -687,17 +687,17 @@ namespace TelmeVia.SpeedDial
 					},
 				RowSpacing = 0
 			};
-			grid1.Margin = new Thickness(10, 0, 10, 0);
-			grid1.Children.Add(lbName, 0, 0);
-			grid1.Children.Add(lbSex, 0, 1);
-			grid1.Children.Add(lbCompany, 0, 2);
-			grid1.Children.Add(lbCall, 1, 2, 0, 3);
-			grid1.Padding = new Thickness(0, 5, 0, 5);
+			itemGrid.Margin = new Thickness(10, 0, 10, 0);
+			itemGrid.Children.Add(lbName, 0, 0);
+			itemGrid.Children.Add(lbSex, 0, 1);
+			itemGrid.Children.Add(lbCompany, 0, 2);
+			itemGrid.Children.Add(lbCall, 1, 2, 0, 3);
+			itemGrid.Padding = new Thickness(0, 5, 0, 5);
 			StackLayout stackLayout = new StackLayout()
 			{
 				Children =
 					{
-						grid1,
+						itemGrid,
 						new BoxView()
 						{
 							HeightRequest = 1,

@@ -142,7 +142,7 @@ namespace TelmeVia.SpeedDial
                     VerticalTextAlignment = TextAlignment.Center
                 };
                 label.SetBinding(Label.TextProperty, "Title");
-                Label faLab = new Label()
+                Label arrow = new Label()
                 {
                     FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
                     Text = IconfontEnum.Forward,
@@ -163,7 +163,7 @@ namespace TelmeVia.SpeedDial
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Color = Color.FromHex(ColorEnum.SeparatorColor)
                 },1,3,1,2);
-                grid.Children.Add(faLab,2,3,0,1);
+                grid.Children.Add(arrow,2,3,0,1);
                 TapGestureRecognizer tapGesture = new TapGestureRecognizer();
                 tapGesture.Tapped += async (sender, args) =>
                 {
@@ -389,7 +389,7 @@ namespace TelmeVia.SpeedDial
                 CornerRadius = 22,
                 Margin = new Thickness(0,0,0,8)
             };
-            TapGestureRecognizer tap1 = new TapGestureRecognizer()
+            TapGestureRecognizer dialTap = new TapGestureRecognizer()
             {
                 Command = new Command(async () =>
                 {
@@ -535,16 +535,16 @@ namespace TelmeVia.SpeedDial
                     }
                 })
             };
-            dialFrame.GestureRecognizers.Add(tap1);
+            dialFrame.GestureRecognizers.Add(dialTap);
             dialStackLayout.Children.Add(dialFrame);
-            TapGestureRecognizer tap8 = new TapGestureRecognizer()
+            TapGestureRecognizer dialAreaTap = new TapGestureRecognizer()
             {
                 Command = new Command(() =>
                 {
                     
                 })
             };
-            dialStackLayout.GestureRecognizers.Add(tap8);
+            dialStackLayout.GestureRecognizers.Add(dialAreaTap);
             Label dialPad = new Label()
             {
                 FontFamily = Device.RuntimePlatform=="Android"?"iconfont.ttf#iconfont":"iconfont",
@@ -572,9 +572,9 @@ namespace TelmeVia.SpeedDial
                 BackgroundColor = Color.FromHex("#C0FFFFFF"),
                 IsVisible = false
             };
-            // A tap on the keypad area hides the overlay and shows the keypad button again. tap2
-            // does the reverse, so only one of the two is visible at a time.
-            TapGestureRecognizer tap3 = new TapGestureRecognizer()
+            // A tap on the keypad area hides the overlay and shows the keypad button again.
+            // showKeypadTap does the reverse, so only one of the two is visible at a time.
+            TapGestureRecognizer hideKeypadTap = new TapGestureRecognizer()
             {
                 Command = new Command(() =>
                 {
@@ -582,8 +582,8 @@ namespace TelmeVia.SpeedDial
                     dialPad.IsVisible = true;
                 })
             };
-            wrapStackLayout.GestureRecognizers.Add(tap3);
-            TapGestureRecognizer tap2 = new TapGestureRecognizer()
+            wrapStackLayout.GestureRecognizers.Add(hideKeypadTap);
+            TapGestureRecognizer showKeypadTap = new TapGestureRecognizer()
             {
                 Command = new Command(() =>
                 {
@@ -591,7 +591,7 @@ namespace TelmeVia.SpeedDial
                     dialPad.IsVisible = false;
                 })
             };
-            dialPad.GestureRecognizers.Add(tap2);
+            dialPad.GestureRecognizers.Add(showKeypadTap);
 
             // Children are drawn in insertion order. The overlay must come after the list to cover
             // it, and the keypad button last to stay on top.

@@ -458,7 +458,7 @@ namespace TelmeVia.Statistics
 
             // All three period taps run the same steps and differ only in the circle value and
             // which circle gets highlighted.
-            var switchTimeTap1 = new TapGestureRecognizer
+            var switchDayTap = new TapGestureRecognizer
             {
                 Command = new Command(async () =>
                 {
@@ -576,10 +576,10 @@ namespace TelmeVia.Statistics
                 })
             };
 
-            curDayS.GestureRecognizers.Add(switchTimeTap1);
+            curDayS.GestureRecognizers.Add(switchDayTap);
 
 
-            var switchTimeTap2 = new TapGestureRecognizer
+            var switchWeekTap = new TapGestureRecognizer
             {
                 Command = new Command(async () =>
                 {
@@ -686,10 +686,10 @@ namespace TelmeVia.Statistics
 
                 })
             };
-            curWeekS.GestureRecognizers.Add(switchTimeTap2);
+            curWeekS.GestureRecognizers.Add(switchWeekTap);
 
 
-            var switchTimeTap3 = new TapGestureRecognizer
+            var switchMonthTap = new TapGestureRecognizer
             {
                 Command = new Command(async () =>
                 {
@@ -801,7 +801,7 @@ namespace TelmeVia.Statistics
 
                 })
             };
-            curMonthS.GestureRecognizers.Add(switchTimeTap3);
+            curMonthS.GestureRecognizers.Add(switchMonthTap);
 
             refreshView = new RefreshView
             {
@@ -1031,13 +1031,13 @@ namespace TelmeVia.Statistics
         /// </summary>
         private ShapeView CreateTrapezoidShape(double height, double width, Point a, Point b, Point c, Point d, TapGestureRecognizer tap, Color backgroundColor, View desccontent = null, View dataContent = null)
         {
-            var dh = c.X - d.X;
+            var bottomWidth = c.X - d.X;
             dataContent.VerticalOptions = LayoutOptions.EndAndExpand;
             dataContent.HorizontalOptions = LayoutOptions.Center;
             // The top margin of height/3 pushes the number toward the caption strip. With height
             // 64 the margin is about 21.3.
             dataContent.Margin = new Thickness(0, height / 3, 0, 0);
-            var ton = new ShapeView
+            var shape = new ShapeView
             {
                 CornerRadius = 5,
                 HeightRequest = height,
@@ -1053,11 +1053,11 @@ namespace TelmeVia.Statistics
                         new ShapeView
                         {
                             HeightRequest = height /3,
-                            WidthRequest = dh,
+                            WidthRequest = bottomWidth,
                             HorizontalOptions = LayoutOptions.Center,
                             VerticalOptions = LayoutOptions.EndAndExpand,
                             ShapeType = ShapeType.Custom,
-                            Points = new ObservableCollection<Point>() {new Point(1, height / 3), new Point(dh, height / 3), new Point(dh, 0), new Point(1, 0)},
+                            Points = new ObservableCollection<Point>() {new Point(1, height / 3), new Point(bottomWidth, height / 3), new Point(bottomWidth, 0), new Point(1, 0)},
                             Content = desccontent
 
                         }
@@ -1070,8 +1070,8 @@ namespace TelmeVia.Statistics
 
             };
 
-            ton.GestureRecognizers.Add(tap);
-            return ton;
+            shape.GestureRecognizers.Add(tap);
+            return shape;
         }
 
 
@@ -1081,7 +1081,7 @@ namespace TelmeVia.Statistics
         /// </summary>
         private ShapeView CreateCircleShape(View content)
         {
-            var ton = new ShapeView
+            var shape = new ShapeView
             {
                 HeightRequest = 25,
                 WidthRequest = 25,
@@ -1094,7 +1094,7 @@ namespace TelmeVia.Statistics
                 Content = content
             };
 
-            return ton;
+            return shape;
         }
         #endregion
     }
