@@ -103,14 +103,14 @@ namespace TelmeVia
                 CommonHelper.ShortToast(responseData.Message);
                 if (responseData.IsSuccess)
                 {
-                    var control = ((Label)sender);
-                    ((Label)sender).IsEnabled = false;
-                    ((Label)sender).BackgroundColor = Color.FromHex("#00E1E1E1");
+                    var control = (Label)sender;
+                    control.IsEnabled = false;
+                    control.BackgroundColor = Color.FromHex("#00E1E1E1");
                     // Sets the 60-second resend cooldown. The label shows "60秒后..." at once, then
                     // counts down once per second; it is re-enabled after 60 ticks.
                     var timerCount = 60;
                     
-                    ((Label)sender).Text = ($"{timerCount}秒后...");
+                    control.Text = $"{timerCount}秒后...";
                     // Returning true keeps the timer running and false stops it, so the timer
                     // stops at zero after it restores the label's original look.
                     Device.StartTimer(TimeSpan.FromSeconds(1), () =>
@@ -119,14 +119,14 @@ namespace TelmeVia
                         if (timerCount == 0)
                         {
                             control.IsEnabled = true;
-                            control.Text = ("获取验证码");
+                            control.Text = "获取验证码";
                             control.Padding = new Thickness(5, 5, 5, 5);
                             control.BackgroundColor = Color.FromHex("#E1E1E1");
                             return false;
                         }
                         else
                         {
-                            control.Text = ($"{timerCount}秒后...");
+                            control.Text = $"{timerCount}秒后...";
                             return true;
                         }
                     });
