@@ -73,10 +73,10 @@ namespace TelmeVia.Customer
                 pageIndex=1;
                 Total=0;
                 searchKey = searchEntry.Text;
-                BaseListResponseModel<CustomerCount> val;
+                BaseListResponseModel<CustomerCount> response;
                 try
                 {
-                    val = await ApiService.GetCustomerCountPageList(userId, searchKey, Token,PageSize,pageIndex);
+                    response = await ApiService.GetCustomerCountPageList(userId, searchKey, Token,PageSize,pageIndex);
                 }
                 catch (Exception ex)
                 {
@@ -84,20 +84,20 @@ namespace TelmeVia.Customer
                     await CommonHelper.HandleException(ex);
                     return;
                 }
-                if (!val.IsSuccess)
+                if (!response.IsSuccess)
                 {
                     // Server errors are sorted in this order: code 2000 shows the server text,
                     // 99999 means the session has expired and clears it, a message containing the
                     // generic error text is replaced by a "system busy" notice, and anything else
                     // shows the raw message. Every branch hides the loading mask before returning
                     // so the page never stays blocked.
-                    if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
-                        CommonHelper.ShortToast(val.Message);
+                        CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         return;
                     }
-                    else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -106,7 +106,7 @@ namespace TelmeVia.Customer
                         CommonHelper.ClearSessionInfo();
                         return;
                     }
-                    else if (val.Message.Contains("出现错误"))
+                    else if (response.Message.Contains("出现错误"))
                     {
                         CommonHelper.ShortToast("系统正忙，请稍后再试");
                         UserDialogs.Instance.HideLoading();
@@ -114,12 +114,12 @@ namespace TelmeVia.Customer
                     }
                     else
                     {
-                        CommonHelper.ShortToast(val.Message);
+                        CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         return;
                     }
                 }
-                Total = val.Total.GetValueOrDefault();
+                Total = response.Total.GetValueOrDefault();
                 // An empty result shows the "no data" text; a non-empty one sets it back to null
                 // so an older empty message does not linger.
                 if (Total == 0)
@@ -129,7 +129,7 @@ namespace TelmeVia.Customer
                 else{
                 collectionView.EmptyView = null;
                 }
-                CustomerCountListViewModel.Entries = new ObservableCollection<CustomerCount>(val.Data);
+                CustomerCountListViewModel.Entries = new ObservableCollection<CustomerCount>(response.Data);
                 collectionView.ItemsSource = CustomerCountListViewModel.Entries;
                 // After page 1 loads, pageIndex is 2, which is the page the next scroll asks for.
                 pageIndex++;
@@ -145,10 +145,10 @@ namespace TelmeVia.Customer
                     pageIndex=1;
                     Total=0;
                     searchKey = searchEntry.Text;
-                    BaseListResponseModel<CustomerCount> val;
+                    BaseListResponseModel<CustomerCount> response;
                     try
                     {
-                        val = await ApiService.GetCustomerCountPageList(userId, searchKey, Token,PageSize,pageIndex);
+                        response = await ApiService.GetCustomerCountPageList(userId, searchKey, Token,PageSize,pageIndex);
                     }
                     catch (Exception ex)
                     {
@@ -156,22 +156,22 @@ namespace TelmeVia.Customer
                         await CommonHelper.HandleException(ex);
                         return;
                     }
-                     if (!val.IsSuccess)
+                     if (!response.IsSuccess)
                     {
-                        if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
-                            CommonHelper.ShortToast(val.Message);
+                            CommonHelper.ShortToast(response.Message);
                             refreshView.IsRefreshing=false;
                             return;
                         }
-                        else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
+                        else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             refreshView.IsRefreshing=false;
                             CommonHelper.ClearSessionInfo();
                             return;
                         }
-                        else if (val.Message.Contains("出现错误"))
+                        else if (response.Message.Contains("出现错误"))
                         {
                             CommonHelper.ShortToast("系统正忙，请稍后再试");
                             refreshView.IsRefreshing=false;
@@ -179,15 +179,15 @@ namespace TelmeVia.Customer
                         }
                         else
                         {
-                            CommonHelper.ShortToast(val.Message);
+                            CommonHelper.ShortToast(response.Message);
                             refreshView.IsRefreshing=false;
                             return;
                         }
                     }
                     // As after a search, the "no data" text shows only when the new list is empty.
-                    Total=val.Total.GetValueOrDefault();
+                    Total=response.Total.GetValueOrDefault();
                     collectionView.EmptyView = Total == 0 ? "无数据" : null;
-                    CustomerCountListViewModel.Entries=new ObservableCollection<CustomerCount>(val.Data);
+                    CustomerCountListViewModel.Entries=new ObservableCollection<CustomerCount>(response.Data);
                     collectionView.ItemsSource=CustomerCountListViewModel.Entries;
                     pageIndex++;
                      refreshView.IsRefreshing=false;
@@ -270,10 +270,10 @@ namespace TelmeVia.Customer
 
                     UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
-                    BaseListResponseModel<CustomerCount> val;
+                    BaseListResponseModel<CustomerCount> response;
                     try
                     {
-                        val = await ApiService.GetCustomerCountPageList(userId, searchKey, Token, PageSize, pageIndex);
+                        response = await ApiService.GetCustomerCountPageList(userId, searchKey, Token, PageSize, pageIndex);
                     }
                     catch (Exception ex)
                     {
@@ -282,16 +282,16 @@ namespace TelmeVia.Customer
                         await CommonHelper.HandleException(ex);
                         return;
                     }
-                    if (!val.IsSuccess)
+                    if (!response.IsSuccess)
                     {
-                        if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
+                        if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                         {
-                            CommonHelper.ShortToast(val.Message);
+                            CommonHelper.ShortToast(response.Message);
                             isAdding = false;
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
-                        else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
+                        else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                         {
                             CommonHelper.ShortToast("登录状态失效，请重新登录");
                             isAdding = false;
@@ -299,7 +299,7 @@ namespace TelmeVia.Customer
                             CommonHelper.ClearSessionInfo();
                             return;
                         }
-                        else if (val.Message.Contains("出现错误"))
+                        else if (response.Message.Contains("出现错误"))
                         {
                             CommonHelper.ShortToast("系统正忙，请稍后再试");
                             isAdding = false;
@@ -308,14 +308,14 @@ namespace TelmeVia.Customer
                         }
                         else
                         {
-                            CommonHelper.ShortToast(val.Message);
+                            CommonHelper.ShortToast(response.Message);
                             isAdding = false;
                             UserDialogs.Instance.HideLoading();
                             return;
                         }
                     }
-                    Total = val.Total.GetValueOrDefault();
-                    foreach (var item in val.Data)
+                    Total = response.Total.GetValueOrDefault();
+                    foreach (var item in response.Data)
                     {
                         // Adding rows one by one to the existing ObservableCollection keeps the
                         // current items and scroll position, where replacing ItemsSource would
@@ -448,10 +448,10 @@ namespace TelmeVia.Customer
             {
                 UserDialogs.Instance.ShowLoading("", MaskType.Black);
 
-                BaseListResponseModel<CustomerCount> val;
+                BaseListResponseModel<CustomerCount> response;
                 try
                 {
-                    val = await ApiService.GetCustomerCountPageList(PersonalData.UserId, "", Token, PageSize, pageIndex);
+                    response = await ApiService.GetCustomerCountPageList(PersonalData.UserId, "", Token, PageSize, pageIndex);
                 }
                 catch (Exception ex)
                 {
@@ -460,16 +460,16 @@ namespace TelmeVia.Customer
                     await CommonHelper.HandleException(ex);
                     return;
                 }
-                if (!val.IsSuccess)
+                if (!response.IsSuccess)
                 {
-                    if (val.ErrorCode == ResponseCodeEnum.ErrorCode)
+                    if (response.ErrorCode == ResponseCodeEnum.ErrorCode)
                     {
-                        CommonHelper.ShortToast(val.Message);
+                        CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         isFirstTime = false;
                         return;
                     }
-                    else if (val.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
+                    else if (response.ErrorCode == ResponseCodeEnum.TokenExpeiredCode)
                     {
                         CommonHelper.ShortToast("登录状态失效，请重新登录");
                         UserDialogs.Instance.HideLoading();
@@ -477,7 +477,7 @@ namespace TelmeVia.Customer
                         isFirstTime = false;
                         return;
                     }
-                    else if (val.Message.Contains("出现错误"))
+                    else if (response.Message.Contains("出现错误"))
                     {
                         CommonHelper.ShortToast("系统正忙，请稍后再试");
                         UserDialogs.Instance.HideLoading();
@@ -486,15 +486,15 @@ namespace TelmeVia.Customer
                     }
                     else
                     {
-                        CommonHelper.ShortToast(val.Message);
+                        CommonHelper.ShortToast(response.Message);
                         UserDialogs.Instance.HideLoading();
                         isFirstTime = false;
                         return;
                     }
                 }
 
-                Total = val.Total.GetValueOrDefault();
-                CustomerCountListViewModel.Entries = new ObservableCollection<CustomerCount>(val.Data);
+                Total = response.Total.GetValueOrDefault();
+                CustomerCountListViewModel.Entries = new ObservableCollection<CustomerCount>(response.Data);
                 collectionView.ItemsSource = CustomerCountListViewModel.Entries;
                 pageIndex++;
                 UserDialogs.Instance.HideLoading();

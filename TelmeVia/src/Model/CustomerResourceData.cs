@@ -43,8 +43,8 @@ namespace TelmeVia.Model
         /// <summary>
         /// This backing field belongs to TagsName.
         /// </summary>
-        private string isDetermin;
-        public string TagsName { get => isDetermin; set { isDetermin = value; OnPropertyChanged(); } }
+        private string tagsName;
+        public string TagsName { get => tagsName; set { tagsName = value; OnPropertyChanged(); } }
         public string OwnUserName { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
