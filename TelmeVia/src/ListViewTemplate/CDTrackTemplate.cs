@@ -15,12 +15,12 @@ namespace TelmeVia.ListViewTemplate
 
         public CDTrackTemplate()
         {
-            Label dateLabel = new Label
+            Label nickNameLabel = new Label
             {
                 FontSize = 15,
                 FontAttributes = FontAttributes.Bold
             };
-            dateLabel.SetBinding(Label.TextProperty, "NickName");
+            nickNameLabel.SetBinding(Label.TextProperty, "NickName");
             Label timeLabel = new Label
             {
                 FontSize = 15,
@@ -36,12 +36,12 @@ namespace TelmeVia.ListViewTemplate
             };
             messageLabel.SetBinding(Label.TextProperty, "SubjectName");
 
-            Label donatingPercent = new Label
+            Label descriptionLabel = new Label
             {
                 FontSize = 15,
                 FontAttributes = FontAttributes.Bold,
             };
-            donatingPercent.SetBinding(Label.TextProperty, "SubjectDescriptName");
+            descriptionLabel.SetBinding(Label.TextProperty, "SubjectDescriptName");
 
             // The Auto first column sizes to its widest label, and the star column takes what is
             // left. A long subject therefore pushes the time label narrower.
@@ -62,9 +62,9 @@ namespace TelmeVia.ListViewTemplate
                 Margin = new Thickness(0,0,0,5),
             };
 
-            dataTemplate.Children.Add(dateLabel, 0, 0);
+            dataTemplate.Children.Add(nickNameLabel, 0, 0);
             dataTemplate.Children.Add(messageLabel, 0, 1);
-            dataTemplate.Children.Add(donatingPercent, 0, 2);
+            dataTemplate.Children.Add(descriptionLabel, 0, 2);
             // With End alignment in the star column, the time sits against the right padding.
             dataTemplate.Children.Add(timeLabel, 1, 0);
             dataTemplate.BackgroundColor = Color.White;
