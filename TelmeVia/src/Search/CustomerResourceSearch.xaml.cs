@@ -438,12 +438,12 @@ namespace TelmeVia.Search
                 // Status tags go out as 0 unmarked, 1 valid, 2 invalid and 3 pending, in that
                 // order. For example, unmarked and pending checked gives [0, 3]. With every box
                 // cleared the list is empty, not null.
-                var temp = new List<int>();
-                if(noStatecb.IsChecked) { temp.Add(0); }
-                if(validcb.IsChecked) { temp.Add(1); }
-                if(invalidcb.IsChecked) { temp.Add(2); }
-                if(determincb.IsChecked) { temp.Add(3); }
-                searchModel.AppTags=temp;
+                var tags = new List<int>();
+                if(noStatecb.IsChecked) { tags.Add(0); }
+                if(validcb.IsChecked) { tags.Add(1); }
+                if(invalidcb.IsChecked) { tags.Add(2); }
+                if(determincb.IsChecked) { tags.Add(3); }
+                searchModel.AppTags=tags;
                 // The message name depends on isDialed, so only the subscriber for the matching
                 // list ("DialedSearch" or "Search") receives these criteria. The sender is this
                 // page instance.

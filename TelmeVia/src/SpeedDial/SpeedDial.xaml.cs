@@ -169,8 +169,8 @@ namespace TelmeVia.SpeedDial
                 {
                     // Tapped items are told apart by Title, so these strings must stay identical
                     // to the Titles in ItemsSource.
-                    ListItem temp = (ListItem) ((Grid) sender).BindingContext;
-                    if (temp.Title == "企业通讯录")
+                    ListItem item = (ListItem) ((Grid) sender).BindingContext;
+                    if (item.Title == "企业通讯录")
                     {
                         // Push only when the target page is not already on top, so quick repeated
                         // taps do not stack duplicates. The same rule applies to the other
@@ -181,7 +181,7 @@ namespace TelmeVia.SpeedDial
                             await Navigation.PushAsync(new CustomerMain());
                         }
                     }
-                    else if (temp.Title == "我的任务")
+                    else if (item.Title == "我的任务")
                     {
                         if (Navigation.NavigationStack.Count == 0 ||
                             Navigation.NavigationStack.Last().GetType() != typeof(MineTask))
@@ -189,7 +189,7 @@ namespace TelmeVia.SpeedDial
                             await Navigation.PushAsync(new MineTask());
                         }
                     }
-                    else if (temp.Title == "通话记录")
+                    else if (item.Title == "通话记录")
                     {
                         if (Navigation.NavigationStack.Count == 0 ||
                             Navigation.NavigationStack.Last().GetType() != typeof(CallRecordPage))
@@ -197,7 +197,7 @@ namespace TelmeVia.SpeedDial
                             await Navigation.PushAsync(new CallRecordPage());
                         }
                     }
-                    else if (temp.Title == ListItemTitleEnum.CRMPhoneBook)
+                    else if (item.Title == ListItemTitleEnum.CRMPhoneBook)
                     {
                         if (Navigation.NavigationStack.Count == 0 ||
                             Navigation.NavigationStack.Last().GetType() != typeof(CRMPhoneBook))
@@ -205,7 +205,7 @@ namespace TelmeVia.SpeedDial
                             await Navigation.PushAsync(new CRMPhoneBook());
                         }
                     }
-                    else if (temp.Title == ListItemTitleEnum.MobilePhoneBook)
+                    else if (item.Title == ListItemTitleEnum.MobilePhoneBook)
                     {
                         var permissionResults = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Contacts);
                         if (permissionResults[Permission.Contacts] != PermissionStatus.Granted)
