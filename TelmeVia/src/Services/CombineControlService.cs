@@ -104,7 +104,7 @@ namespace TelmeVia.Services
                     VerticalOptions=LayoutOptions.Center,
                     HorizontalOptions=LayoutOptions.FillAndExpand
                 };
-                bv.Color = (Xamarin.Forms.Color.FromHex("#D8D8DA"));
+                bv.Color = Color.FromHex("#D8D8DA");
                 return bv;
             }else
             {
@@ -114,7 +114,7 @@ namespace TelmeVia.Services
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions=LayoutOptions.FillAndExpand
                 };
-                bv.Color = (Xamarin.Forms.Color.FromHex("#D8D8DA"));
+                bv.Color = Color.FromHex("#D8D8DA");
                 return bv;
             }
         }
@@ -131,7 +131,7 @@ namespace TelmeVia.Services
                 Padding=new Thickness(8,0,0,0)
 
             };
-            sl.BackgroundColor=(Xamarin.Forms.Color.FromHex("#D8D8DA"));
+            sl.BackgroundColor = Color.FromHex("#D8D8DA");
             sl.Spacing = 0;
             var label = new Label()
             {
