@@ -1,5 +1,5 @@
-// Stands in for the phone's services that the Android head (003) implements: what they would do on a
-// phone is printed (and kept for tests); the phone's contacts live in a JSON file.
+// Stands in for the phone's services that the Android head (TelmeVia.Droid) implements: what they would
+// do on a phone is printed (and kept for tests); the phone's contacts live in a JSON file.
 using System.Net;
 using Newtonsoft.Json;
 using TelmeVia.Model;
