@@ -25,13 +25,13 @@ namespace TelmeVia.Droid.Effects
                     // throw.
                     int search_mag_icon = view.Context.Resources.GetIdentifier("android:id/search_mag_icon", null, null);
                     Android.Widget.ImageView searchViewIcon = (Android.Widget.ImageView)view.FindViewById(search_mag_icon);
-                    Android.Views.ViewGroup.LayoutParams p = searchViewIcon.LayoutParameters;
+                    Android.Views.ViewGroup.LayoutParams iconLayoutParams = searchViewIcon.LayoutParameters;
                     int searchSrcTextId = view.Context.Resources.GetIdentifier("android:id/search_src_text", null, null);
                     Android.Widget.TextView searchTextView = (Android.Widget.TextView)view.FindViewById(searchSrcTextId);
                     Android.Views.ViewGroup.LayoutParams layoutParams = searchTextView.LayoutParameters;
                     // Gives the text box the same layout height as the search icon so both line
                     // up.
-                    layoutParams.Height = p.Height;
+                    layoutParams.Height = iconLayoutParams.Height;
                     searchTextView.LayoutParameters= layoutParams;
                     searchTextView.TextSize= 15;//输入框的字体大小
                     int plate_id = view.Context.Resources.GetIdentifier("android:id/search_plate", null, null);

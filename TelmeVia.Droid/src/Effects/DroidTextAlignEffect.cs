@@ -14,21 +14,21 @@ namespace TelmeVia.Droid.Effects
             if (Control != null)
             {
                 // Reads the matching Forms effect for its AlignType; assumes it is attached,
-                // otherwise pp is null.
-                var pp = (TextAlignEffect)Element.Effects.FirstOrDefault(e => e is TextAlignEffect);
+                // otherwise alignEffect is null.
+                var alignEffect = (TextAlignEffect)Element.Effects.FirstOrDefault(e => e is TextAlignEffect);
                 if (Control is Android.Widget.EditText)
                 {
-                    var ediv = Control as Android.Widget.EditText;
+                    var editText = Control as Android.Widget.EditText;
 
                     // Only "end" and "center" are handled, compared case-sensitively; any other
                     // value keeps the default alignment.
-                    if (pp.AlignType == "end")
+                    if (alignEffect.AlignType == "end")
                     {
-                        ediv.TextAlignment = (Android.Views.TextAlignment)(Android.Views.TextAlignment.TextEnd);
+                        editText.TextAlignment = Android.Views.TextAlignment.TextEnd;
                     }
-                    else if (pp.AlignType == "center")
+                    else if (alignEffect.AlignType == "center")
                     {
-                        ediv.TextAlignment = (Android.Views.TextAlignment)(Android.Views.TextAlignment.Center);
+                        editText.TextAlignment = Android.Views.TextAlignment.Center;
                     }
                 }
             }

@@ -23,9 +23,8 @@ namespace TelmeVia.Droid.Renders
             {
                 var newDivider = Context.GetDrawable(Resource.Drawable.divider);
 
-                var listView = Control;
                 // A zero divider height hides separators between table rows.
-                listView.DividerHeight = 0;
+                Control.DividerHeight = 0;
             }
         }
     }

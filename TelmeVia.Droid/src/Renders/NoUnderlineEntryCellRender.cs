@@ -18,9 +18,9 @@ namespace TelmeVia.Droid.Renders
             var cell = base.GetCellCore(item, convertView, parent, context) as EntryCellView;
             if (cell != null)
             {
-                var entryCell = cell.EditText;
+                var editText = cell.EditText;
                 // A fully transparent background removes the edit text's underline.
-                entryCell.SetBackgroundColor(Android.Graphics.Color.Argb(0, 0, 0, 0));
+                editText.SetBackgroundColor(Android.Graphics.Color.Argb(0, 0, 0, 0));
             }
             return cell;
         }

@@ -39,20 +39,20 @@ namespace TelmeVia.Droid.Services
                     ICursor cursor = Android.App.Application.Context.ContentResolver.Query(ContactsContract.RawContacts.ContentUri, new string[] { "_id" }, "display_name=? and Contact_id is not null", new string[] { name }, null);
                     if (cursor != null && cursor.MoveToFirst())
                     {
-                        int cid_back = cursor.GetInt(0);
-                        ICursor newCursor = Android.App.Application.Context.ContentResolver.Query(ContactsContract.Data.ContentUri, null, "raw_contact_id=? and data1=? ", new string[] { cid_back.ToString(), phoneNumber }, null);//原生SQL
+                        int existingRawContactId = cursor.GetInt(0);
+                        ICursor dataCursor = Android.App.Application.Context.ContentResolver.Query(ContactsContract.Data.ContentUri, null, "raw_contact_id=? and data1=? ", new string[] { existingRawContactId.ToString(), phoneNumber }, null);//原生SQL
                         // Skips the insert when this raw contact already has a data row holding
                         // the same number, so repeated calls do not duplicate it.
-                        if (!newCursor.MoveToFirst())
+                        if (!dataCursor.MoveToFirst())
                         {
-                            values.Put("raw_contact_id", cid_back);
+                            values.Put("raw_contact_id", existingRawContactId);
                             values.Put("mimetype", "vnd.android.cursor.item/phone_v2");
                             values.Put("data1", phoneNumber);
                             values.Put("data2", (int)PhoneDataKind.Mobile);
                             Android.App.Application.Context.ContentResolver.Insert(ContactsContract.Data.ContentUri, values);
                             values.Clear();
                         }
-                        newCursor.Close();
+                        dataCursor.Close();
                     }
                     else
                     {
@@ -104,15 +104,15 @@ namespace TelmeVia.Droid.Services
                 {
                     do
                     {
-                        PhoneBook muser = new PhoneBook();
+                        PhoneBook contact = new PhoneBook();
                         string number = phoneCursor.GetString(phoneCursor.GetColumnIndex(projection[2]));
-                        muser.Phone = number;
-                        muser.Name = phoneCursor.GetString(phoneCursor.GetColumnIndex(projection[1]));
+                        contact.Phone = number;
+                        contact.Name = phoneCursor.GetString(phoneCursor.GetColumnIndex(projection[1]));
                         // The duplicate check scans the whole list for each row, so cost grows
                         // with the square of the row count.
-                        if (!string.IsNullOrEmpty(number) && !contactList.Any(x => x.Phone == muser.Phone))
+                        if (!string.IsNullOrEmpty(number) && !contactList.Any(x => x.Phone == contact.Phone))
                         {
-                            contactList.Add(muser);
+                            contactList.Add(contact);
                         }
                     } while (phoneCursor.MoveToNext());
                 }
